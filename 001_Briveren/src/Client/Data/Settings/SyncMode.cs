@@ -1,0 +1,13 @@
+namespace Briveren.Client.Data.Settings
+{
+    /// <summary>
+    /// Byte-backed and starts at 0, so the default value is Auto.
+    /// </summary>
+    public enum SyncMode:byte
+    {
+        Auto,
+        PermanentConnection,
+        EcoMode,
+        Manual
+    }
+}

@@ -1,0 +1,20 @@
+namespace Briveren.Web
+{
+    public static class MoneyExtensions
+    {
+        /// <summary>
+        /// Money is stored as a long in units of 1/10000. For example, 12.5 becomes 125000.
+        /// </summary>
+        public const double BZINGMONEYMULTIPLIER = 10000;
+        public static double ToDoubleMoney(this long briverenMoneyValue)
+        {
+            return briverenMoneyValue / BZINGMONEYMULTIPLIER; //$CodeCoverage$
+        }
+
+        public static long ToBriverenMoney(this double doubleMoneyValue)
+        {
+            // The cast truncates toward zero, so fractions below 1/10000 are dropped.
+            return (long)(doubleMoneyValue * BZINGMONEYMULTIPLIER); //$CodeCoverage$
+        }
+    }
+}

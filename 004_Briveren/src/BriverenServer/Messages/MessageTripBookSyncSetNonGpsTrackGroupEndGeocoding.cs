@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using Briveren.ServerBase.Messages;
+
+namespace Briveren.BriverenServer.Messages
+{
+	/// <summary>
+	/// Sets the reverse-geocoded end address of a trip recorded without GPS. The layout matches
+	/// message 624.
+	/// </summary>
+	public class MessageTripBookSyncSetNonGpsTrackGroupEndGeocoding : MessageRegularBase
+	{
+		public override ushort SerializedType { get { return 626; } }
+
+		public int Version { get; set; } // Version number of the message content contract. Initial version is 0
+		public Guid TrackGroupId { get; set; }
+		public int UpdatedOnSutc { get; set; }
+
+		public string LongAddress { get; set; }
+		public string ShortAddress { get; set; }
+		public string SerializedReverseGeocoding { get; set; }
+
+		public MessageTripBookSyncSetNonGpsTrackGroupEndGeocoding()
+			: base()
+		{
+		}
+
+		public MessageTripBookSyncSetNonGpsTrackGroupEndGeocoding(SerializedStream stream, int messageBodyLength)
+		{
+			// The fields are read in the order written below.
+			int posAfterHeader = stream.GetCurrentPosition();
+
+			Time = stream.GetInt32();
+			Version = stream.GetInt32();
+			TrackGroupId = stream.GetGuid();
+			UpdatedOnSutc = stream.GetInt32();
+
+			// Each string is preceded by a presence byte, and only 1 means a string follows.
+			if (stream.GetByte() == 1) LongAddress = stream.GetUtf8String();
+			if (stream.GetByte() == 1) ShortAddress = stream.GetUtf8String();
+			if (stream.GetByte() == 1) SerializedReverseGeocoding = stream.GetUtf8String();
+		}
+
+		protected override int WriteMessageBodyToBinaryWriter(BinaryWriter b)
+		{
+			// Byte count of the body, returned to the caller.
+			int posAfterHeader = 0;
+
+			WriteInt32(b, Version, ref posAfterHeader);
+			WriteGuid(b, TrackGroupId, ref posAfterHeader);
+			WriteInt32(b, UpdatedOnSutc, ref posAfterHeader);
+
+			// Writes 1 and then the string, or 0 when null, matching the reader's checks.
+			if (LongAddress != null) { WriteByte(b, 1, ref posAfterHeader); WriteUtf8String(b, LongAddress, ref posAfterHeader); } else { WriteByte(b, 0, ref posAfterHeader); }
+			if (ShortAddress != null) { WriteByte(b, 1, ref posAfterHeader); WriteUtf8String(b, ShortAddress, ref posAfterHeader); } else { WriteByte(b, 0, ref posAfterHeader); }
+			if (SerializedReverseGeocoding != null) { WriteByte(b, 1, ref posAfterHeader); WriteUtf8String(b, SerializedReverseGeocoding, ref posAfterHeader); } else { WriteByte(b, 0, ref posAfterHeader); }
+
+			return posAfterHeader;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Briveren.Client.Services.Core
+{
+    /// <summary>
+    /// Start and end locations for GPS tracks and for non-GPS track groups.
+    /// </summary>
+    public enum PositionTaskType
+    {
+        TrackStartLocation,
+        TrackEndLocation,
+        NonGpsMeasuredTrackGroupStartLocation,
+        NonGpsMeasuredTrackGroupEndLocation,
+    }
+}
