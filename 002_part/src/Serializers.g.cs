@@ -1,5 +1,6 @@
 #pragma warning disable 1591, 0612, 3021
 #region Designer generated code
+namespace Briveren.Client.Data.Serializers;
 
 public sealed class BriverenClientDataSerializer : global::ProtoBuf.Meta.TypeModel {
     private static readonly global::System.Type[] knownTypes = new global::System.Type[] {
@@ -39,7 +40,7 @@ public sealed class BriverenClientDataSerializer : global::ProtoBuf.Meta.TypeMod
         global::ProtoBuf.ProtoWriter.WriteInt32(instance.Distance.Value, writer);
       }
     }
-    protected internal override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest) {
+    protected override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest) {
       switch(key) {
       case 0:
         Write((global::Briveren.Client.Data.General.TrackerStartEndPositionParameters)value, dest);
@@ -112,7 +113,7 @@ public sealed class BriverenClientDataSerializer : global::ProtoBuf.Meta.TypeMod
           int num_TrackPointsList = source.FieldNumber;
           do {
           global::ProtoBuf.SubItemToken token_TrackPointsList = global::ProtoBuf.ProtoReader.StartSubItem(source);
-          global::Briveren.Data.Tracking.TrackPoint obj_TrackPointsList = Read(null, source);
+          global::Briveren.Data.Tracking.TrackPoint obj_TrackPointsList = Read((global::Briveren.Data.Tracking.TrackPoint)null, source);
           global::ProtoBuf.ProtoReader.EndSubItem(token_TrackPointsList, source);
           TrackPointsList_col.Add(obj_TrackPointsList);
           } while(source.TryReadFieldHeader(num_TrackPointsList));
@@ -277,7 +278,7 @@ public sealed class BriverenClientDataSerializer : global::ProtoBuf.Meta.TypeMod
       if(instance == null) global::ProtoBuf.ProtoReader.NoteObject(instance = new global::Briveren.Data.Tracking.TrackPoint(), source);
       return instance;
     }
-    protected internal override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source) {
+    protected override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source) {
       switch(key) {
       case 0:
         return ReadTrackerStartEndPositionParameters(value, source);

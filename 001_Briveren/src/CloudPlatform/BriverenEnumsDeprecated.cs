@@ -8,7 +8,11 @@ namespace Briveren.CloudPlatform
         NotConnected = 0,
         PermanentConnection,
         ShortLivedConnections,
-        OnlyManualSync
+        OnlyManualSync,
+        None = NotConnected,
+        AlwaysOn = PermanentConnection,
+        OnDemand = ShortLivedConnections,
+        TrackingDataOnly = 4
     }
 
     public enum PaymentGateway

@@ -17,7 +17,7 @@ namespace Briveren.Web
             return CyradexProjection.ToWsg84(position).ToString("R", CultureInfo.InvariantCulture);
         }
 
-        public static string GetLatLonString(int cyradexX, int cyradexY, string formatString = "{0}, {1}")
+        public static string GetLatLonString(this int cyradexX, int cyradexY, string formatString = "{0}, {1}")
         {
             // Latitude (Y) comes first and longitude (X) second, so the default gives "lat, lon".
             return string.Format(CultureInfo.InvariantCulture, formatString, cyradexY.ToGpsPositionString(), cyradexX.ToGpsPositionString());

@@ -10,7 +10,8 @@ namespace Briveren.Data.General
 	{
 		PortalAdministrator = 0x01,
 		
-		WorkforceAdministrator = 0x02
+		WorkforceAdministrator = 0x02,
+		BriverenAdminAccount = 0x04
 	}
 
     public enum AttributeType : byte
@@ -23,7 +24,14 @@ namespace Briveren.Data.General
         MultiInclusive = 0x03,
         GeneralExpenseCategory = 0x04,
         TripPurpose = 0x05,
-        VehicleService = 0x06
+        VehicleService = 0x06,
+        Tag = MultiInclusive,
+        Category = GeneralExpenseCategory,
+        ExpenseCategory = GeneralExpenseCategory,
+        Service = VehicleService,
+        StringValue = 0x07,
+        Boolean = 0x08,
+        Text = 0x09
     }
 
     public enum AvatarType : byte
@@ -41,6 +49,7 @@ namespace Briveren.Data.General
         AppleInApp = 4,
         SamsungInApp = 5,
         GoogleInApp = 6,
+        GooglePlay = GoogleInApp
         
     }
 
@@ -50,7 +59,26 @@ namespace Briveren.Data.General
         TrialPeriod = 1,
         Paid = 2,
         Unpaid = 3,
-        TrialPeriodButPaid = 4
+        TrialPeriodButPaid = 4,
+        FreeAccount = Unpaid,
+        Free = Unpaid,
+        NotPayed = Unpaid,
+        PremiumTrial = TrialPeriod,
+        Trial = TrialPeriod,
+        ActiveTrial = TrialPeriod,
+        PremiumPaying = Paid,
+        Active = Paid,
+        Payed = Paid,
+        Subscription = Paid,
+        TrialButPaid = TrialPeriodButPaid,
+        Expired = 5,
+        Disabled = 6,
+        User = 7,
+        PaidByTrophy = 8,
+        PaidViaFreeCouponCode = 9,
+        FreeTrial = 10,
+        PremiumMonthly = 11,
+        PremiumYearly = 12
     }
 
     public enum CurrencyFormat : byte
@@ -58,7 +86,8 @@ namespace Briveren.Data.General
         ValueSpaceSymbol = 1,
         ValueSymbol = 2,
         SymbolValue = 3,
-        SymbolSpaceValue = 4
+        SymbolSpaceValue = 4,
+        Prefix_no_outer_space = SymbolValue
     }
 
     /// <summary>
@@ -77,7 +106,20 @@ namespace Briveren.Data.General
         TrackBreakTooLong,
         Stopping,
         IgnitionOn,
-        IgnitionOff
+        IgnitionOff,
+        Unknown = None,
+        Undefined = None,
+        StoppedByStopButton = StartStopButton,
+        ExternalDueToFillingTrackGroupMetadata = ParametersChange,
+        InternalDueToTime_3 = TimeAlignment,
+        InternalDueToInstantaneousSpeedTooHigh_4 = SpeedingUp,
+        InternalDueToInstantaneousSpeedTooLow_5 = SlowingDown,
+        InternalDueToStartPositionAvailale_6 = PositionAcquired,
+        InternalDueToNoUpdatedPosition_7 = PositionLost,
+        InternalDueToTime_600Inactivity = TrackBreakTooLong,
+        InternalDueToInstantaneousSpeedTooLow_9 = Stopping,
+        HomeDestination = 12,
+        MilesAndTagsPageFinish = 13
     }
 
     /// <summary>
@@ -100,7 +142,8 @@ namespace Briveren.Data.General
 
         QuoteDot = 7,
 
-        CommaDot = 8
+        CommaDot = 8,
+        Separator_Period_decimal_Coma = DotComma
     }
 
     /// <summary>
@@ -118,7 +161,12 @@ namespace Briveren.Data.General
         Inch,
         CyradexDistance,
         Yards,
-        NauticalMiles
+        NauticalMiles,
+        Kilometer = Kilometers,
+        Mile = Miles,
+        Meter = Meters,
+        Centimeter = Centimeters,
+        NauticalMile = NauticalMiles
     }
 
     public enum ExpenseType : byte
@@ -126,7 +174,16 @@ namespace Briveren.Data.General
         Undefined = 0,
         FuelUp,
         Service,
-        General
+        General,
+        Fuel = FuelUp,
+        Fueling = FuelUp,
+        FillUp = FuelUp,
+        VehicleService = Service,
+        Other = General,
+        Expense = General,
+        All = Undefined,
+        None = All,
+        Toll = 4
     }
 
     /// <summary>
@@ -136,7 +193,8 @@ namespace Briveren.Data.General
     {
         UsGallons = 1,
         Litres,
-        UkGallons
+        UkGallons,
+        Liter = Litres
     }
 
     public enum FuelingUnit : byte
@@ -145,7 +203,9 @@ namespace Briveren.Data.General
         US,
         UK,
         L100KM,
-        KML
+        KML,
+        Default = Undefined,
+        US_Gallon = US
     }
 
     public enum LanguageEnum
@@ -154,7 +214,16 @@ namespace Briveren.Data.General
         /// Numeric values are explicit and not in alphabetical order; Czech is 5, after Portuguese.
         /// </summary>
         Undefined = 0, English = 1, Slovak = 2, German = 3, Portuguese = 4, Czech = 5, Spanish = 6, Russian = 7,
-        Danish = 8, Italian = 9, French = 10, Polish = 11, Indonesian = 12, Greek = 13, Norwegian = 14, Swedish = 15
+        Danish = 8, Italian = 9, French = 10, Polish = 11, Indonesian = 12, Greek = 13, Norwegian = 14, Swedish = 15,
+        Unknown = Undefined,
+        English_UnitedStates = English,
+        Default = 16,
+        Arabic = 17,
+        Dutch = 18,
+        Estonian = 19,
+        Finnish = 20,
+        Lithuanian = 21,
+        Romanian = 22
     }
 
     /// <summary>
@@ -229,7 +298,15 @@ namespace Briveren.Data.General
         Metric = 1,
         Imperial,
         ImperialYards,
-        NauticalMiles
+        NauticalMiles,
+        USImperial = Imperial,
+        Us = Imperial,
+        UnitedStatesCustomary = Imperial,
+        AUK = ImperialYards,
+        UK = ImperialYards,
+        UnitedKingdomCustomary = ImperialYards,
+        NauticalMilesYards = NauticalMiles,
+        Nautical = NauticalMiles
     }
 
     public enum OdometerSyncType : byte
@@ -243,7 +320,14 @@ namespace Briveren.Data.General
     {
         Irrelevant = 0,
         Private = 1,
-        Public = 2
+        Public = 2,
+        Invisible = Private,
+        Visible = Public,
+        Driver = 3,
+        Friends = 4,
+        FriendsOfFriends = 5,
+        MemberReadOnly = 6,
+        affiliate = 7
     }
 
     public enum ReverseGeocodingProvider : short
@@ -293,7 +377,16 @@ namespace Briveren.Data.General
         Index = 1,
         Vehicles = 2,
         Tags = 3,
-        Billing = 4
+        Billing = 4,
+        Default = Index,
+        Home = Index,
+        ManageObjects = Vehicles,
+        SupportVehicles = Vehicles,
+        ManageTags = Tags,
+        ManageSubscription = Billing,
+        MyAccount = 5,
+        Settings = 6,
+        Preferences = 7
     }
 
 	public static class SharedConstants
@@ -343,7 +436,14 @@ namespace Briveren.Data.General
         AndroidShortcut = 1,
         Bluetooth = 2,
         Charger = 3,
-        VehicleIgnition = 4
+        VehicleIgnition = 4,
+        Manual = InAppButton,
+        UserInitiated = InAppButton,
+        UserNavigatingToNewTrip = AndroidShortcut,
+        MovementDetection = Charger,
+        ChargerDisconnected = Charger,
+        Unknown = 5,
+        GroundTransportation = 6
     }
 
     /// <summary>
@@ -361,7 +461,13 @@ namespace Briveren.Data.General
 
         WebDesktop = 101,
         WebMobile = 102,
-        WebTablet = 103
+        WebTablet = 103,
+        GooglePlay = Google,
+        GooglePlayStore = Google,
+        SamsungApps = Samsung,
+        SamsungAppStore = Samsung,
+        AmazonDE = 6,
+        SyvenexTachographDriver = 7
     }
     
     public enum SubscriptionPlan
@@ -375,6 +481,10 @@ namespace Briveren.Data.General
         BusinessAnnual = 5,
         EnterpriseMonthly = 6,
         EnterpriseAnnual = 7,
+        ProRegular = 8,
+        ProFoundingMember = 9,
+        BusinessRegular = 10,
+        BusinessFoundingMember = 11
     }
 
     /// <summary>
@@ -387,7 +497,26 @@ namespace Briveren.Data.General
         MobileAppManuallyAdded = 2,
         WebManuallyAdded = 3,
         MobileAppNonGpsTracking = 4,
-        VezmaKeyTracking = 5
+        VezmaKeyTracking = 5,
+        GPS = MobileAppGpsTracking,
+        NormalTripBook = MobileAppGpsTracking,
+        TrackerGpsLive = MobileAppGpsTracking,
+        VehicleTracking = MobileAppGpsTracking,
+        GpsDevice = MobileAppGpsTracking,
+        GUI = MobileAppNonGpsTracking,
+        AutoMeasured = MobileAppNonGpsTracking,
+        MobileAppNonGpsMeasured = MobileAppNonGpsTracking,
+        Planned = MobileAppNonGpsTracking,
+        ManualTrack = MobileAppNonGpsTracking,
+        ManualMeasured = MobileAppManuallyAdded,
+        MigratedFromOlderVersion = MobileAppManuallyAdded,
+        Gpx = 6,
+        FromGps = 7,
+        Android = 8,
+        IOs = 9,
+        iOS = IOs,
+        BlackBerry = 10,
+        Web = 11
     }
 
     /// <summary>
@@ -441,13 +570,57 @@ namespace Briveren.Data.General
         ExpenseNoteUpdated = 33,
         ExpenseIsInTrashUpdated = 34,
 
-        PrecalculatedConsumptionColumnsUpdated = 35
+        PrecalculatedConsumptionColumnsUpdated = 35,
+        TrackGroupChangedName = TrackGroupNameChange,
+        TrackGroupIsInTrash = TrackGroupMovedToTrash,
+        TrackGroupAttributes = TrackGroupAttributesUpdated,
+        TrackGroupPermission = TrackGroupPermissionChanged,
+        TrackGroupCustomAddressFrom = TrackGroupCustomAddressFromChanged,
+        TrackGroupCustomAddressTo = TrackGroupCustomAddressToChanged,
+        OdometerStartAdjust = TrackGroupOdometerStartAdjustment,
+        OdometerEndAdjust = TrackGroupOdometerEndAdjustment,
+        TrackStartGeocodingChanged = TrackStartGeocodingUpdate,
+        TrackEndGeocodingChanged = TrackEndGeocodingUpdate,
+        DistanceAdjust = TrackGroupDistanceAdjustment,
+        TripGroupAdded = NewTrackGroupManuallyAddedOnMobileDevice,
+        SetNonTrackGroupStartPosition = SetNonGpsTrackGroupStartPosition,
+        StartPositionChanged = SetNonGpsTrackGroupStartPosition,
+        SetNonTrackGroupEndPosition = SetNonGpsTrackGroupEndPosition,
+        EndPositionChanged = SetNonGpsTrackGroupEndPosition,
+        SetNonTrackGroupStartGeocoding = NonGpsTrackGroupGeocodingStartUpdate,
+        StartGeocodingChanged = NonGpsTrackGroupGeocodingStartUpdate,
+        SetNonTrackGroupEndGeocoding = NonGpsTrackGroupGeocodingEndUpdate,
+        EndGeocodingChanged = NonGpsTrackGroupGeocodingEndUpdate,
+        ExpenseAdded = NewExpenseAdded,
+        SetNewExpenseAdded = NewExpenseAdded,
+        ExpenseAttributes = ExpenseAttributesChange,
+        ExpenseAttributesUpdated = ExpenseAttributesChange,
+        ExpenseTimeSpent = ExpenseSpentOnUpdated,
+        ExpenseMoveAssetId = ExpenseAssetChange,
+        ExpenseAssetUpdated = ExpenseAssetChange,
+        ExpenseOdometer = ExpenseOdometerUpdated,
+        ExpenseIsPartialFillUp = ExpenseIsPartialFillUpUpdated,
+        ExpenseMissedPreviousFillUp = ExpenseMissedPreviousFillUpUpdated,
+        ExpenseCostUpdated = ExpenseTotalCostUpdated,
+        ExpenseTotalCostBm = ExpenseTotalCostUpdated,
+        ExpenseUnitCount = ExpenseTotalCostUpdated,
+        ExpensePricePerUnit = ExpenseTotalCostUpdated,
+        ExpenseNote = ExpenseNoteUpdated,
+        ExpenseMovedToTrash = ExpenseIsInTrashUpdated
     }
 
     public enum UnitLevel
     {
         KilometerLike = 1,
         MeterLike,
-        CentimeterLike
+        CentimeterLike,
+        Large = KilometerLike,
+        Basic = KilometerLike,
+        Distance = KilometerLike,
+        Whole = KilometerLike,
+        Short = KilometerLike,
+        ShortUnit = KilometerLike,
+        Os = KilometerLike,
+        Meter = MeterLike
     }
 }

@@ -54,7 +54,7 @@ namespace Briveren.Data.General
             return DistanceUnit.None;
         }
       }
-      else if (measurementUnit == Data.MeasurementUnitsEnum.Imperial)
+      else if (measurementUnit == MeasurementUnitsEnum.Imperial)
       {
         switch (unitLevel)
         {
@@ -68,7 +68,7 @@ namespace Briveren.Data.General
             return DistanceUnit.None;
         }
       }
-      else if (measurementUnit == Data.MeasurementUnitsEnum.ImperialYards)
+      else if (measurementUnit == MeasurementUnitsEnum.ImperialYards)
       {
         switch (unitLevel)
         {
@@ -83,7 +83,7 @@ namespace Briveren.Data.General
             return DistanceUnit.None;
         }
       }
-      else if (measurementUnit == Data.MeasurementUnitsEnum.NauticalMiles)
+      else if (measurementUnit == MeasurementUnitsEnum.NauticalMiles)
       {
         switch (unitLevel)
         {

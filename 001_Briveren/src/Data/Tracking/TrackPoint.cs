@@ -88,6 +88,24 @@ namespace Briveren.Data.Tracking
         public Position PositionStore { get; set; }
 
         /// <summary>
+        /// True when the point carries a position.
+        /// </summary>
+        public bool HasData { get { return this.PositionStore != null; } }
+
+        /// <summary>
+        /// Quality flags of the position; not serialized.
+        /// </summary>
+        public PositionStateFlags PositionState { get; set; }
+
+        /// <summary>
+        /// True when the point carries a position with coordinates.
+        /// </summary>
+        public bool HasLatLon()
+        {
+            return HasData && (this.PositionStore.X != 0 || this.PositionStore.Y != 0);
+        }
+
+        /// <summary>
         /// RecordedOnSutc converted to UTC time (.NET DateTime)
         /// </summary>
         public DateTime RecordedOnUtc { get { return RecordedOnSutc.FromCyradexTime(); } }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Briveren.CloudPlatform;
-using Briveren.Common;
 using Briveren.ServerBase.Messages;
 using Briveren.Data.General;
 

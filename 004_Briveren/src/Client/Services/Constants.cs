@@ -80,5 +80,17 @@ namespace Briveren.Client.Services
         /// </summary>
         public const string GeneralExpenseDefaultCategoryExpenseRequestUrl = SecureServerAddress + "/Api/EnsureCompanyHasGeneralExpenseCategoryAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}";
         public const string EnsureVehicleServicesRequestUrl = SecureServerAddress + "/Api/EnsureCompanyHasVehicleServiceAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}";
+
+        /// <summary>
+        /// How many consecutive tracker heartbeats (one a second) a condition must last before the
+        /// tracker cuts the current track.
+        /// </summary>
+        public static class InternalTrackCut
+        {
+            public const int HeartBeatsNoGpsDataCount = 120;
+            public const int HeartBeatsStopedCount = 180;
+            public const int HeartBeatsSpeedingUpCount = 60;
+            public const int HeartBeatsSlowingDownCount = 60;
+        }
     }
 }

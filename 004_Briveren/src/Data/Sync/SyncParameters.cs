@@ -32,5 +32,7 @@ namespace Briveren.Data.Sync
        ,BillingStatus = 2000
        ,TrialEndsOnSutc = 2001
        ,SubscriptionPlan = 2002
+
+       ,CompanySettingsChanged = CurrencySettingsUpdatedOnSutc
     }
 }

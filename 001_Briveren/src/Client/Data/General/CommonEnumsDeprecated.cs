@@ -24,7 +24,19 @@ namespace Briveren.Client.Data.General
         /// Values start at 1, so default(FontType) is not a named member.
         /// </summary>
         FontAwesome = 1,
-        Glyphicns = 2
+        Glyphicns = 2,
+        Awesome = FontAwesome,
+        AwesomeSolid = FontAwesome,
+        Glyph = Glyphicns,
+        GlyphIcons = Glyphicns,
+        Glyphicons = Glyphicns,
+        Icomoon = 3,
+        Icon = 4,
+        Icons = 5,
+        PhoneNormal = 6,
+        Silk = 7,
+        Title = 8,
+        UltralightMed = 9
     }
 
     public enum TimePeriod
@@ -34,6 +46,12 @@ namespace Briveren.Client.Data.General
         Last3Months,
         Last6Months,
         ThisYear,
-        AllTime
+        AllTime,
+        All = AllTime,
+        Hour = 6,
+        Today = 7,
+        Week = 8,
+        Month = 9,
+        Year = 10
     }
 }

@@ -8,6 +8,10 @@ namespace Briveren.Client.Data.Settings
         Auto,
         PermanentConnection,
         EcoMode,
-        Manual
+        Manual,
+        Automatic = Auto,
+        AlwaysOn = PermanentConnection,
+        OnDemand = Manual,
+        TrackingData = 4
     }
 }

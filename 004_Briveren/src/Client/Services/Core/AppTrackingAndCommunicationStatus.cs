@@ -8,5 +8,13 @@ namespace Briveren.Client.Services.Core
         Stopped,
         StoppingOrStarting,
         Running,
+        Undefined = Stopped,
+        None = Stopped,
+        WaitingForStartStopToComplete = StoppingOrStarting,
+        Started = Running,
+        Tracking = Running,
+        TrackingActive = Running,
+        Recording = Running,
+        TrackingAndConnected = Running
     }
 }

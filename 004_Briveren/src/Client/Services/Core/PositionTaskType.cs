@@ -9,5 +9,13 @@ namespace Briveren.Client.Services.Core
         TrackEndLocation,
         NonGpsMeasuredTrackGroupStartLocation,
         NonGpsMeasuredTrackGroupEndLocation,
+        From = TrackStartLocation,
+        Origin = TrackStartLocation,
+        TrackFrom = TrackStartLocation,
+        To = TrackEndLocation,
+        Destination = TrackEndLocation,
+        TripEnd = TrackEndLocation,
+        CurrentGroup = NonGpsMeasuredTrackGroupStartLocation,
+        WaypointGroup = NonGpsMeasuredTrackGroupEndLocation
     }
 }

@@ -8,5 +8,7 @@ namespace Briveren.Client.Services.Core
         Unknown,
         InProcess,
         AllDone,
+        Idle = AllDone,
+        NoProviderSet = 3
     }
 }

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Briveren.Client.Data.Pn;
 using ProtoBuf;
-using Briveren.Client.Services.CyradexServices;
 using Briveren.Data.General;
 using Briveren.Client.Data.Model;
-using Briveren.Client.Services.RecordingServices;
 using Briveren.Client.PlatformSpecific.Abstract;
 using SQLite;
 using Briveren.Client.Services.Model;
@@ -1569,7 +1566,7 @@ ORDER BY SpentOnSutc DESC LIMIT 1", assetId, vehicleServiceAttributeValueId);
 
         protected int? ExecuteScalarInt32(string query)
         {
-            List<Data.Pn.ScalarValueInt32> s = me.Query<ScalarValueInt32>(query);
+            List<ScalarValueInt32> s = me.Query<ScalarValueInt32>(query);
             if (s != null && s.Count > 0)
                 return s[0].Value;
             else
@@ -1578,7 +1575,7 @@ ORDER BY SpentOnSutc DESC LIMIT 1", assetId, vehicleServiceAttributeValueId);
 
         protected long? ExecuteScalarInt64(string query)
         {
-            List<Data.Pn.ScalarValueInt64> s = me.Query<ScalarValueInt64>(query);
+            List<ScalarValueInt64> s = me.Query<ScalarValueInt64>(query);
             if (s != null && s.Count > 0)
                 return s[0].Value;
             else
@@ -1587,7 +1584,7 @@ ORDER BY SpentOnSutc DESC LIMIT 1", assetId, vehicleServiceAttributeValueId);
 
         protected Guid? ExecuteScalarGuid(string query)
         {
-            List<Data.Pn.ScalarValueGuid> s = me.Query<ScalarValueGuid>(query);
+            List<ScalarValueGuid> s = me.Query<ScalarValueGuid>(query);
             if (s != null && s.Count > 0)
                 return s[0].Value;
             else

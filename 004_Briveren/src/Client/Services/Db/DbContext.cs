@@ -1,33 +1,18 @@
 using System;
 
-using Android.Graphics;
 using Environment = System.Environment;
-using Android.Content;
-using Android.Provider;
-using Android.Content.Res;
 using Briveren.Client.Services.Services;
 using SQLite;
 
 namespace Briveren.Client.Services.Db
 {
-    /// <summary>
-    /// Thrown to signal the database was used before it was set up; it carries no message or inner
-    /// exception.
-    /// </summary>
-    public class DbNotInitializedException : Exception
-    {
-        public DbNotInitializedException()
-        {
-        }
-    }
-
-    public struct TrackGroupQueryListItem
+    public class TrackGroupQueryListItem
     {
         public Guid TrackGroupId { get; set; }
         public int StartedOnSutc { get; set; }
     }
 
-    public struct NameAutocompleteItem
+    public class NameAutocompleteItem
     {
         public string Name { get; set; }
     }

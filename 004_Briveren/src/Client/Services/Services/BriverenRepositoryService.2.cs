@@ -6,8 +6,6 @@ using Briveren.Client.Services.Db;
 using Briveren.Cyradex;
 using Briveren.Client.Services.Model;
 using Briveren.Data.General;
-using Briveren.Client.Services.Helpers;
-using Briveren.Client.Localization;
 
 namespace Briveren.Client.Services.Services
 {

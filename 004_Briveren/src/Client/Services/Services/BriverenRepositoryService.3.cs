@@ -8,16 +8,11 @@ using Briveren.Client.Localization;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Db;
 using Briveren.Client.Services.Model;
-using Briveren.Client.Services.Utils;
-using Briveren.Client.Utils.Core.Platform;
-using Briveren.Client.Utils.Core.Services;
-using Briveren.Client.Utils.Extensions;
 using Briveren.Data.Attributes;
 using Briveren.Data.General;
 using Briveren.Data.Sync;
 using Briveren.Data.Tracking;
 using Briveren.Cyradex;
-using Briveren.Cyradex.Data.Serializers;
 
 namespace Briveren.Client.Services.Services
 {
@@ -795,7 +790,7 @@ namespace Briveren.Client.Services.Services
                     // time, so the earliest placed point wins regardless of list order.
                     trackPoint = dataSet.TrackPointsList
                                     .Where(tp => tp.HasData && tp.PositionState != PositionStateFlags.ProbablyFake && tp.HasLatLon())
-                                    .OrderBy(tp => tp.InsertedOnUtc)
+                                    .OrderBy(tp => tp.RecordedOnUtc)
                                     .FirstOrDefault();
                 }
 
@@ -872,7 +867,7 @@ namespace Briveren.Client.Services.Services
                     // coordinates.
                     trackPoint = dataSet.TrackPointsList
                                     .Where(tp => tp.HasData && tp.PositionState != PositionStateFlags.ProbablyFake && tp.HasLatLon())
-                                    .OrderByDescending(tp => tp.InsertedOnUtc)
+                                    .OrderByDescending(tp => tp.RecordedOnUtc)
                                     .FirstOrDefault();
                 }
 

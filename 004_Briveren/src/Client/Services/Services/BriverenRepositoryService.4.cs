@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Briveren.Client.Data;
 using Briveren.Client.Data.Model;
-using Briveren.Client.Localization;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Db;
 using Briveren.Client.Services.Model;

@@ -2,7 +2,6 @@ namespace Briveren.Client.Services.Services
 {
     using Data.Model;
     using Db;
-    using Engine;
     using Briveren.Data.General;
     using Model;
     using Cyradex;
@@ -19,14 +18,11 @@ namespace Briveren.Client.Services.Services
         /// Time values named Sutc are int timestamps used to order conflicting edits between client
         /// and server.
         /// </summary>
-        public delegate void OnTrackGroupRenamedHandler(Guid trackGroupId, string name, int updatedOnSutc);
         public static event OnTrackGroupRenamedHandler OnTrackGroupRenamed;
 
         
-        public delegate void OnTrackGroupSharingChangeHandler(Guid trackGroupId, Guid? shareToken, Guid? lastShareByAccountId, int? lastShareOnSutc, Guid? lastUnshareByAccountId, int? lastUnshareOnSutc);
         public static event OnTrackGroupSharingChangeHandler OnTrackGroupSharingChange;
 
-        public delegate void OnSharingRequestResponseHandler(Guid trackGroupId, Guid? shareToken, Guid? lastShareByAccountId, int? lastShareOnSutc, Guid? lastUnshareByAccountId, int? lastUnshareOnSutc);
         private static void FireOnSharingRequestResponse(Guid trackGroupId, Guid? shareToken, Guid? lastShareByAccountId, int? lastShareOnSutc, Guid? lastUnshareByAccountId, int? lastUnshareOnSutc)
         {
             OnSharingRequestResponseHandler handler = OnSharingRequestResponse;
@@ -36,7 +32,6 @@ namespace Briveren.Client.Services.Services
             }
         }
 
-        public delegate void OnSharingRequestResponseFailedHandler(Guid trackGroupId);
         private static void FireOnSharingRequestResponseFailed(Guid trackGroupId)
         {
             OnSharingRequestResponseFailedHandler handler = OnSharingRequestResponseFailed;
@@ -47,7 +42,6 @@ namespace Briveren.Client.Services.Services
         }
 
 
-        public delegate void OnSharingRequestStartHandler(Guid trackGroupId);
         private static void FireOnSharingRequestStart(Guid trackGroupId)
         {
             OnSharingRequestStartHandler handler = OnSharingRequestStart;
@@ -57,7 +51,6 @@ namespace Briveren.Client.Services.Services
             }
         }
 
-        public delegate void OnSharingRequestCompleteHandler(Guid trackGroupId);
         private static void FireOnSharingRequestComplete(Guid trackGroupId)
         {
             OnSharingRequestCompleteHandler handler = OnSharingRequestComplete;
@@ -68,7 +61,6 @@ namespace Briveren.Client.Services.Services
         }
 
         
-        public delegate void OnTripBookRequestStartHandler();
         private static void FireOnTripBookRequestStart()
         {
             OnTripBookRequestStartHandler handler = OnTripBookRequestStart;
@@ -78,7 +70,6 @@ namespace Briveren.Client.Services.Services
             }
         }
 
-        public delegate void OnTripBookRequestCompleteHandler();
         private static void FireOnTripBookRequestComplete()
         {
             OnTripBookRequestCompleteHandler handler = OnTripBookRequestComplete;
@@ -88,51 +79,36 @@ namespace Briveren.Client.Services.Services
             }
         }
 
-        public delegate void OnTrackGroupMovedToTrashHandler(Guid trackGroupId, int updatedOnSutc);
         public static event OnTrackGroupMovedToTrashHandler OnTrackGroupMovedToTrash;
 
 
-        public delegate void OnTrackGroupAttributesUpdatedHandler(Guid trackGroupId, int[] attributeValueIds, int updatedOnSutc);
         public static event OnTrackGroupAttributesUpdatedHandler OnTrackGroupAttributesUpdated;
 
-        public delegate void OnTrackGroupPermissionChangedHandler(Guid trackGroupId, Permission permission, int updatedOnSutc);
         public static event OnTrackGroupPermissionChangedHandler OnTrackGroupPermissionChanged;
 
-        public delegate void OnTrackGroupCustomAddressFromChangedHandler(Guid trackGroupId, string customAddressFrom, int updatedOnSutc);
         public static event OnTrackGroupCustomAddressFromChangedHandler OnTrackGroupCustomAddressFromChanged;
 
-        public delegate void OnTrackGroupCustomAddressToChangedHandler(Guid trackGroupId, string customAddressTo, int updatedOnSutc);
         public static event OnTrackGroupCustomAddressToChangedHandler OnTrackGroupCustomAddressToChanged;
 
 
-        public delegate void OnTrackGroupOdometerStartAdjustmentHandler(Guid trackGroupId, long odometer, int updatedOnSutc);
         public static event OnTrackGroupOdometerStartAdjustmentHandler OnTrackGroupOdometerStartAdjustment;
 
-        public delegate void OnTrackGroupOdometerEndAdjustmentHandler(Guid trackGroupId, long odometer, int updatedOnSutc);
         public static event OnTrackGroupOdometerEndAdjustmentHandler OnTrackGroupOdometerEndAdjustment;
 
-        public delegate void OnTrackGroupDistanceAdjustmentHandler(Guid trackGroupId, int? distanceAdjustment, int updatedOnSutc);
         public static event OnTrackGroupDistanceAdjustmentHandler OnTrackGroupDistanceAdjustment;
 
-        public delegate void OnTrackStartGeocodingUpdatedHandler(Guid trackGroupId, Guid trackId, string shortAddress, string longAddress);
         public static event OnTrackStartGeocodingUpdatedHandler OnTrackStartGeocodingUpdated;
 
-        public delegate void OnTrackEndGeocodingUpdatedHandler(Guid trackGroupId, Guid trackId, string shortAddress, string longAddress);
         public static event OnTrackEndGeocodingUpdatedHandler OnTrackEndGeocodingUpdated;
 
-        public delegate void OnTrackGroupAddedHandler(Guid trackGroupId);
         public static event OnTrackGroupAddedHandler OnTrackGroupAdded;
 
-        public delegate void OnTrackClosedHandler(Guid trackGroupId, Guid trackId);
         public static event OnTrackClosedHandler OnTrackClosed;
 
-        public delegate void OnNonGpsTrackGroupStartPositionSetHandler(Guid trackGroupId, Guid trackId, Position position, bool fromSync);
         public static event OnNonGpsTrackGroupStartPositionSetHandler OnNonGpsTrackGroupStartPositionSet;
 
-        public delegate void OnNonGpsTrackGroupEndPositionSetHandler(Guid trackGroupId, Guid trackId, Position position, bool fromSync);
         public static event OnNonGpsTrackGroupEndPositionSetHandler OnNonGpsTrackGroupEndPositionSet;
 
-        public delegate void OnNonGpsTrackGroupStartGeocodingSetHandler(Guid trackGroupId, Guid trackId, ReverseGeoCodingResult reverseGeocoding, bool fromSync);
         public static event OnNonGpsTrackGroupStartGeocodingSetHandler OnNonGpsTrackGroupGeocodingSet;
         #endregion
 

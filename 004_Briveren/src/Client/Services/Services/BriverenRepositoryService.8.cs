@@ -2,23 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using Android.Graphics;
-using Android.Content;
-using Android.Locations;
 
 using Briveren;
-using Briveren.Helpers;
 using Briveren.Client.Data;
-using Briveren.Client.Data.Api;
 using Model = Briveren.Client.Data.Model;
-using Briveren.Client.Localization;
-using System.Web.Services.Protocols;
 
 using ProtoBuf;
 using Briveren.Client.Services.Services;
-using Android.Content.Res;
 using Briveren.Data.General;
 using Briveren.Client.Data.Serializers;
+using Microsoft.AspNet.SignalR.Client;
 
 namespace Briveren.Client.Services.Services
 {
@@ -107,9 +100,45 @@ namespace Briveren.Client.Services.Services
 		/// fromServer tells listeners whether the items came from the server or from data already
 		/// on the device.
 		/// </summary>
-		public delegate void OnTripBookRequestResponseHandler(List<Model.TrackGroup> items, bool fromServer);
+		public delegate void OnTripBookRequestResponseHandler(List<Briveren.Client.Data.Model.TrackGroup> items, bool fromServer);
 
 		public delegate void OnTripBookRequestStartHandler();
+
+		/// <summary>
+		/// Sync parameters kept by the repository; the values are the wire keys of
+		/// SyncParametersIdentifiers.
+		/// </summary>
+		public enum SyncVersionType
+		{
+			Places = Briveren.Data.Sync.SyncParametersIdentifiers.PlacesVersion,
+			Attributes = Briveren.Data.Sync.SyncParametersIdentifiers.AttributesVersion,
+			Accounts = Briveren.Data.Sync.SyncParametersIdentifiers.AccountsVersion,
+			PurposeVisibilityMapping = Briveren.Data.Sync.SyncParametersIdentifiers.PurposeVisibilityMappingUpdatedOnSutc,
+			DefaultVehicleServiceInterval = Briveren.Data.Sync.SyncParametersIdentifiers.CompanyDefaultVehicleServiceIntervalUpdatedOnSutc,
+			VehicleServiceScheduleAndIntervalOverride = Briveren.Data.Sync.SyncParametersIdentifiers.VehicleServiceScheduleAndIntervalOverrideUpdatedOnSutc
+		}
+	}
+
+	/// <summary>
+	/// What the signed-in account may see of the company data this client holds.
+	/// </summary>
+	public class AccountContextInformation
+	{
+		private readonly ICollection<int> attributeIds;
+
+		public AccountContextInformation(ICollection<int> attributeIds)
+		{
+			this.attributeIds = attributeIds;
+		}
+
+		/// <summary>
+		/// The server sends each account only the attributes it may see, so an attribute is
+		/// visible when it was synchronised to this client.
+		/// </summary>
+		public bool CanSeeAttribute(int attributeId)
+		{
+			return attributeIds.Contains(attributeId);
+		}
 	}
 
 	public class SignalRService 

@@ -43,7 +43,6 @@ namespace Briveren.Client.Services.Services
             }
         }
 
-        public delegate void OnManualOdometerCalibrationHandler(int assetId, long odometerValue);
 
         public static event OnManualOdometerCalibrationHandler OnManualOdometerCalibration;
 
@@ -95,7 +94,6 @@ namespace Briveren.Client.Services.Services
             FireOnManualOdometerCalibration(assetId, odometerValue);
         }
 
-        public delegate void OnOdometerUpdateFromServerHandler(int assetId, long odometerValue);
 
         public static event OnOdometerUpdateFromServerHandler OnOdometerUpdateFromServer;
 

@@ -189,6 +189,14 @@ namespace Briveren.Client.Services.Services
         }
 
         /// <summary>
+        /// The signed-in account's view of the attributes held in its database.
+        /// </summary>
+        private static AccountContextInformation GetAccountContextInformation()
+        {
+            return new AccountContextInformation(attributesInMemoryCache.Attributes.Keys);
+        }
+
+        /// <summary>
         /// Visibility is checked per call through the account context, so the result changes with
         /// the current account even though the cache does not.
         /// </summary>

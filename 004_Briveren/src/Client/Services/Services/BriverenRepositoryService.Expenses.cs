@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using Briveren.Client.Data.Model;
 using Briveren.Client.Services.Db;
-using Briveren.Client.Services.Locale;
 using Briveren.Client.Services.Logging;
 using Briveren.Data.General;
 using Expense = Briveren.Client.Data.Model.Expense;

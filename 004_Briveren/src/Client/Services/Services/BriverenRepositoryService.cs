@@ -347,18 +347,13 @@ namespace Briveren.Client.Services.Services
         }
 
         #region Fuel-up Log
-        public delegate void OnExpenseAddedHandler(object sender, Briveren.Client.Data.Model.Expense updatedExpense);
         public static event OnExpenseAddedHandler OnExpenseAdded;
-        public delegate void OnExpenseAttributesUpdatedHandler(object sender, Guid expenseId, int[] attributeValueIds, string refMapDirectionLink);
         public static event OnExpenseAttributesUpdatedHandler OnExpenseAttributesUpdated;
-        public delegate void OnFuelUpConsumptionUpdatedHandler(object sender, Briveren.Client.Data.Model.Expense updatedFuelUp, DateTime previousFillUpDateTime);
         public static event OnFuelUpConsumptionUpdatedHandler OnFuelUpConsumptionUpdated;
 
-        public delegate void OnTrackGroupExpensesUpdatedHandler(object sender, Guid trackGroupId, IEnumerable<Guid> expenseIdsAdded, IEnumerable<Guid> expenseIdsRemoved);
         public static event OnTrackGroupExpensesUpdatedHandler OnTrackGroupExpensesUpdated;
 
         // Updating events
-        public delegate void OnExpenseUpdatedHandler(object sender, Briveren.Client.Data.Model.Expense updatedExpense);
         public static event OnExpenseUpdatedHandler OnExpenseMovedToTrash;
         public static event OnExpenseUpdatedHandler OnExpenseNoteUpdated;
         public static event OnExpenseUpdatedHandler OnExpenseSpentByUpdated;

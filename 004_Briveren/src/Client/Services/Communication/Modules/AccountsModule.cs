@@ -1,14 +1,11 @@
 using System;
 using Briveren.BriverenServer.Messages;
 using Briveren.Client.Data.General;
-using Briveren.Client.Data.Messages.Responses.Client;
 using Briveren.Client.Data.Model;
 using Briveren.Client.Services.Db;
 using Briveren.Client.Services.Logging;
 using Briveren.Client.Services.Services;
 using Briveren.ServerBase.Main;
-using Object = Java.Lang.Object;
-using SystemType = Java.Lang.Class;
 
 namespace Briveren.Client.Services.Communication.Modules
 {    

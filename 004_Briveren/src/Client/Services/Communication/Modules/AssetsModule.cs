@@ -5,7 +5,6 @@ using Briveren.ServerBase.Main;
 using Briveren.Client.Data.Model;
 using Briveren.Client.Services.Services;
 using Briveren.Client.Data.Serializers;
-using Briveren.Client.Services.Main;
 
 namespace Briveren.Client.Services.Communication.Modules
 {
@@ -138,7 +137,7 @@ namespace Briveren.Client.Services.Communication.Modules
 		{												  
 			// Reports the local asset sync version, so the server can send only newer asset
 			// changes.
-			syncParams.Update((int)SyncParameterType.AssetSyncVersion, BriverenRepositoryService.GetAssetSyncVersion());
+			syncParams.Update((int)Briveren.Data.Sync.SyncParametersIdentifiers.AssetsVersion, BriverenRepositoryService.GetAssetSyncVersion());
 		}		
 	}
 }

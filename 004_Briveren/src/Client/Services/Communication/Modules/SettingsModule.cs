@@ -3,7 +3,6 @@ using Briveren.ServerBase.Messages;
 using Briveren.ServerBase.Main;
 using Briveren.BriverenServer.Messages;
 using Briveren.Client.Data.Settings;
-using Briveren.Client.Data.Assets;
 using Briveren.Client.Services.Db;
 using Briveren.Client.Services.Core;
 using Briveren.Data.Sync;
