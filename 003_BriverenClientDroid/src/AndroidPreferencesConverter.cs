@@ -9,7 +9,6 @@ namespace Briveren.Client.Droid
     using Briveren.Client.Data.Settings;
     using Briveren.Client.Droid.Services;
     using Briveren.Client.Services.Core;
-    using Briveren.Client.Services.Helpers;
     using Briveren.Data.General;
 
     /// <summary>

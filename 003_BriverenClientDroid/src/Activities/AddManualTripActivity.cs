@@ -10,7 +10,6 @@ using Briveren.Client.Droid.Fragments;
 using Briveren.Client.Localization;
 using Briveren.Client.Services;
 using Briveren.Client.Services.Core;
-using Briveren.Client.Services.Core.AddressGeocoding;
 using Bundle=Android.OS.Bundle;
 using Briveren.Client.Data.Model;
 using Briveren.Client.Data.General;

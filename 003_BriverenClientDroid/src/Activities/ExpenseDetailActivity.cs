@@ -15,16 +15,10 @@ using Briveren.Client.Data.General;
 using Briveren.Client.Data.Model;
 using Briveren.Data.General;
 using Android.Graphics.Drawables;
-using Briveren.Client.Droid.Data;
 using Briveren.Client.Services;
 using Briveren.Client.Droid.Services;
-using Briveren.Data.Assets;
 using Briveren.Client.Droid.UserControls;
-using Briveren.Client.Data.General.Serialization;
-using Briveren.Client.Data.General.Attributes;
 using Android.Graphics.Drawables.Shapes;
-using Briveren.Data.No2Sql;
-using Briveren.Localization;
 using Briveren.Client.Droid.Fragments;
 
 namespace Briveren.Client.Droid.Activities

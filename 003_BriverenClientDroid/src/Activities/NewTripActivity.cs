@@ -14,7 +14,6 @@ namespace Briveren.Client.Droid.Activities
 	using Android.Views;
 	using Android.Widget;
 
-	using Briveren.Client.Comon;
 	using Briveren.Client.Data;
 	using Briveren.Client.Droid.Fragments;
 	using Briveren.Client.Droid.Services;

@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Widget;
-using Briveren.Client.Droid.Properties;
 using Briveren.Client.Droid.Services;
 using Briveren.Client.Services.Core;
 using Briveren.Data.General;

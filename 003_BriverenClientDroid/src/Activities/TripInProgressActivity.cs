@@ -10,12 +10,10 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Briveren.Client.Data.Model;
-using Briveren.Client.Droid.Asynchronous;
 using Briveren.Client.Droid.Fragments;
 using Briveren.Client.Services;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
-using Briveren.Data.Locations;
 using Briveren.Data.Tracking;
 using Briveren.Web;
 

@@ -14,7 +14,6 @@ using Briveren.Client.Data.Settings;
 using Briveren.Client.Droid.Model;
 using Briveren.Client.Droid.Services;
 using Briveren.Client.Droid.UserControls;
-using Briveren.Client.Droid.Widget;
 using Briveren.Client.Localization;
 using Briveren.Client.Services;
 using Briveren.Client.Services.Core;

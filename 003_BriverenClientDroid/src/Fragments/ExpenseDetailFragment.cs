@@ -5,7 +5,6 @@ using Android.Preferences;
 using Android.Speech;
 using Android.Views;
 using Android.Widget;
-using Briveren.Client.Droid.GoogleAnalytics;
 using Briveren.Client.Droid.Model;
 using Briveren.Client.Droid.UserControls;
 using Briveren.Client.Localization;

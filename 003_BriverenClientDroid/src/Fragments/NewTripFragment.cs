@@ -3,7 +3,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using System.Linq;
-using Briveren.Client.Droid.Helpers;
 using System.Threading.Tasks;
 using Briveren.Client.Services;
 using Briveren.Client.Services.Services;
@@ -11,7 +10,6 @@ using Briveren.Client.Services.Core;
 using Android.Content;
 using Android.Graphics;
 using Briveren.Data.General;
-using Briveren.Client.Droid.Localization;
 using Briveren.Client.Droid.UserControls;
 using Android.Widget;
 using Briveren.Client.Droid.Activities;
@@ -19,7 +17,6 @@ using Briveren.Client.Data.Model;
 using Briveren.Client.Droid.Services;
 using Briveren.Client.Data.General;
 using System.Collections.Generic;
-using Briveren.Client.Services.Core.AddressGeocoding;
 using Briveren.Client.Localization;
 
 namespace Briveren.Client.Droid.Fragments

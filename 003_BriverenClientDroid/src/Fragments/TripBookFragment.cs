@@ -13,7 +13,6 @@ using Briveren.Client.Localization;
 using Briveren.Client.Services.Communication.Modules;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
-using Briveren.Client.Services.Settings;
 using Briveren.Data.General;
 using Briveren.Data.Tracking;
 using Briveren.Client.Data.Model;

@@ -16,14 +16,12 @@ using Briveren.Client.Droid.Services;
 using Briveren.Client.Services;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
-using Briveren.Data.Core;
 using Briveren.Data.General;
 using Briveren.Data.Tracking;
 using Briveren.Web;
 using Java.Lang;
 using Exception = System.Exception;
 using Object = Java.Lang.Object;
-using Briveren.Client.Droid.Model.EventArgs;
 using Briveren.Client.Droid.UserControls;
 
 namespace Briveren.Client.Droid.Fragments

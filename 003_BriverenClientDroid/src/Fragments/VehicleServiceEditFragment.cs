@@ -18,7 +18,6 @@ using Briveren.Client.Services;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
 using Briveren.Data.General;
-using Briveren.Data.ValueTypes;
 using Briveren.Client.Data.General;
 using Briveren.Client.Droid.UserControls;
 using Briveren.Web;

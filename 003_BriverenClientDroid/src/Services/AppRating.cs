@@ -12,7 +12,6 @@ using Briveren.Client.Services;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
 using Briveren.Data.General;
-using Briveren.Data.Response;
 
 namespace Briveren.Client.Droid.Services
 {

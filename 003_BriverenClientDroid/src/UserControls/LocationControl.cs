@@ -19,7 +19,6 @@ using Briveren.Client.Droid.Activities;
 using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Db;
 using Briveren.Client.Services.Services;
-using Briveren.Data.Q.Location;
 using Briveren.Data.Tracking;
 using Briveren.Data.General;
 using Briveren.Web;

@@ -13,11 +13,8 @@ using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Db;
 using Briveren.Client.Services.Services;
 using Briveren.Data.Tracking;
-using Briveren.Data.Q;
 using Briveren.Web;
 using Briveren.Client.Droid.Activities;
-using Briveren.Data.Email;
-using Briveren.Data.Q.Location;
 
 using Java.Lang;
 

@@ -11,7 +11,6 @@ using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
 using System.Linq;
 using Briveren.Client.Services.Db;
-using Briveren.Client.Services.ViewModels;
 using Briveren.Data.General;
 using EventArgs = System.EventArgs;
 using Briveren.Client.Droid.Services;

@@ -19,7 +19,6 @@ using Android.Views.Animations;
 using Briveren.Client.Data.Model;
 using Briveren.Client.Services.Services;
 using Briveren.Client.Droid;
-using Briveren.Data.Response;
 using Briveren.Client.Services.Logging;
 
 

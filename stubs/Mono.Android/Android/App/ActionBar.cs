@@ -1,0 +1,263 @@
+// Stand-in for Android.App.ActionBar (Mono.Android): the title bar with its navigation tabs; the
+// device host selects tabs as the user taps them.
+using System;
+using System.Collections.Generic;
+using Android.Graphics.Drawables;
+
+namespace Android.App
+{
+    public enum ActionBarNavigationMode
+    {
+        Standard = 0,
+        List = 1,
+        Tabs = 2
+    }
+
+    [Flags]
+    public enum ActionBarDisplayOptions
+    {
+        UseLogo = 1,
+        ShowHome = 2,
+        HomeAsUp = 4,
+        ShowTitle = 8,
+        ShowCustom = 16
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        private readonly Activity activity;
+        private readonly List<Tab> tabs = new List<Tab>();
+
+        internal ActionBar(Activity activity)
+        {
+            this.activity = activity;
+        }
+
+        public ActionBarNavigationMode NavigationMode { get; set; }
+
+        public string Title { get; set; }
+
+        public string Subtitle { get; set; }
+
+        public bool IsShowing { get; private set; } = true;
+
+        public ActionBarDisplayOptions DisplayOptions { get; set; }
+
+        public Android.Views.View CustomView { get; set; }
+
+        public IList<Tab> Tabs { get { return tabs.AsReadOnly(); } }
+
+        public int TabCount { get { return tabs.Count; } }
+
+        public Tab SelectedTab { get; private set; }
+
+        public int SelectedNavigationIndex { get { return SelectedTab == null ? -1 : tabs.IndexOf(SelectedTab); } }
+
+        public Tab NewTab()
+        {
+            return new Tab(this);
+        }
+
+        /// <summary>
+        /// Adds the tab; the first tab added is selected.
+        /// </summary>
+        public void AddTab(Tab tab)
+        {
+            tabs.Add(tab);
+            if (SelectedTab == null)
+            {
+                SelectTab(tab);
+            }
+        }
+
+        public void RemoveAllTabs()
+        {
+            tabs.Clear();
+            SelectedTab = null;
+        }
+
+        /// <summary>
+        /// Selects the tab as a tap does: the old tab's unselected and the new tab's selected
+        /// handlers share one fragment transaction, which is then committed.
+        /// </summary>
+        public void SelectTab(Tab tab)
+        {
+            var transaction = activity.FragmentManager.BeginTransaction();
+            if (SelectedTab == tab)
+            {
+                tab.RaiseReselected(transaction);
+            }
+            else
+            {
+                if (SelectedTab != null)
+                {
+                    SelectedTab.RaiseUnselected(transaction);
+                }
+                SelectedTab = tab;
+                tab.RaiseSelected(transaction);
+            }
+            transaction.CommitNow();
+        }
+
+        public void SetSelectedNavigationItem(int position)
+        {
+            SelectTab(tabs[position]);
+        }
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
+        {
+        }
+
+        public void SetHomeButtonEnabled(bool enabled)
+        {
+        }
+
+        public void SetDisplayShowTitleEnabled(bool showTitle)
+        {
+        }
+
+        public void SetDisplayShowHomeEnabled(bool showHome)
+        {
+        }
+
+        public void SetDisplayShowCustomEnabled(bool showCustom)
+        {
+        }
+
+        public void SetIcon(int resId)
+        {
+        }
+
+        public void SetIcon(Drawable icon)
+        {
+        }
+
+        public void SetLogo(int resId)
+        {
+        }
+
+        public void SetBackgroundDrawable(Drawable drawable)
+        {
+        }
+
+        public void SetTitle(int resId)
+        {
+            Title = activity.GetString(resId);
+        }
+
+        public void Hide()
+        {
+            IsShowing = false;
+        }
+
+        public void Show()
+        {
+            IsShowing = true;
+        }
+
+        public class TabEventArgs : EventArgs
+        {
+            internal TabEventArgs(FragmentTransaction transaction)
+            {
+                FragmentTransaction = transaction;
+            }
+
+            public FragmentTransaction FragmentTransaction { get; private set; }
+        }
+
+        public interface ITabListener
+        {
+            void OnTabSelected(Tab tab, FragmentTransaction ft);
+            void OnTabUnselected(Tab tab, FragmentTransaction ft);
+            void OnTabReselected(Tab tab, FragmentTransaction ft);
+        }
+
+        public class Tab : Java.Lang.Object
+        {
+            private readonly ActionBar actionBar;
+            private ITabListener listener;
+
+            internal Tab(ActionBar actionBar)
+            {
+                this.actionBar = actionBar;
+            }
+
+            public string Text { get; set; }
+
+            public object Tag { get; set; }
+
+            public int Position { get { return actionBar.tabs.IndexOf(this); } }
+
+            public event EventHandler<TabEventArgs> TabSelected;
+
+            public event EventHandler<TabEventArgs> TabUnselected;
+
+            public event EventHandler<TabEventArgs> TabReselected;
+
+            public Tab SetText(string text)
+            {
+                Text = text;
+                return this;
+            }
+
+            public Tab SetText(int resId)
+            {
+                Text = actionBar.activity.GetString(resId);
+                return this;
+            }
+
+            public Tab SetIcon(int resId)
+            {
+                return this;
+            }
+
+            public Tab SetIcon(Drawable icon)
+            {
+                return this;
+            }
+
+            public Tab SetTag(object tag)
+            {
+                Tag = tag;
+                return this;
+            }
+
+            public Tab SetCustomView(Android.Views.View view)
+            {
+                return this;
+            }
+
+            public Tab SetTabListener(ITabListener tabListener)
+            {
+                listener = tabListener;
+                return this;
+            }
+
+            public void Select()
+            {
+                actionBar.SelectTab(this);
+            }
+
+            internal void RaiseSelected(FragmentTransaction transaction)
+            {
+                if (listener != null) listener.OnTabSelected(this, transaction);
+                var handler = TabSelected;
+                if (handler != null) handler(this, new TabEventArgs(transaction));
+            }
+
+            internal void RaiseUnselected(FragmentTransaction transaction)
+            {
+                if (listener != null) listener.OnTabUnselected(this, transaction);
+                var handler = TabUnselected;
+                if (handler != null) handler(this, new TabEventArgs(transaction));
+            }
+
+            internal void RaiseReselected(FragmentTransaction transaction)
+            {
+                if (listener != null) listener.OnTabReselected(this, transaction);
+                var handler = TabReselected;
+                if (handler != null) handler(this, new TabEventArgs(transaction));
+            }
+        }
+    }
+}

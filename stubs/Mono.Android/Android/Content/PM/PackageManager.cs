@@ -1,0 +1,79 @@
+// Stand-in for Android.Content.PM (Mono.Android): the package manager and the manifest enums
+// used by the app's component attributes.
+using System;
+
+namespace Android.Content.PM
+{
+    public class PackageManager : Java.Lang.Object
+    {
+        public const string FeatureLocationGps = "android.hardware.location.gps";
+        public const string FeatureBluetooth = "android.hardware.bluetooth";
+        public const string FeatureTelephony = "android.hardware.telephony";
+
+        internal static readonly PackageManager Instance = new PackageManager();
+
+        /// <summary>
+        /// The device has GPS and Bluetooth.
+        /// </summary>
+        public bool HasSystemFeature(string name)
+        {
+            return name == FeatureLocationGps || name == FeatureBluetooth;
+        }
+
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            return new PackageInfo { PackageName = packageName, VersionName = "4.9.61", VersionCode = 6000 };
+        }
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+        public string VersionName { get; set; }
+        public int VersionCode { get; set; }
+    }
+
+    [Flags]
+    public enum PackageInfoFlags
+    {
+        Activities = 1,
+        MetaData = 128
+    }
+
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1,
+        User = 2,
+        Behind = 3,
+        Sensor = 4,
+        Nosensor = 5
+    }
+
+    [Flags]
+    public enum ConfigChanges
+    {
+        Mcc = 1,
+        Mnc = 2,
+        Locale = 4,
+        Touchscreen = 8,
+        Keyboard = 16,
+        KeyboardHidden = 32,
+        Navigation = 64,
+        Orientation = 128,
+        ScreenLayout = 256,
+        UiMode = 512,
+        ScreenSize = 1024,
+        SmallestScreenSize = 2048,
+        FontScale = 1073741824
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2,
+        SingleInstance = 3
+    }
+}

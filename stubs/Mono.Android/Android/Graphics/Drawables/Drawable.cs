@@ -1,0 +1,21 @@
+// Stand-in for Android.Graphics.Drawables.Drawable (Mono.Android): a drawable is only named here,
+// nothing is drawn.
+namespace Android.Graphics.Drawables
+{
+    public class Drawable : Java.Lang.Object
+    {
+        public Drawable()
+        {
+        }
+
+        public Drawable(string name)
+        {
+            Name = name;
+        }
+
+        /// <summary>
+        /// The drawable resource it came from, if any.
+        /// </summary>
+        public string Name { get; private set; }
+    }
+}

@@ -1,0 +1,105 @@
+// Stand-in for Android.Text (Mono.Android): editable text, text-change events and input types.
+using System;
+
+namespace Android.Text
+{
+    public interface IEditable : Java.Lang.ICharSequence
+    {
+    }
+
+    public class Editable : Java.Lang.Object, IEditable
+    {
+        private readonly string text;
+
+        public Editable(string text)
+        {
+            this.text = text ?? string.Empty;
+        }
+
+        public int Length()
+        {
+            return text.Length;
+        }
+
+        public override string ToString()
+        {
+            return text;
+        }
+    }
+
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(string text, int start, int beforeCount, int afterCount)
+        {
+            Text = text;
+            Start = start;
+            BeforeCount = beforeCount;
+            AfterCount = afterCount;
+        }
+
+        /// <summary>
+        /// The text after the change.
+        /// </summary>
+        public string Text { get; private set; }
+        public int Start { get; private set; }
+        public int BeforeCount { get; private set; }
+        public int AfterCount { get; private set; }
+    }
+
+    public class AfterTextChangedEventArgs : EventArgs
+    {
+        public AfterTextChangedEventArgs(IEditable editable)
+        {
+            Editable = editable;
+        }
+
+        public IEditable Editable { get; private set; }
+    }
+
+    public interface ITextWatcher
+    {
+        void AfterTextChanged(IEditable s);
+        void BeforeTextChanged(string s, int start, int count, int after);
+        void OnTextChanged(string s, int start, int before, int count);
+    }
+
+    public interface IInputFilter
+    {
+    }
+
+    public interface IMovementMethod
+    {
+    }
+
+    [Flags]
+    public enum InputTypes
+    {
+        Null = 0,
+        ClassText = 1,
+        ClassNumber = 2,
+        ClassPhone = 3,
+        ClassDatetime = 4,
+        NumberFlagSigned = 4096,
+        NumberFlagDecimal = 8192,
+        TextVariationEmailAddress = 32,
+        TextVariationPassword = 128,
+        TextFlagMultiLine = 131072,
+        TextFlagCapSentences = 16384
+    }
+
+    public static class TextUtils
+    {
+        public static bool IsEmpty(string str)
+        {
+            return string.IsNullOrEmpty(str);
+        }
+
+        public enum TruncateAt
+        {
+            Start = 0,
+            Middle = 1,
+            End = 2,
+            Marquee = 3
+        }
+    }
+}

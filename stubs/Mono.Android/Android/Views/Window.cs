@@ -1,0 +1,196 @@
+// Stand-in for Android.Views.Window, the window manager and input events (Mono.Android): window
+// flags and input modes are accepted and have no effect.
+using System;
+using Android.Content;
+
+namespace Android.Views
+{
+    [Flags]
+    public enum SoftInput
+    {
+        StateUnspecified = 0,
+        StateUnchanged = 1,
+        StateHidden = 2,
+        StateAlwaysHidden = 3,
+        StateVisible = 4,
+        StateAlwaysVisible = 5,
+        AdjustUnspecified = 0,
+        AdjustResize = 16,
+        AdjustPan = 32
+    }
+
+    public enum WindowFeatures
+    {
+        OptionsPanel = 0,
+        NoTitle = 1,
+        Progress = 2,
+        LeftIcon = 3,
+        RightIcon = 4,
+        IndeterminateProgress = 5,
+        ContextMenu = 6,
+        CustomTitle = 7,
+        ActionBar = 8,
+        ActionBarOverlay = 9
+    }
+
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        KeepScreenOn = 128,
+        Fullscreen = 1024,
+        ShowWhenLocked = 524288,
+        TurnScreenOn = 2097152
+    }
+
+    public class Window : Java.Lang.Object
+    {
+        private readonly Context context;
+
+        internal Window(Context context)
+        {
+            this.context = context;
+        }
+
+        public IWindowManager WindowManager { get { return new WindowManagerImpl(); } }
+
+        public View DecorView { get { return (context as Android.App.Activity)?.ContentRoot; } }
+
+        public void SetSoftInputMode(SoftInput mode) { }
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
+        public void SetTitle(string title) { }
+        public bool RequestFeature(WindowFeatures featureId) { return true; }
+        public void SetFeatureInt(WindowFeatures featureId, int value) { }
+
+        private class WindowManagerImpl : Java.Lang.Object, IWindowManager
+        {
+            public Display DefaultDisplay { get { return new Display(); } }
+        }
+    }
+
+    public interface IWindowManager
+    {
+        Display DefaultDisplay { get; }
+    }
+
+    public class Display : Java.Lang.Object
+    {
+        public int Width { get { return 720; } }
+        public int Height { get { return 1280; } }
+        public SurfaceOrientation Rotation { get { return SurfaceOrientation.Rotation0; } }
+
+        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
+        public void GetSize(Android.Graphics.Point outSize) { outSize.X = Width; outSize.Y = Height; }
+    }
+
+    public enum SurfaceOrientation
+    {
+        Rotation0 = 0,
+        Rotation90 = 1,
+        Rotation180 = 2,
+        Rotation270 = 3
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+        Cancel = 3
+    }
+
+    public class MotionEvent : Java.Lang.Object
+    {
+        public MotionEventActions Action { get; set; }
+        public float GetX() { return 0; }
+        public float GetY() { return 0; }
+    }
+
+    public enum Keycode
+    {
+        Unknown = 0,
+        Back = 4,
+        Enter = 66,
+        Del = 67,
+        Menu = 82,
+        Search = 84
+    }
+
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+        public KeyEvent(KeyEventActions action, Keycode code)
+        {
+            Action = action;
+            KeyCode = code;
+        }
+
+        public KeyEventActions Action { get; private set; }
+
+        public Keycode KeyCode { get; private set; }
+    }
+}
+
+namespace Android.Views.Animations
+{
+    public class Animation : Java.Lang.Object
+    {
+        public long Duration { get; set; }
+    }
+}
+
+namespace Android.Views
+{
+    [System.Flags]
+    public enum GravityFlags
+    {
+        NoGravity = 0,
+        Left = 3,
+        Right = 5,
+        Top = 48,
+        Bottom = 80,
+        CenterVertical = 16,
+        CenterHorizontal = 1,
+        Center = 17,
+        FillHorizontal = 7,
+        FillVertical = 112,
+        Start = 8388611,
+        End = 8388613
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction
+    {
+        None = 1,
+        Go = 2,
+        Search = 3,
+        Send = 4,
+        Next = 5,
+        Done = 6
+    }
+}
+
+namespace Android.Widget
+{
+    public class EditorActionEventArgs : System.EventArgs
+    {
+        public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, Android.Views.KeyEvent e)
+        {
+            Handled = handled;
+            ActionId = actionId;
+            Event = e;
+        }
+
+        public bool Handled { get; set; }
+        public Android.Views.InputMethods.ImeAction ActionId { get; private set; }
+        public Android.Views.KeyEvent Event { get; private set; }
+    }
+}

@@ -1,0 +1,363 @@
+// Stand-in for the core widgets of Android.Widget (Mono.Android): layouts, text views, buttons,
+// check boxes and image views keep their state (text, hint, checked, ...) and raise their events
+// when it changes or the device host taps them.
+using System;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Text;
+using Android.Util;
+using Android.Views;
+using Android.Views.InputMethods;
+
+namespace Android.Widget
+{
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public FrameLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+        public FrameLayout(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { }
+        }
+    }
+
+    public enum Orientation
+    {
+        Horizontal = 0,
+        Vertical = 1
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context) : base(context) { }
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public LinearLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+        public LinearLayout(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        public Orientation Orientation { get; set; }
+
+        public void SetGravity(GravityFlags gravity) { }
+
+        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+
+            public float Weight { get; set; }
+            public GravityFlags Gravity { get; set; }
+        }
+    }
+
+    public class RelativeLayout : ViewGroup
+    {
+        public RelativeLayout(Context context) : base(context) { }
+        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RelativeLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+
+        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            public void AddRule(LayoutRules verb) { }
+            public void AddRule(LayoutRules verb, int anchor) { }
+        }
+    }
+
+    public enum LayoutRules
+    {
+        LeftOf = 0,
+        RightOf = 1,
+        Above = 2,
+        Below = 3,
+        AlignParentLeft = 9,
+        AlignParentTop = 10,
+        AlignParentRight = 11,
+        AlignParentBottom = 12,
+        CenterInParent = 13,
+        CenterHorizontal = 14,
+        CenterVertical = 15
+    }
+
+    public class ScrollView : FrameLayout
+    {
+        public ScrollView(Context context) : base(context) { }
+        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ScrollView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+
+        public void ScrollTo(int x, int y) { }
+        public bool FullScroll(FocusSearchDirection direction) { return true; }
+        public void SmoothScrollTo(int x, int y) { }
+    }
+
+    public enum FocusSearchDirection
+    {
+        Backward = 1,
+        Forward = 2,
+        Left = 17,
+        Up = 33,
+        Right = 66,
+        Down = 130
+    }
+
+    public class TextView : View
+    {
+        private string text = string.Empty;
+
+        public TextView(Context context) : base(context) { }
+
+        public TextView(Context context, IAttributeSet attrs)
+            : base(context, attrs)
+        {
+            var value = attrs == null ? null : attrs.GetAttributeValue(null, "text");
+            if (value != null)
+            {
+                text = Android.Content.Res.Resources.System.Resolve(value);
+            }
+            var hint = attrs == null ? null : attrs.GetAttributeValue(null, "hint");
+            if (hint != null)
+            {
+                Hint = Android.Content.Res.Resources.System.Resolve(hint);
+            }
+        }
+
+        public TextView(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs) { }
+        public TextView(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        /// <summary>
+        /// The text; setting it raises BeforeTextChanged, TextChanged and AfterTextChanged.
+        /// </summary>
+        public virtual string Text
+        {
+            get { return text; }
+            set
+            {
+                var before = text;
+                var after = value ?? string.Empty;
+                var beforeHandler = BeforeTextChanged;
+                if (beforeHandler != null) beforeHandler(this, new TextChangedEventArgs(before, 0, before.Length, after.Length));
+                text = after;
+                var handler = TextChanged;
+                if (handler != null) handler(this, new TextChangedEventArgs(after, 0, before.Length, after.Length));
+                var afterHandler = AfterTextChanged;
+                if (afterHandler != null) afterHandler(this, new AfterTextChangedEventArgs(new Editable(after)));
+            }
+        }
+
+        public Java.Lang.ICharSequence TextFormatted
+        {
+            get { return new Java.Lang.String(Text); }
+            set { Text = value == null ? null : value.ToString(); }
+        }
+
+        public string Hint { get; set; }
+
+        public Java.Lang.ICharSequence HintFormatted
+        {
+            get { return Hint == null ? null : new Java.Lang.String(Hint); }
+            set { Hint = value == null ? null : value.ToString(); }
+        }
+
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
+        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
+        public event EventHandler<EditorActionEventArgs> EditorAction;
+
+        public Typeface Typeface { get; set; }
+        public float TextSize { get; set; }
+        public GravityFlags Gravity { get; set; }
+        public InputTypes InputType { get; set; }
+        public int LineCount { get { return Text.Split('\n').Length; } }
+        public int MaxLines { get; set; }
+        public TextUtils.TruncateAt Ellipsize { get; set; }
+        public Android.Text.IMovementMethod MovementMethod { get; set; }
+        public IEditable EditableText { get { return new Editable(Text); } }
+
+        public void SetText(string value, BufferType type) { Text = value; }
+        public void SetText(int resid) { Text = Resources.GetString(resid); }
+        public void SetText(Java.Lang.ICharSequence value, BufferType type) { TextFormatted = value; }
+        public void SetTextColor(Color color) { }
+        public void SetTextColor(Android.Content.Res.ColorStateList colors) { }
+        public void SetTextSize(ComplexUnitType unit, float size) { TextSize = size; }
+        public void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; }
+        public void SetTextAppearance(Context context, int resid) { }
+        public void SetSingleLine(bool singleLine) { }
+        public void SetSingleLine() { }
+        public void SetLines(int lines) { }
+        public void SetMaxLines(int maxlines) { MaxLines = maxlines; }
+        public void SetHint(int resid) { Hint = Resources.GetString(resid); }
+        public void SetHintTextColor(Color color) { }
+        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
+        public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
+        public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
+        public void SetFilters(IInputFilter[] filters) { }
+        public void SetShadowLayer(float radius, float dx, float dy, Color color) { }
+        public void SetError(string error, Drawable icon) { Error = error; }
+        public string Error { get; set; }
+        public void Append(string text) { Text = Text + text; }
+        public void AddTextChangedListener(ITextWatcher watcher)
+        {
+            TextChanged += (s, e) => watcher.OnTextChanged(e.Text, e.Start, e.BeforeCount, e.AfterCount);
+            AfterTextChanged += (s, e) => watcher.AfterTextChanged(e.Editable);
+        }
+
+        /// <summary>
+        /// The key the keyboard's action button sends (the device host's "type" ends with it).
+        /// </summary>
+        public void OnEditorAction(ImeAction actionCode)
+        {
+            var handler = EditorAction;
+            if (handler != null) handler(this, new EditorActionEventArgs(false, actionCode, null));
+        }
+
+        public override string ScreenText { get { return Text; } }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public EditText(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+        public EditText(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+
+        public void SetSelection(int index) { }
+        public void SetSelection(int start, int stop) { }
+        public void SelectAll() { }
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context) { }
+        public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public Button(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+        public Button(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
+    }
+
+    public abstract class CompoundButton : Button
+    {
+        private bool isChecked;
+
+        protected CompoundButton(Context context) : base(context) { }
+
+        protected CompoundButton(Context context, IAttributeSet attrs)
+            : base(context, attrs)
+        {
+            isChecked = attrs != null && attrs.GetAttributeBooleanValue(null, "checked", false);
+        }
+
+        protected CompoundButton(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs) { }
+
+        /// <summary>
+        /// Checked; a change raises CheckedChange.
+        /// </summary>
+        public virtual bool Checked
+        {
+            get { return isChecked; }
+            set
+            {
+                if (isChecked != value)
+                {
+                    isChecked = value;
+                    var handler = CheckedChange;
+                    if (handler != null) handler(this, new CheckedChangeEventArgs(value));
+                }
+            }
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public void Toggle()
+        {
+            Checked = !Checked;
+        }
+
+        public void SetOnCheckedChangeListener(IOnCheckedChangeListener listener)
+        {
+            CheckedChange += (s, e) => listener.OnCheckedChanged(this, e.IsChecked);
+        }
+
+        public void SetButtonDrawable(int resid) { }
+
+        /// <summary>
+        /// A tap toggles the button, then raises Click.
+        /// </summary>
+        public override bool PerformClick()
+        {
+            if (!Enabled)
+            {
+                return false;
+            }
+            Toggle();
+            base.PerformClick();
+            return true;
+        }
+
+        public interface IOnCheckedChangeListener
+        {
+            void OnCheckedChanged(CompoundButton buttonView, bool isChecked);
+        }
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked)
+            {
+                IsChecked = isChecked;
+            }
+
+            public bool IsChecked { get; private set; }
+        }
+    }
+
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context) : base(context) { }
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public CheckBox(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+    }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ImageView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+
+        public Drawable Drawable { get; private set; }
+
+        public void SetImageResource(int resId) { Drawable = new Drawable(Resources.GetResourceEntryName(resId)); }
+        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; }
+        public void SetImageBitmap(Bitmap bm) { }
+        public void SetColorFilter(Color color) { }
+        public void SetScaleType(ScaleType scaleType) { }
+    }
+
+    public class ImageButton : ImageView
+    {
+        public ImageButton(Context context) : base(context) { }
+        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ImageButton(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+    }
+
+    public enum ScaleType
+    {
+        Matrix = 0,
+        FitXy = 1,
+        FitStart = 2,
+        FitCenter = 3,
+        FitEnd = 4,
+        Center = 5,
+        CenterCrop = 6,
+        CenterInside = 7
+    }
+
+    public enum BufferType
+    {
+        Normal = 0,
+        Spannable = 1,
+        Editable = 2
+    }
+}
