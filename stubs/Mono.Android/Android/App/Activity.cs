@@ -307,6 +307,15 @@ namespace Android.App
             StartActivityForResult(new Intent(this, activityType), requestCode);
         }
 
+        /// <summary>
+        /// The device has no home screen or other task to show: the app's task stays as it is,
+        /// and what the app does next (e.g. Finish) decides the screen.
+        /// </summary>
+        public bool MoveTaskToBack(bool nonRoot)
+        {
+            return true;
+        }
+
         public void SetResult(Result resultCode)
         {
             SetResult(resultCode, null);

@@ -162,6 +162,7 @@ namespace Android.App
                 case Context.NotificationService: return new NotificationManager();
                 case Context.LocationService: return new Android.Locations.LocationManager();
                 case Context.PowerService: return new PowerManager();
+                case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
                 default: return null;
             }
         }
@@ -390,10 +391,7 @@ namespace Android.App
             var dialog = TopDialog;
             if (dialog != null)
             {
-                if (dialog.Cancelable)
-                {
-                    Run(dialog.Cancel);
-                }
+                Run(dialog.PerformBack);
                 return;
             }
             var top = Foreground;

@@ -7,6 +7,35 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 
+namespace Android.Content
+{
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which)
+        {
+            Which = which;
+        }
+
+        public int Which { get; private set; }
+    }
+
+    public class DialogKeyEventArgs : EventArgs
+    {
+        public DialogKeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
+        {
+            Handled = handled;
+            KeyCode = keyCode;
+            Event = e;
+        }
+
+        public bool Handled { get; set; }
+
+        public Keycode KeyCode { get; private set; }
+
+        public KeyEvent Event { get; private set; }
+    }
+}
+
 namespace Android.App
 {
     public class Dialog : Java.Lang.Object, IDialogInterface
@@ -43,6 +72,11 @@ namespace Android.App
         public event EventHandler CancelEvent;
 
         public event EventHandler ShowEvent;
+
+        /// <summary>
+        /// A key reaches the dialog (the back key, as the host presses it).
+        /// </summary>
+        public event EventHandler<DialogKeyEventArgs> KeyPress;
 
         /// <summary>
         /// The dialog's list items, in order (empty when it has none).
@@ -110,6 +144,30 @@ namespace Android.App
 
         protected virtual void OnShow()
         {
+        }
+
+        /// <summary>
+        /// The back key while the dialog shows: a KeyPress handler gets the key down and up (as
+        /// Android's key listener does); unless it handled the key, a cancelable dialog cancels.
+        /// </summary>
+        internal void PerformBack()
+        {
+            var handler = KeyPress;
+            if (handler != null)
+            {
+                var down = new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+                handler(this, down);
+                var up = new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
+                handler(this, up);
+                if (down.Handled)
+                {
+                    return;
+                }
+            }
+            if (Cancelable)
+            {
+                Cancel();
+            }
         }
 
         public void Hide()
@@ -189,16 +247,6 @@ namespace Android.App
         Positive = -1,
         Negative = -2,
         Neutral = -3
-    }
-
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; private set; }
     }
 
     public class AlertDialog : Dialog

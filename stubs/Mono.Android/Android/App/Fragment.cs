@@ -259,8 +259,19 @@ namespace Android.App
 
         public static Fragment Instantiate(Context context, string fname)
         {
+            return Instantiate(context, fname, null);
+        }
+
+        /// <summary>
+        /// Creates the fragment class of that name (a .NET full name, as Java.Lang.Class gives it)
+        /// with its arguments.
+        /// </summary>
+        public static Fragment Instantiate(Context context, string fname, Bundle args)
+        {
             var type = ActivityThread.FindType(fname);
-            return (Fragment)Activator.CreateInstance(type);
+            var fragment = (Fragment)Activator.CreateInstance(type);
+            fragment.Arguments = args;
+            return fragment;
         }
     }
 
@@ -311,8 +322,26 @@ namespace Android.App
             }
             if (dialog != null)
             {
-                dialog.Show();
+                var shown = dialog;
+                shown.SetCancelable(Cancelable);
+                shown.CancelEvent += (s, e) => OnCancel(shown);
+                shown.DismissEvent += (s, e) => DialogDismissed(shown);
+                shown.Show();
             }
+        }
+
+        /// <summary>
+        /// The dialog went away (a button, an item, back): the fragment hears it and is removed,
+        /// as Android's DialogFragment does.
+        /// </summary>
+        private void DialogDismissed(Dialog shown)
+        {
+            if (IsRemoving || !IsAdded)
+            {
+                return;
+            }
+            OnDismiss(shown);
+            FragmentManager.BeginTransaction().Remove(this).Commit();
         }
 
         internal override void Hiding()

@@ -129,6 +129,7 @@ namespace Android.Content
         public Intent PutExtra(string name, Bundle value) { extras.PutBundle(name, value); return this; }
         public Intent PutExtra(string name, Intent value) { PutObject(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { PutObject(name, value); return this; }
+        public Intent PutExtra(string name, Android.Net.Uri value) { PutObject(name, value); return this; }
         public Intent PutExtras(Bundle bundle) { extras.PutAll(bundle); return this; }
 
         private readonly Dictionary<string, object> objects = new Dictionary<string, object>();
@@ -155,6 +156,32 @@ namespace Android.Content
             chooser.PutExtra(ExtraIntent, target);
             chooser.PutExtra(ExtraTitle, title);
             return chooser;
+        }
+
+        /// <summary>
+        /// An icon for a launcher shortcut: a drawable resource of the app.
+        /// </summary>
+        public class ShortcutIconResource : Java.Lang.Object, IParcelable
+        {
+            private ShortcutIconResource(string packageName, string resourceName)
+            {
+                PackageName = packageName;
+                ResourceName = resourceName;
+            }
+
+            public string PackageName { get; private set; }
+
+            public string ResourceName { get; private set; }
+
+            public static ShortcutIconResource FromContext(Context context, int resourceId)
+            {
+                return new ShortcutIconResource(context.PackageName, context.Resources.GetResourceEntryName(resourceId));
+            }
+
+            public override string ToString()
+            {
+                return PackageName + ":drawable/" + ResourceName;
+            }
         }
 
         /// <summary>

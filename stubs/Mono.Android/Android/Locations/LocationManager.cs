@@ -161,6 +161,16 @@ namespace Android.Locations
             return AllProviders.Where(p => !enabledOnly || IsProviderEnabled(p)).ToList();
         }
 
+        /// <summary>
+        /// The providers that meet the criteria: fine accuracy is GPS only, otherwise GPS and the
+        /// network.
+        /// </summary>
+        public IList<string> GetProviders(Criteria criteria, bool enabledOnly)
+        {
+            var providers = criteria != null && criteria.Accuracy == Accuracy.Fine ? new[] { GpsProvider } : new[] { GpsProvider, NetworkProvider };
+            return providers.Where(p => !enabledOnly || IsProviderEnabled(p)).ToList();
+        }
+
         public IList<string> AllProviders { get { return new[] { GpsProvider, NetworkProvider, PassiveProvider }; } }
 
         public string GetBestProvider(Criteria criteria, bool enabledOnly)

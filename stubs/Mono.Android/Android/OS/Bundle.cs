@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Android.OS
 {
-    public class Bundle : Java.Lang.Object
+    public class Bundle : Java.Lang.Object, Android.Content.IParcelable
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
@@ -79,5 +79,27 @@ namespace Android.OS
         public int[] GetIntArray(string key) { return GetValue<int[]>(key, null); }
         public IList<string> GetStringArrayList(string key) { return GetValue<IList<string>>(key, null); }
         public Bundle GetBundle(string key) { return GetValue<Bundle>(key, null); }
+        public double GetDouble(string key, double defaultValue) { return GetValue(key, defaultValue); }
+
+        /// <summary>
+        /// Makes bundles from parcels (a copy of the bundle written there).
+        /// </summary>
+        public static IParcelableCreator Creator { get; } = new BundleCreator();
+
+        /// <summary>
+        /// Writes a copy of the bundle to the parcel.
+        /// </summary>
+        public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags)
+        {
+            dest.WriteValue(new Bundle(this));
+        }
+
+        private class BundleCreator : Java.Lang.Object, IParcelableCreator
+        {
+            public Java.Lang.Object CreateFromParcel(Parcel source)
+            {
+                return new Bundle((Bundle)source.ReadValue());
+            }
+        }
     }
 }

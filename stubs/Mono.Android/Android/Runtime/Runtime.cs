@@ -11,6 +11,25 @@ namespace Android.Runtime
         TransferGlobalRef = 2
     }
 
+    /// <summary>
+    /// A .NET object that stands for a Java object (every Java.Lang.Object).
+    /// </summary>
+    public interface IJavaObject : IDisposable
+    {
+        IntPtr Handle { get; }
+    }
+
+    /// <summary>
+    /// Updates the app's resource ids at start-up in Xamarin; here the generated ids are final,
+    /// so there is nothing to update.
+    /// </summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues()
+        {
+        }
+    }
+
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class GeneratedEnumAttribute : Attribute
     {

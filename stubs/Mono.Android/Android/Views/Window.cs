@@ -177,20 +177,3 @@ namespace Android.Views.InputMethods
         Done = 6
     }
 }
-
-namespace Android.Widget
-{
-    public class EditorActionEventArgs : System.EventArgs
-    {
-        public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, Android.Views.KeyEvent e)
-        {
-            Handled = handled;
-            ActionId = actionId;
-            Event = e;
-        }
-
-        public bool Handled { get; set; }
-        public Android.Views.InputMethods.ImeAction ActionId { get; private set; }
-        public Android.Views.KeyEvent Event { get; private set; }
-    }
-}

@@ -11,7 +11,7 @@ using Android.Views;
 
 namespace Android.Widget
 {
-    public interface IAdapter
+    public interface IAdapter : Android.Runtime.IJavaObject
     {
         int Count { get; }
         Java.Lang.Object GetItem(int position);
@@ -124,6 +124,14 @@ namespace Android.Widget
 
         public ArrayAdapter(Context context, int textViewResourceId)
             : this(context, textViewResourceId, 0, new List<object>())
+        {
+        }
+
+        /// <summary>
+        /// An adapter over any list (e.g. an array of strings).
+        /// </summary>
+        public ArrayAdapter(Context context, int textViewResourceId, System.Collections.IList objects)
+            : this(context, textViewResourceId, 0, objects.Cast<object>())
         {
         }
 

@@ -31,6 +31,11 @@ namespace Android.Widget
             return new Toast(text);
         }
 
+        public static Toast MakeText(Android.Content.Context context, int resId, ToastLength duration)
+        {
+            return new Toast(context.GetString(resId));
+        }
+
         public void Show()
         {
             lock (Shown)

@@ -216,6 +216,20 @@ namespace Android.Widget
         }
 
         public override string ScreenText { get { return Text; } }
+
+        public class EditorActionEventArgs : EventArgs
+        {
+            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e)
+            {
+                Handled = handled;
+                ActionId = actionId;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+            public ImeAction ActionId { get; private set; }
+            public KeyEvent Event { get; private set; }
+        }
     }
 
     public class EditText : TextView
@@ -238,7 +252,7 @@ namespace Android.Widget
         public Button(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
-    public abstract class CompoundButton : Button
+    public abstract class CompoundButton : Button, ICheckable
     {
         private bool isChecked;
 

@@ -30,6 +30,14 @@ namespace Java.IO
 
         public bool IsDirectory { get { return System.IO.Directory.Exists(path); } }
 
+        /// <summary>
+        /// The file's size in bytes, 0 when it does not exist.
+        /// </summary>
+        public long Length()
+        {
+            return System.IO.File.Exists(path) ? new System.IO.FileInfo(path).Length : 0;
+        }
+
         public bool Mkdirs()
         {
             System.IO.Directory.CreateDirectory(path);

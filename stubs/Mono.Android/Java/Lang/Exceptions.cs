@@ -52,4 +52,12 @@ namespace Java.Lang
         {
         }
     }
+
+    public class SecurityException : RuntimeException
+    {
+        public SecurityException(string message)
+            : base(message)
+        {
+        }
+    }
 }

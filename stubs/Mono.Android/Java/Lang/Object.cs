@@ -5,7 +5,7 @@ using Android.Runtime;
 
 namespace Java.Lang
 {
-    public class Object : IDisposable
+    public class Object : IJavaObject
     {
         public Object()
         {

@@ -66,6 +66,7 @@ namespace Android.Content.PM
         UiMode = 512,
         ScreenSize = 1024,
         SmallestScreenSize = 2048,
+        Layout = 8192,
         FontScale = 1073741824
     }
 

@@ -74,6 +74,22 @@ namespace Android.Content.Res
 
         public DisplayMetrics DisplayMetrics { get; private set; }
 
+        /// <summary>
+        /// Takes the new configuration (e.g. the app's chosen locale); the texts still come from
+        /// Resources/values.
+        /// </summary>
+        public void UpdateConfiguration(Configuration config, DisplayMetrics metrics)
+        {
+            if (config != null)
+            {
+                Configuration = config;
+            }
+            if (metrics != null)
+            {
+                DisplayMetrics = metrics;
+            }
+        }
+
         private void AddIds(Type resourceClass)
         {
             foreach (var nested in resourceClass.GetNestedTypes())

@@ -1,4 +1,4 @@
-// Stand-in for Android.Graphics.Drawables.Drawable (Mono.Android): a drawable is only named here,
+// Stand-in for Android.Graphics.Drawables.Drawable and BitmapDrawable (Mono.Android): a drawable is only named here,
 // nothing is drawn.
 namespace Android.Graphics.Drawables
 {
@@ -17,5 +17,18 @@ namespace Android.Graphics.Drawables
         /// The drawable resource it came from, if any.
         /// </summary>
         public string Name { get; private set; }
+    }
+
+    /// <summary>
+    /// A drawable made from a bitmap (nothing is drawn).
+    /// </summary>
+    public class BitmapDrawable : Drawable
+    {
+        public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap)
+        {
+            Bitmap = bitmap;
+        }
+
+        public Bitmap Bitmap { get; private set; }
     }
 }
