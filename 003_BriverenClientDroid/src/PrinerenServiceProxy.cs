@@ -65,7 +65,7 @@ namespace Briveren.Client.Droid
         /// <summary>
         /// Start tracking command.
         /// </summary>
-        public static void Start(StartStopReason startReason, string startReasonInfo)
+        public static void Start(StartStopReason startReason = StartStopReason.InAppButton, string startReasonInfo = null)
         {
             Intent intent = new Intent(Application.Context, typeof(PrinerenService));
             intent.PutExtra(DroidConstants.TrackerCommandExtraName, 2);
@@ -79,7 +79,7 @@ namespace Briveren.Client.Droid
         /// <summary>
         /// Stop tracking command.
         /// </summary>
-        public static void Stop(StartStopReason stopReason, string stopReasonInfo)
+        public static void Stop(StartStopReason stopReason, string stopReasonInfo = null)
         {
             Intent intent = new Intent(Application.Context, typeof(PrinerenService));
             // 3 is stop; automatic reasons are filtered against the reason that started the

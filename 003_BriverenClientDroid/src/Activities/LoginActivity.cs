@@ -63,7 +63,7 @@ namespace Briveren.Client.Droid.Activities
             // rnd takes the current ticks, so every request URL differs and a cached sign-in page
             // is not reused.
             string path = string.Format("{0}?InstallationId={1}&Platform={2}&SwType={3}&SwVersion={4}&BuildNumber={5}&rnd={6}{7}&lang={8}&email={9}&measurement={10}&storeId={11}&campaignInfo={12}",
-                "https://app.tracks.example/Account/SignInMobile",
+                Constants.SignInUrl,
                 appEnvironmentService.InstallationId, 
                 ((byte)appEnvironmentService.Platform).ToString(), 
                 appEnvironmentService.SwType, 

@@ -377,7 +377,7 @@ namespace Briveren.Client.Droid.Activities
             {
                 // Every number format renders the same sample amount, 1234.56, so the choices
                 // differ only in their separators.
-                entries.Add(format.ToDecimalNumberString(1234.56, true));
+                entries.Add(1234.56.ToDecimalNumberString(format, true));
                 entryValues.Add(((byte)format).ToString());
             }
             moneyFormattingPreference.SetEntries(entries.ToArray());
@@ -814,7 +814,7 @@ namespace Briveren.Client.Droid.Activities
             string currencySymbol           = appSettings.CompanySettings.CurrencySettings.CurrencySymbol;
             // The same sample amount, 1234.56, is used as in the format choices, so the sample
             // matches the selected entry.
-            string amountWithSymbol         = moneyFormat.ToDecimalNumberString(1234.56, true);
+            string amountWithSymbol         = 1234.56.ToDecimalNumberString(moneyFormat, true);
             this.currencyExamplePreference.Summary = String.Format(currencyFormat.ToFormatingString(), amountWithSymbol, currencySymbol);
 
             this.currencySymbolPreference.Summary = currencySymbol;

@@ -133,7 +133,7 @@ namespace Briveren.Client.Droid.Fragments
         /// </summary>
         public void SetParametersFromTrackGroup(Guid trackGroupId)
         {
-            TrackGroup trackGroup = BriverenRepositoryService.GetTrackGroup(trackGroupId, load1stTrack: true, loadLastTrack: true);
+            TrackGroup trackGroup = BriverenRepositoryService.GetTrackGroup(trackGroupId, true, true);
             if (trackGroup == null)
                 return;
 
@@ -478,22 +478,22 @@ namespace Briveren.Client.Droid.Fragments
 
             // With no vehicle, the odometers stay null. With a vehicle, the distance is 0.
             BriverenRepositoryService.InsertManualTrackGroup(
-                id: trackGroupId,
+                trackGroupId: trackGroupId,
                 name: TripNameEditText.Text,
                 distance: distance ?? 0,
-                visibilityPermission: visibilityPermission,
-                start: startDateTime.ToCyradexTime(),
-                end: endDateTime.ToCyradexTime(),
+                permission: visibilityPermission,
+                startedOnSutc: startDateTime.ToCyradexTime(),
+                finishedOnSutc: endDateTime.ToCyradexTime(),
                 assetId: VehicleSelectorControl.AssetId,
                 odometerStart: odometerStart,
                 odometerEnd: odometerEnd,
-                tags: attributeValueIds.ToArray(),
+                attributeValueIds: attributeValueIds.ToArray(),
                 customAddressFrom: LocationFromControl.CustomAddress,
                 customAddressTo: LocationToControl.CustomAddress,
-                locationFromPosition: LocationFromControl.Position,
-                locationFromReverseGeocoding: LocationFromControl.ReverseGeocoding,
-                locationToPosition: LocationToControl.Position,
-                locationToReverseGeocoding: LocationToControl.ReverseGeocoding
+                positionFrom: LocationFromControl.Position,
+                reverseGeocodingFrom: LocationFromControl.ReverseGeocoding,
+                positionTo: LocationToControl.Position,
+                reverseGeocodingTo: LocationToControl.ReverseGeocoding
                 );
             // Read back to get the track ids created by the insert. The code relies on FirstTrack
             // and LastTrack being present.

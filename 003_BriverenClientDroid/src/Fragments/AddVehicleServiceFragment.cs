@@ -208,10 +208,9 @@ namespace Briveren.Client.Droid.Fragments
   {
    if (vehicleOrOdometerEditedByUser == false)
    {
-    var service = Client.Services.Services.BriverenRepositoryService;
 
     int? vehicleId = null;
-    long? odometerValue = service.GetOdometer(Briveren.Cyradex.Time.ToCyradexTime(fuelUpDateTime.Value), out vehicleId);
+    long? odometerValue = Client.Services.Services.BriverenRepositoryService.GetOdometer(Briveren.Cyradex.Time.ToCyradexTime(fuelUpDateTime.Value), out vehicleId);
     vehicleSelectorControl.SelectedVehicleId = vehicleId;
 
     if (odometerValue != null)

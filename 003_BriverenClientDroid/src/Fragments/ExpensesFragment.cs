@@ -217,8 +217,8 @@ namespace Briveren.Client.Droid.Fragments
 			}
 
 			Data.Settings.AppSettings appSettings = AppEnvironmentService.Instance.GetAppSettings();
-			string distanceFormat = appSettings.RegionalSettings.MeasurementUnit.GetDistanceUnit(UnitLevel.Short);
-			string fuelFormat = Measurement.GetFuelVolumeUnit(appSettings.RegionalSettings.FuelingUnit);
+			var distanceFormat = appSettings.RegionalSettings.MeasurementUnit.GetDistanceUnit(UnitLevel.Short);
+			var fuelFormat = Measurement.GetFuelVolumeUnit(appSettings.RegionalSettings.FuelingUnit);
 
 			Data.General.Session currentSession = AppEnvironmentService.Instance.CurrentSession;
 			if (currentSession == null)

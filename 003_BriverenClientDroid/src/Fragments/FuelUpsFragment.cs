@@ -81,7 +81,7 @@ namespace Briveren.Client.Droid.Fragments
 			this.expensesListView = fragmentView.FindViewById<ListView>(Resource.Id.fuelUpListView);
 
 			this.vehicleSelectorControl = fragmentView.FindViewById<VehicleSelectorSimpleControl>(Resource.Id.vehicleSelectorControl);
-			this.vehicleSelectorControl.Init(null, predefinedSelectionAvailable: false);
+			this.vehicleSelectorControl.Init(null, false);
 			this.timePeriodSelectionControl = fragmentView.FindViewById<TimePeriodSelectionControl>(Resource.Id.timePeriodSelectionControl);
 
 			this.vehicleSelectorControl.SelectedVehicleChanged += vehicleSelectorSimpleControl_SelectedVehicleChanged;

@@ -280,7 +280,7 @@ namespace Briveren.Client.Droid.Fragments
                 placeToYMatched = null;
 
                 // Expenses are not loaded with the trip; RefreshExpenses fetches them separately.
-                TrackGroup = BriverenRepositoryService.GetTrackGroup(TrackGroupIdArgument, includeTracks: true, includeExpenses: false);
+                TrackGroup = BriverenRepositoryService.GetTrackGroup(TrackGroupIdArgument, true, false);
             }
 
             // Check to see if the repositoryservice has a trackgroup

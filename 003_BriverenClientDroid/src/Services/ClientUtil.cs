@@ -6,6 +6,14 @@ namespace Briveren.Client.Droid.Services
     public class ClientUtil
     {
         /// <summary>
+        /// Named glyphs of the icon fonts; the value is the glyph's character.
+        /// </summary>
+        public enum Font
+        {
+            ButtonDefaultSafe = 0xE445
+        }
+
+        /// <summary>
         /// Picks the action bar background colour from the application theme, and falls back to
         /// black for other themes.
         /// </summary>

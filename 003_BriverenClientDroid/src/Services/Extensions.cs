@@ -56,6 +56,11 @@ namespace Briveren.Client.Droid.Services
 			return string.Format("{0:0.0}", odometerValue.ToLocalOdometerValue());
 		}
 
+        public static string GetText(this ClientUtil.Font glyph)
+        {
+            return ((char)glyph).ToString();
+        }
+
         public static string GetText(this TrackOrigin trackOrigin, Context context)
         {
             switch (trackOrigin)

@@ -28,7 +28,7 @@ namespace Briveren.Client.Droid.Services
             // request.
             var validationHash = Web.ConvertExtensions.ToHashHmac(string.Format("{0}:{1}", sessionToken, installationId),
                                                                                 "YOUR_INSTALLATION_HASH_KEY");
-            var request = System.Net.WebRequest.Create(string.Format("https://app.fuellog.example/Api/GetSeamlessLoginUrl?sessionToken={0}&installationId={1}&requestHash={2}", sessionToken, installationId, validationHash));
+            var request = System.Net.WebRequest.Create(string.Format(Briveren.Client.Services.Constants.RequestSeamlessLoginUrl, sessionToken, installationId, validationHash));
 
             request.ContentType = "text/json";
             request.Method = "GET";
@@ -62,7 +62,7 @@ namespace Briveren.Client.Droid.Services
             // The server response is treated as a query string, and the target page is appended as
             // one more parameter.
             uri += "&navigateTo=" + navigateTo.ToString();
-            var webPageUri = "https://app.fuellog.example/Account/SeamlessLogin?" + uri;
+            var webPageUri = Briveren.Client.Services.Constants.SeamlessLoginUrl + uri;
             var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(webPageUri));
 
             // Needed because the activity is started from the application context, not an

@@ -36,7 +36,7 @@ namespace Briveren.Data.General
     /// <param name="measurementUnit">Which one unit used.</param>
     /// <param name="unitLevel">Requested level of unit.</param>
     /// <returns>Distance unit.</returns>
-    public static DistanceUnit GetDistanceUnit(MeasurementUnitsEnum measurementUnit, UnitLevel unitLevel)
+    public static DistanceUnit GetDistanceUnit(this MeasurementUnitsEnum measurementUnit, UnitLevel unitLevel = UnitLevel.KilometerLike)
     {
       // Unknown systems and unit levels give DistanceUnit.None rather than an exception, and
       // ConvertDistance passes a value through unchanged when None is on either side.

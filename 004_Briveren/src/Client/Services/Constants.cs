@@ -1,3 +1,4 @@
+using System;
 using Briveren.Data.Tracking;
 
 namespace Briveren.Client.Services
@@ -5,27 +6,34 @@ namespace Briveren.Client.Services
     public static class Constants
     {
         /// <summary>
+        /// The server setting: the environment variable BRIVEREN_SERVER (e.g.
+        /// http://127.0.0.1:5080) points every address below at that server; unset, the addresses
+        /// stay as written here.
+        /// </summary>
+        public static readonly Uri ServerSetting = Environment.GetEnvironmentVariable("BRIVEREN_SERVER") == null ? null : new Uri(Environment.GetEnvironmentVariable("BRIVEREN_SERVER"));
+
+        /// <summary>
         /// Every host and URL below is built from this name, so changing it moves all endpoints
         /// together.
         /// </summary>
-        public const string ServerAddressWithoutProtocol = "app.tripservice.example";
-        public const string SecureProtocol = "https://";
+        public static readonly string ServerAddressWithoutProtocol = ServerSetting == null ? "app.tripservice.example" : ServerSetting.Authority;
+        public static readonly string SecureProtocol = ServerSetting == null ? "https://" : ServerSetting.Scheme + "://";
         public const string WebPort = "";
         public const string WebPrefix = "";
 
         /// <summary>
         /// Plain http address; the secure one differs only in protocol prefix.
         /// </summary>
-        public const string ServerAddress = "http://" + ServerAddressWithoutProtocol;
-        public const string SecureServerAddress = SecureProtocol + ServerAddressWithoutProtocol;
+        public static readonly string ServerAddress = "http://" + ServerAddressWithoutProtocol;
+        public static readonly string SecureServerAddress = SecureProtocol + ServerAddressWithoutProtocol;
 
-        public const string ServerHost1 = ServerAddressWithoutProtocol;
+        public static readonly string ServerHost1 = ServerSetting == null ? ServerAddressWithoutProtocol : ServerSetting.Host;
         public const int ServerPort1 = 4444;
 
-        public const string ServerHost2 = ServerAddressWithoutProtocol;
+        public static readonly string ServerHost2 = ServerSetting == null ? ServerAddressWithoutProtocol : ServerSetting.Host;
         public const int ServerPort2 = 587;
 
-        public const string ServerHost3 = ServerAddressWithoutProtocol;
+        public static readonly string ServerHost3 = ServerSetting == null ? ServerAddressWithoutProtocol : ServerSetting.Host;
         public const int ServerPort3 = 993;
 
         /// <summary>
@@ -46,24 +54,26 @@ namespace Briveren.Client.Services
         /// Format placeholders are filled with string.Format; their count and order must match the
         /// callers' arguments.
         /// </summary>
-        public const string ShareUrl = SecureServerAddress + "/shared/{0}/{1}";
-        public const string ReferFriendUrl = SecureServerAddress + "/r/{0}";
+        public static readonly string ShareUrl = SecureServerAddress + "/shared/{0}/{1}";
+        public static readonly string ReferFriendUrl = SecureServerAddress + "/r/{0}";
 
         //# SIGN IN LINKS
-        public const string SignInUrl = SecureServerAddress + "/Account/SignInMobile";
+        public static readonly string SignInUrl = SecureServerAddress + "/Account/SignInMobile";
 
         /// <summary>
         /// Query values are inserted positionally, so the argument order session token,
         /// installation id, hash must be kept.
         /// </summary>
-        public const string RequestSeamlessLoginUrl = SecureServerAddress + "/Api/GetSeamlessLoginUrl?sessionToken={0}&installationId={1}&requestHash={2}";
-        public const string SeamlessLoginUrl = SecureServerAddress + "/Account/SeamlessLogin?";
+        public static readonly string RequestSeamlessLoginUrl = SecureServerAddress + "/Api/GetSeamlessLoginUrl?sessionToken={0}&installationId={1}&requestHash={2}";
+        public static readonly string SeamlessLoginUrl = SecureServerAddress + "/Account/SeamlessLogin?";
         
-        public const string InAppPurchaseReceivedUrl = SecureServerAddress + "/Api/InAppPurchaseReceived";
+        public static readonly string InAppPurchaseReceivedUrl = SecureServerAddress + "/Api/InAppPurchaseReceived";
 
-        public const string TourUrl = SecureServerAddress + "/Account/TourMobile?lang={0}";
+        public static readonly string TourUrl = SecureServerAddress + "/Account/TourMobile?lang={0}";
 
         public const string InfoUrl = "http://www.tripservice.example/changelog";
+
+        public static readonly string ReverseGeocodingUrl = (ServerSetting == null ? "http://maps.googleapis.com" : ServerAddress) + "/maps/api/geocode/json?sensor=false";
 
         public const int LowGpsSignalAccuracy = 100;
         public const int GoodGpsSignalAccuracy = 20;
@@ -78,8 +88,8 @@ namespace Briveren.Client.Services
         /// Note the parameter is spelled InstallationId here, unlike installationId in the login
         /// URL; query keys are sent exactly as written.
         /// </summary>
-        public const string GeneralExpenseDefaultCategoryExpenseRequestUrl = SecureServerAddress + "/Api/EnsureCompanyHasGeneralExpenseCategoryAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}";
-        public const string EnsureVehicleServicesRequestUrl = SecureServerAddress + "/Api/EnsureCompanyHasVehicleServiceAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}";
+        public static readonly string GeneralExpenseDefaultCategoryExpenseRequestUrl = SecureServerAddress + "/Api/EnsureCompanyHasGeneralExpenseCategoryAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}";
+        public static readonly string EnsureVehicleServicesRequestUrl = SecureServerAddress + "/Api/EnsureCompanyHasVehicleServiceAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}";
 
         /// <summary>
         /// How many consecutive tracker heartbeats (one a second) a condition must last before the

@@ -254,20 +254,20 @@ namespace Briveren.Client.Services.Communication
 			switch (endPointIndex)
 			{
 				case 1:
-					host = "server.example";
-					port = 4444;
+					host = Constants.ServerHost1;
+					port = Constants.ServerPort1;
 					break;
 				case 2:
-					host = "server.example";
-					port = 587;
+					host = Constants.ServerHost2;
+					port = Constants.ServerPort2;
 					break;
 				case 3:
-					host = "server.example";
-					port = 993;
+					host = Constants.ServerHost3;
+					port = Constants.ServerPort3;
 					break;
 				default:
-					host = "server.example";
-					port = 4444;
+					host = Constants.ServerHost1;
+					port = Constants.ServerPort1;
 					break;
 			}
 		}

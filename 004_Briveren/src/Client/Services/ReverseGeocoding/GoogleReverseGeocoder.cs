@@ -219,7 +219,7 @@ namespace Briveren.Client.Services.ReverseGeocoding
         /// The latlng parameter is appended to this base with '&amp;', so it must already contain a
         /// query string.
         /// </summary>
-        private const string API_URL = "http://maps.googleapis.com/maps/api/geocode/json?sensor=false";
+        private static readonly string API_URL = Constants.ReverseGeocodingUrl;
         /// <summary>
         /// Exposed through MinDelayBetweenQueries, in milliseconds.
         /// </summary>

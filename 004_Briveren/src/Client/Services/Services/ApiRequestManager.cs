@@ -40,7 +40,7 @@ namespace Briveren.Client.Services.Services
             var input = string.Format("{0}:{1}:{2}", session.SessionToken, installationId, startDateSutc);
             var toHashHmac = ConvertExtensions.ToHashHmac(input, "HMAC_KEY_PLACEHOLDER");
 
-            var url = string.Format("https://app.backend.example/Api/EnsureCompanyHasGeneralExpenseCategoryAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}", session.SessionToken, installationId, startDateSutc, toHashHmac);
+            var url = string.Format(Constants.GeneralExpenseDefaultCategoryExpenseRequestUrl, session.SessionToken, installationId, startDateSutc, toHashHmac);
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
             request.ContentType = "text/json";
             request.Method = WebRequestMethods.Http.Get;
@@ -88,7 +88,7 @@ namespace Briveren.Client.Services.Services
             var input = string.Format("{0}:{1}:{2}", session.SessionToken, installationId, startDateSutc);
             var toHashHmac = ConvertExtensions.ToHashHmac(input, "HMAC_KEY_PLACEHOLDER");
 
-            var url = string.Format("https://app.backend.example/Api/EnsureCompanyHasVehicleServiceAttribute?sessionToken={0}&InstallationId={1}&startDateSutc={2}&requestHash={3}", session.SessionToken, installationId, startDateSutc, toHashHmac);
+            var url = string.Format(Constants.EnsureVehicleServicesRequestUrl, session.SessionToken, installationId, startDateSutc, toHashHmac);
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
             request.ContentType = "text/json";
             request.Method = WebRequestMethods.Http.Get;

@@ -174,7 +174,7 @@ namespace Briveren.Client.Services.Services
 
 				string hubName = "ObrotorHub";
 				string eventClientNotificationTest = "ClientNotificationTest";
-				string signalrUri = "https://app.tripservice.example";
+				string signalrUri = Constants.SecureServerAddress;
 
 				string signalrUrl = String.Format("{0}/signalr", signalrUri);
 				hubConnection = new Microsoft.AspNet.SignalR.Client.HubConnection(signalrUrl);
