@@ -22,11 +22,11 @@ namespace Briveren.Client.Droid.Activities
         /// </summary>
         public override bool ShouldOverrideUrlLoading(WebView view, string url)
         {
-            if (url.StartsWith("com.exampleapp.www://redirect.login")
-                || url.StartsWith("com.exampleapp.www://registration.success")
-                || url.StartsWith("com.exampleapp.www://passwordchange.success")
-                || url.StartsWith("com.exampleapp.www://login.success")
-                || url.StartsWith("com.exampleapp.www://redirect.offline-mode"))
+            if (url.StartsWith("com.galrirex.www://redirect.login")
+                || url.StartsWith("com.galrirex.www://registration.success")
+                || url.StartsWith("com.galrirex.www://passwordchange.success")
+                || url.StartsWith("com.galrirex.www://login.success")
+                || url.StartsWith("com.galrirex.www://redirect.offline-mode"))
             {
                 var intent = new Intent(Intent.ActionView);
                 intent.SetData(global::Android.Net.Uri.Parse(url));
