@@ -1,0 +1,55 @@
+// Stand-in for Org.Achartengine.Model.XYSeries (AChartEngine): a chart series that keeps its points.
+using System.Collections.Generic;
+
+namespace Org.Achartengine.Model
+{
+    public class XYSeries : Java.Lang.Object
+    {
+        private readonly List<KeyValuePair<object, double>> points = new List<KeyValuePair<object, double>>();
+
+        public XYSeries(string title)
+        {
+            Title = title;
+        }
+
+        public string Title { get; private set; }
+
+        public int ItemCount
+        {
+            get
+            {
+                lock (points)
+                {
+                    return points.Count;
+                }
+            }
+        }
+
+        public double GetY(int index)
+        {
+            lock (points)
+            {
+                return points[index].Value;
+            }
+        }
+
+        /// <summary>
+        /// The X value of a point as it was added (for a <see cref="TimeSeries"/> the date object).
+        /// </summary>
+        protected object GetXValue(int index)
+        {
+            lock (points)
+            {
+                return points[index].Key;
+            }
+        }
+
+        protected void AddPoint(object x, double y)
+        {
+            lock (points)
+            {
+                points.Add(new KeyValuePair<object, double>(x, y));
+            }
+        }
+    }
+}
