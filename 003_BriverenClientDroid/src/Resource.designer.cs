@@ -56,6 +56,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int dashboard_button_text = 2130771970;
 			
+			public const int textStyleBoldTitleOneHalf = 2130771974;
+			
 			static Attribute() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -78,6 +80,28 @@ namespace Briveren.Client.Droid {
 		
 		public class Color {
 			
+			public const int BriverenDarkBlue = 2131034132;
+			
+			public const int BriverenTripBlueGray = 2131034133;
+			
+			public const int HeaderFontColor = 2131034134;
+			
+			public const int Maroon = 2131034135;
+			
+			public const int Red = 2131034136;
+			
+			public const int SuperLightBackgroundColor = 2131034137;
+			
+			public const int White = 2131034138;
+			
+			public const int Yellow = 2131034139;
+			
+			public const int actionBarIcon = 2131034140;
+			
+			public const int action_bar_fragment_title = 2131034141;
+			
+			public const int actionbar_icon_color = 2131034142;
+			
 			public const int actionbar_light_background = 2131034122;
 			
 			public const int actionbar_light_dark_actionbar_background = 2131034124;
@@ -88,11 +112,23 @@ namespace Briveren.Client.Droid {
 			
 			public const int black = 2131034117;
 			
+			public const int blue = 2131034143;
+			
+			public const int bootstrap_green = 2131034144;
+			
+			public const int briveren_light_red = 2131034145;
+			
 			public const int dark_grey = 2131034121;
+			
+			public const int darkgray = 2131034146;
 			
 			public const int dashboard_icons_light = 2131034131;
 			
 			public const int fuel_icon = 2131034129;
+			
+			public const int general_text = 2131034147;
+			
+			public const int gray_dark = 2131034148;
 			
 			public const int green = 2131034126;
 			
@@ -104,15 +140,27 @@ namespace Briveren.Client.Droid {
 			
 			public const int holo_spinner_background = 2131034118;
 			
+			public const int home_activity_title_background_holo_light = 2131034149;
+			
+			public const int home_activity_title_background_holo_light_dark_action = 2131034150;
+			
+			public const int home_activity_title_foreground_holo_light_dark_action = 2131034151;
+			
 			public const int oldtheme_spinner_background = 2131034119;
 			
 			public const int purple = 2131034120;
+			
+			public const int purple_primary_orange_secondary_theme = 2131034152;
 			
 			public const int red = 2131034127;
 			
 			public const int service_icon = 2131034130;
 			
 			public const int silver = 2131034114;
+			
+			public const int tsipen_slategray = 2131034153;
+			
+			public const int vezma_red = 2131034154;
 			
 			public const int white = 2131034113;
 			
@@ -144,6 +192,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int add_fuelup_icon = 2130837505;
 			
+			public const int buttonbgimage = 2130837538;
+			
+			public const int buttonnotpremiumbgimage = 2130837539;
+			
 			public const int dashboard_icon = 2130837506;
 			
 			public const int good_position_signal_icon = 2130837507;
@@ -153,6 +205,8 @@ namespace Briveren.Client.Droid {
 			public const int ic_last_trip = 2130837509;
 			
 			public const int ic_logo = 2130837510;
+			
+			public const int ic_main = 2130837540;
 			
 			public const int ic_new_trip = 2130837511;
 			
@@ -182,11 +236,15 @@ namespace Briveren.Client.Droid {
 			
 			public const int ic_web_shortcut = 2130837524;
 			
+			public const int icon = 2130837541;
+			
 			public const int layout_rounded = 2130837525;
 			
 			public const int layout_rounded_warning = 2130837526;
 			
 			public const int low_position_signal_icon = 2130837527;
+			
+			public const int main_view_pic = 2130837542;
 			
 			public const int no_position_signal_icon = 2130837528;
 			
@@ -196,7 +254,25 @@ namespace Briveren.Client.Droid {
 			
 			public const int public_icon = 2130837531;
 			
+			public const int sb_full_signal = 2130837543;
+			
+			public const int sb_medium_signal = 2130837544;
+			
+			public const int sb_no_signal = 2130837545;
+			
+			public const int sb_poor_signal = 2130837546;
+			
+			public const int sb_unknown = 2130837547;
+			
 			public const int shared_icon = 2130837532;
+			
+			public const int signal_bars = 2130837548;
+			
+			public const int signal_strength = 2130837549;
+			
+			public const int signal_strength_no_signal = 2130837550;
+			
+			public const int signal_strength_weak = 2130837551;
 			
 			public const int splash_screen = 2130837533;
 			
@@ -256,6 +332,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int AdjustLastTripOdometerLayout = 2131493016;
 			
+			public const int AdressFromView = 2131493186;
+			
+			public const int AttributeValueGlyph = 2131493187;
+			
 			public const int AutoStartButton = 2131492924;
 			
 			public const int AutoStartButtonLabel = 2131492926;
@@ -287,6 +367,8 @@ namespace Briveren.Client.Droid {
 			public const int BonusForYourFriendTextView = 2131493066;
 			
 			public const int BonusLimitsTextView = 2131493067;
+			
+			public const int BriverenFragment = 2131493188;
 			
 			public const int BuyMonthButton = 2131493070;
 			
@@ -340,6 +422,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int DeleteBarButton = 2131493168;
 			
+			public const int DeleteFuelUp = 2131493189;
+			
+			public const int DeleteVehicleManagerServiceMenu = 2131493190;
+			
 			public const int DeviceNameCheckedTextView = 2131492915;
 			
 			public const int DeviceWithoutBluetoothTextView = 2131492914;
@@ -366,6 +452,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int EditExpenseFragment = 2131492943;
 			
+			public const int EditFuelUp = 2131493191;
+			
 			public const int EditFuelUpFragment = 2131492945;
 			
 			public const int EditModeLinearLayout = 2131493031;
@@ -373,6 +461,8 @@ namespace Briveren.Client.Droid {
 			public const int EditTripBarButton = 2131493178;
 			
 			public const int EditTripFragment = 2131492946;
+			
+			public const int EditVehicleManagerServiceMenu = 2131493192;
 			
 			public const int EnabledCheckedTextView = 2131492907;
 			
@@ -402,6 +492,16 @@ namespace Briveren.Client.Droid {
 			
 			public const int ExpensesContainerLayout = 2131493128;
 			
+			public const int ExpensesFragmentMenu_ExportCsv = 2131493193;
+			
+			public const int ExpensesFragment_ExpenseTypeSpinner = 2131493194;
+			
+			public const int ExpensesFragment_FuelUpListView = 2131493195;
+			
+			public const int ExpensesFragment_TimePeriodSelectionControl = 2131493196;
+			
+			public const int ExpensesFragment_TotalAverageConsumptionTextView = 2131493197;
+			
 			public const int ExpensesIcon = 2131492928;
 			
 			public const int ExpensesLinearLayout = 2131493127;
@@ -430,6 +530,18 @@ namespace Briveren.Client.Droid {
 			
 			public const int Free5 = 2131493063;
 			
+			public const int FreeGlyph0 = 2131493198;
+			
+			public const int FreeGlyph1 = 2131493199;
+			
+			public const int FreeGlyph2 = 2131493200;
+			
+			public const int FreeGlyph3 = 2131493201;
+			
+			public const int FreeGlyph4 = 2131493202;
+			
+			public const int FreeGlyph5 = 2131493203;
+			
 			public const int FuelUpCountTextView = 2131492975;
 			
 			public const int FuelUpDateEditText = 2131492875;
@@ -455,6 +567,8 @@ namespace Briveren.Client.Droid {
 			public const int GpsOptionControl = 2131493019;
 			
 			public const int GpsTrackingLayout = 2131493131;
+			
+			public const int GpsTrackingOptionControl = 2131493204;
 			
 			public const int GpsTrackingOptionSpinner = 2131493001;
 			
@@ -500,6 +614,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int ManageSubscriptionButton = 2131492984;
 			
+			public const int MapContainer = 2131493205;
+			
 			public const int MapFragmentFrame = 2131493013;
 			
 			public const int MapFrame = 2131493148;
@@ -514,6 +630,14 @@ namespace Briveren.Client.Droid {
 			
 			public const int MissedPreviousTextView = 2131492974;
 			
+			public const int MyAccount = 2131493206;
+			
+			public const int NewConsumption = 2131493207;
+			
+			public const int NewExpense = 2131493208;
+			
+			public const int NewItem = 2131493209;
+			
 			public const int NewTripButton = 2131492918;
 			
 			public const int NewTripButtonLabel = 2131492920;
@@ -521,6 +645,8 @@ namespace Briveren.Client.Droid {
 			public const int NewTripFragment = 2131493015;
 			
 			public const int NewTripIcon = 2131492919;
+			
+			public const int NewVehicleService = 2131493210;
 			
 			public const int NoBluetoothDevicesTextView = 2131492911;
 			
@@ -540,6 +666,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int OdometerControl = 2131493141;
 			
+			public const int OdometerEditCancelButton = 2131493211;
+			
+			public const int OdometerEditOkButton = 2131493212;
+			
 			public const int OdometerEndControl = 2131492895;
 			
 			public const int OdometerFromLinearLayout = 2131493107;
@@ -547,6 +677,10 @@ namespace Briveren.Client.Droid {
 			public const int OdometerFromTextView = 2131493108;
 			
 			public const int OdometerFromUnitTextView = 2131493109;
+			
+			public const int OdometerMinusButton = 2131493213;
+			
+			public const int OdometerPlusButton = 2131493214;
 			
 			public const int OdometerStartControl = 2131492891;
 			
@@ -563,6 +697,8 @@ namespace Briveren.Client.Droid {
 			public const int OdometerToUnitTextView = 2131493118;
 			
 			public const int OdometerValueEditText = 2131493033;
+			
+			public const int OdometerView1 = 2131493215;
 			
 			public const int OkOdometerButton = 2131493034;
 			
@@ -606,6 +742,18 @@ namespace Briveren.Client.Droid {
 			
 			public const int PremiumButton = 2131492937;
 			
+			public const int PremiumGlyph0 = 2131493216;
+			
+			public const int PremiumGlyph1 = 2131493217;
+			
+			public const int PremiumGlyph2 = 2131493218;
+			
+			public const int PremiumGlyph3 = 2131493219;
+			
+			public const int PremiumGlyph4 = 2131493220;
+			
+			public const int PremiumGlyph5 = 2131493221;
+			
 			public const int PremiumIcon = 2131492938;
 			
 			public const int PremiumLabel = 2131492939;
@@ -624,6 +772,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int ReferFriendFragment = 2131493064;
 			
+			public const int ReferFriend_BonusForYouTextView = 2131493222;
+			
+			public const int ReferFriendsend_YourReferralLinkButton = 2131493223;
+			
 			public const int RetryButton = 2131493025;
 			
 			public const int RightTextView = 2131492904;
@@ -641,6 +793,8 @@ namespace Briveren.Client.Droid {
 			public const int SeparatorView = 2131492905;
 			
 			public const int ServicesTextView = 2131493161;
+			
+			public const int Settings = 2131493224;
 			
 			public const int SettingsAbButton = 2131493176;
 			
@@ -692,6 +846,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int SupportIcon = 2131492941;
 			
+			public const int SyncManually = 2131493225;
+			
 			public const int SyncNowBarButton = 2131493165;
 			
 			public const int TagsControl = 2131492871;
@@ -705,6 +861,10 @@ namespace Briveren.Client.Droid {
 			public const int TagsTextView = 2131493126;
 			
 			public const int TagsUserControl = 2131493142;
+			
+			public const int TextView_item_addition = 2131493226;
+			
+			public const int TextView_item_name = 2131493227;
 			
 			public const int TimeEditText = 2131492867;
 			
@@ -724,11 +884,15 @@ namespace Briveren.Client.Droid {
 			
 			public const int TotalCostLabelTextView = 2131492869;
 			
+			public const int TotalCostMoneyEditText = 2131493228;
+			
 			public const int TotalCostTextView = 2131492953;
 			
 			public const int TotalPaidTextView = 2131492977;
 			
 			public const int TourWebView = 2131493087;
+			
+			public const int TrackPurposeSpinner = 2131493229;
 			
 			public const int TripAttributesTextView = 2131493101;
 			
@@ -772,6 +936,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int TripPurposeSpinner = 2131493151;
 			
+			public const int TripVisibilitySpinner = 2131493230;
+			
 			public const int TwoLineSpinnerItem = 2131493153;
 			
 			public const int UnavailableButton = 2131492999;
@@ -779,6 +945,8 @@ namespace Briveren.Client.Droid {
 			public const int VehicleLayout = 2131492954;
 			
 			public const int VehicleNameTextView = 2131493103;
+			
+			public const int VehicleOdometerEditor = 2131493231;
 			
 			public const int VehicleOdometerLinearLayout = 2131493102;
 			
@@ -806,6 +974,70 @@ namespace Briveren.Client.Droid {
 			
 			public const int VolumeTextView = 2131492971;
 			
+			public const int action_delete = 2131493232;
+			
+			public const int action_edit = 2131493233;
+			
+			public const int action_fuelUps_exportAsCsv = 2131493234;
+			
+			public const int action_save = 2131493235;
+			
+			public const int action_save_reset_options_menu_item_save = 2131493236;
+			
+			public const int action_start_stop = 2131493237;
+			
+			public const int addServiceFragmentDateEditText = 2131493238;
+			
+			public const int addServiceFragmentNoteEditText = 2131493239;
+			
+			public const int addServiceFragmentTagsControl = 2131493240;
+			
+			public const int addServiceFragmentTimeEditText = 2131493241;
+			
+			public const int addServiceFragmentTotalCost = 2131493242;
+			
+			public const int addServiceFragmentTotalCostLabel = 2131493243;
+			
+			public const int addServiceFragmentVehicleSelectorControl = 2131493244;
+			
+			public const int addServiceFragmentVehicleServicesControl = 2131493245;
+			
+			public const int addServiceFragmentsaveButton = 2131493246;
+			
+			public const int addressFromTextView = 2131493247;
+			
+			public const int addressTextView = 2131493248;
+			
+			public const int addressToTextView = 2131493249;
+			
+			public const int autoStartButton = 2131493250;
+			
+			public const int autoStartCheckBoxTextView = 2131493251;
+			
+			public const int averageConsumptionTextView = 2131493252;
+			
+			public const int averageSpeedUnitTextView = 2131493253;
+			
+			public const int avgSpeedTextView = 2131493254;
+			
+			public const int bluetoothDevicesListView = 2131493255;
+			
+			public const int bluetoothOffTextView = 2131493256;
+			
+			public const int bluetoothSettingsButton = 2131493257;
+			
+			public const int bluetoothdevice_deviceNameCheckedTextView = 2131493258;
+			
+			public const int bluetoothdevice_devicestartparameters_spinner = 2131493259;
+			
+			public const int btnAddFuelUp = 2131493260;
+			
+			public const int btnApply = 2131493261;
+			
+			public const int btnCancel = 2131493262;
+			
+			public const int btnEditTags = 2131493263;
+			
 			public const int btnOdometerDialogMinus = 2131493037;
 			
 			public const int btnOdometerDialogPlus = 2131493035;
@@ -818,21 +1050,275 @@ namespace Briveren.Client.Droid {
 			
 			public const int btnOdometerPlus = 2131493030;
 			
+			public const int btnStopRecording = 2131493264;
+			
 			public const int btnTagsEdit = 2131493078;
 			
 			public const int btnTagsSelectionApply = 2131493081;
 			
 			public const int btnTagsSelectionCancel = 2131493082;
 			
+			public const int buttonBuyItemGetDetails = 2131493265;
+			
+			public const int buttonBuyItemUnavailable = 2131493266;
+			
+			public const int buttonGetCurrentPurchases = 2131493267;
+			
+			public const int buyMonthButton = 2131493268;
+			
+			public const int buySubscription1MonthButton = 2131493269;
+			
+			public const int buySubscription1YearButton = 2131493270;
+			
+			public const int buyYearButton = 2131493271;
+			
+			public const int cancelPositionButton = 2131493272;
+			
+			public const int cancelTripSharingBarButton = 2131493273;
+			
+			public const int categorySelectorControl = 2131493274;
+			
+			public const int categorySpinner = 2131493275;
+			
+			public const int categoryTextView = 2131493276;
+			
+			public const int cbuttonBuyItemCancel = 2131493277;
+			
+			public const int cbuttonConsumePurchase = 2131493278;
+			
+			public const int chartPlaceholder = 2131493279;
+			
+			public const int costLabelTextView = 2131493280;
+			
+			public const int costPerMileageHeaderTextView = 2131493281;
+			
+			public const int costPerMileageTextView = 2131493282;
+			
+			public const int costPerUnitEditText = 2131493283;
+			
+			public const int costPerUnitLabelTextView = 2131493284;
+			
+			public const int costPerUnitTextView = 2131493285;
+			
+			public const int currentPlanTextView = 2131493286;
+			
+			public const int customAddressEditText = 2131493287;
+			
+			public const int dateEditText = 2131493288;
+			
+			public const int dateTitleView = 2131493289;
+			
+			public const int deleteTripInProgressBarButton = 2131493290;
+			
+			public const int deviceWithoutBluetoothTextView = 2131493291;
+			
+			public const int distanceControl = 2131493292;
+			
+			public const int distanceLinearLayout = 2131493293;
+			
+			public const int distanceTextView = 2131493294;
+			
+			public const int distanceUnitTextView = 2131493295;
+			
+			public const int durationTextView = 2131493296;
+			
+			public const int durationUnitTextView = 2131493297;
+			
+			public const int editTrip_menu_save = 2131493298;
+			
+			public const int editTrip_menu_settings = 2131493299;
+			
+			public const int editTrip_menu_sync = 2131493300;
+			
+			public const int endDateEditText = 2131493301;
+			
+			public const int endTimeEditText = 2131493302;
+			
+			public const int endedOnTextView = 2131493303;
+			
+			public const int exitFullscreenButton = 2131493304;
+			
+			public const int expenseDateTime = 2131493305;
+			
+			public const int expenseIcon = 2131493306;
+			
+			public const int expenseOdometer = 2131493307;
+			
+			public const int expenseTotal = 2131493308;
+			
+			public const int expenseTypeName = 2131493309;
+			
+			public const int expense_records = 2131493310;
+			
+			public const int expense_row_consumption = 2131493311;
+			
+			public const int expense_row_date = 2131493312;
+			
+			public const int expense_row_distance = 2131493313;
+			
+			public const int expense_row_odometer = 2131493314;
+			
+			public const int expense_row_total_cost = 2131493315;
+			
+			public const int expense_row_vehicle = 2131493316;
+			
+			public const int expense_row_volume = 2131493317;
+			
+			public const int expensesButton = 2131493318;
+			
+			public const int expensesContainerLayout = 2131493319;
+			
+			public const int expensesLinearLayout = 2131493320;
+			
+			public const int expenses_fragment_container = 2131493321;
+			
+			public const int expenses_list = 2131493322;
+			
+			public const int expenses_money = 2131493323;
+			
+			public const int export_csv = 2131493324;
+			
+			public const int filter_period = 2131493325;
+			
+			public const int finishedOnTextView = 2131493326;
+			
+			public const int flowLayoutVehicleServices = 2131493327;
+			
 			public const int fragmentContainer = 2131492906;
+			
+			public const int fragmentContainerLeft = 2131493328;
+			
+			public const int fragmentContainerRight_new = 2131493329;
+			
+			public const int fuelUpCountTextView = 2131493330;
+			
+			public const int fuelUpDateEditText = 2131493331;
+			
+			public const int fuelUpListView = 2131493332;
+			
+			public const int fuelUpTimeEditText = 2131493333;
+			
+			public const int fuelup_detail_fragment = 2131493334;
+			
+			public const int fullTankCheckedTextView = 2131493335;
+			
+			public const int fullTankTextView = 2131493336;
+			
+			public const int fullscreenButton = 2131493337;
+			
+			public const int genericPurchaseControl = 2131493338;
+			
+			public const int geocodedPositionLayout = 2131493339;
+			
+			public const int getPositionButton = 2131493340;
+			
+			public const int global_iconlist_textview_icon = 2131493341;
+			
+			public const int googleInAppLayout = 2131493342;
+			
+			public const int gpsTrackingOptionSpinner = 2131493343;
+			
+			public const int iapDescriptionMonth = 2131493344;
+			
+			public const int iapDescriptionYear = 2131493345;
+			
+			public const int iapTitleMonth = 2131493346;
+			
+			public const int iapTitleYear = 2131493347;
+			
+			public const int icon_image = 2131493348;
+			
+			public const int imgSignalStrength = 2131493349;
+			
+			public const int inAppItemMonthLayout = 2131493350;
+			
+			public const int inAppItemYearLayout = 2131493351;
+			
+			public const int inAppLayout = 2131493352;
+			
+			public const int infoButton = 2131493353;
+			
+			public const int isOnGoingImageView = 2131493354;
+			
+			public const int layAvailableAttributesItems = 2131493355;
+			
+			public const int layFlowLayoutTags = 2131493356;
+			
+			public const int layoutAddressTo = 2131493357;
+			
+			public const int layoutNonGpsDistance = 2131493358;
+			
+			public const int layoutOdometerStart = 2131493359;
 			
 			public const int layoutTagsAndButton = 2131493075;
 			
 			public const int layoutTagsView = 2131493076;
 			
+			public const int lblOdometerStart = 2131493360;
+			
 			public const int lblTagValueName = 2131493074;
 			
 			public const int lineItemLayout = 2131492900;
+			
+			public const int loadMoreButton = 2131493361;
+			
+			public const int loadingLayout = 2131493362;
+			
+			public const int loadingText = 2131493363;
+			
+			public const int locationFromControl = 2131493364;
+			
+			public const int locationToControl = 2131493365;
+			
+			public const int locationUserControlTo = 2131493366;
+			
+			public const int manageSubscriptionButton = 2131493367;
+			
+			public const int mapContainer = 2131493368;
+			
+			public const int maxSpeedTextView = 2131493369;
+			
+			public const int maximumSpeedUnitTextView = 2131493370;
+			
+			public const int menu_about = 2131493371;
+			
+			public const int menu_item_stop = 2131493372;
+			
+			public const int menu_settings = 2131493373;
+			
+			public const int menu_sync = 2131493374;
+			
+			public const int menu_trip_add = 2131493375;
+			
+			public const int menu_trip_book_export = 2131493376;
+			
+			public const int messageTextView = 2131493377;
+			
+			public const int missedPreviousFuelUpCheckedTextView = 2131493378;
+			
+			public const int missedPreviousTextView = 2131493379;
+			
+			public const int newTripButton = 2131493380;
+			
+			public const int new_trip_fragment = 2131493381;
+			
+			public const int newtrip_menu_settings = 2131493382;
+			
+			public const int newtrip_menu_starttrip = 2131493383;
+			
+			public const int noBluetoothDevicesTextView = 2131493384;
+			
+			public const int noGpsDataTextView = 2131493385;
+			
+			public const int nonGpsDistanceControl = 2131493386;
+			
+			public const int noteEditText = 2131493387;
+			
+			public const int noteLayout = 2131493388;
+			
+			public const int noteTextView = 2131493389;
+			
+			public const int odometerControl = 2131493390;
 			
 			public const int odometerDigit1 = 2131493047;
 			
@@ -850,17 +1336,247 @@ namespace Briveren.Client.Droid {
 			
 			public const int odometerDigitDot1 = 2131493048;
 			
+			public const int odometerEndControl = 2131493391;
+			
+			public const int odometerFromLinearLayout = 2131493392;
+			
+			public const int odometerFromTextView = 2131493393;
+			
+			public const int odometerFromUnitTextView = 2131493394;
+			
+			public const int odometerStartControl = 2131493395;
+			
+			public const int odometerTextView = 2131493396;
+			
+			public const int odometerToLinearLayout = 2131493397;
+			
+			public const int odometerToTextView = 2131493398;
+			
+			public const int odometerToUnitTextView = 2131493399;
+			
+			public const int odometerUserControl = 2131493400;
+			
 			public const int odometerView1 = 2131493029;
+			
+			public const int offline_auth_button_retry = 2131493401;
+			
+			public const int offline_auth_button_view_trips = 2131493402;
+			
+			public const int placeControl = 2131493403;
+			
+			public const int placeFromIconTextView = 2131493404;
+			
+			public const int placeFromLinearLayout = 2131493405;
+			
+			public const int placeFromTextView = 2131493406;
+			
+			public const int placePositionLayout = 2131493407;
+			
+			public const int placeToIconTextView = 2131493408;
+			
+			public const int placeToLinearLayout = 2131493409;
+			
+			public const int placeToTextView = 2131493410;
+			
+			public const int plansFragment = 2131493411;
+			
+			public const int plans_fragment = 2131493412;
+			
+			public const int positionLayout = 2131493413;
+			
+			public const int poweroffButton = 2131493414;
+			
+			public const int poweronButton = 2131493415;
+			
+			public const int premiumButton = 2131493416;
+			
+			public const int pricePerUnitTextView = 2131493417;
+			
+			public const int pricingButton = 2131493418;
+			
+			public const int purposeAndTimeTextView = 2131493419;
+			
+			public const int purposeSelectorControl = 2131493420;
+			
+			public const int relLayoutDistanceAndSpeed = 2131493421;
+			
+			public const int save = 2131493422;
+			
+			public const int saveButton = 2131493423;
+			
+			public const int saveMenuItem = 2131493424;
+			
+			public const int save_button_menu_item = 2131493425;
+			
+			public const int separator1 = 2131493426;
+			
+			public const int settingsActivityBluetoothLinearLayout = 2131493427;
+			
+			public const int settingsButton = 2131493428;
+			
+			public const int settingsMenuButton = 2131493429;
+			
+			public const int shareTripBarButton = 2131493430;
+			
+			public const int sharedIconView = 2131493431;
+			
+			public const int showMoreStatsButton = 2131493432;
+			
+			public const int soundButton = 2131493433;
+			
+			public const int spentOnTextView = 2131493434;
+			
+			public const int spinnerTimePeriod = 2131493435;
 			
 			public const int spinnerVehicleSelect = 2131493156;
 			
+			public const int spinnerVehicleSelector_Vehicles = 2131493436;
+			
+			public const int startDateEditText = 2131493437;
+			
+			public const int startTimeEditText = 2131493438;
+			
+			public const int startedOnTextView = 2131493439;
+			
+			public const int stopTrackingActionItem = 2131493440;
+			
+			public const int syncNowBarButton = 2131493441;
+			
+			public const int tableLayout1 = 2131493442;
+			
 			public const int tableLayoutOdometerView = 2131493040;
+			
+			public const int tagsControl = 2131493443;
+			
+			public const int tagsControl1 = 2131493444;
+			
+			public const int tagsControlSave = 2131493445;
+			
+			public const int tagsLayout = 2131493446;
+			
+			public const int tagsTextView = 2131493447;
+			
+			public const int tagsUserControl = 2131493448;
+			
+			public const int textViewVehicleNoServices = 2131493449;
+			
+			public const int timeEditText = 2131493450;
+			
+			public const int timePeriodSelectionControl = 2131493451;
+			
+			public const int totalAmountTextView = 2131493452;
+			
+			public const int totalAverageConsumptionTextView = 2131493453;
+			
+			public const int totalAverageConsumptionUnitTextView = 2131493454;
+			
+			public const int totalCostEditText = 2131493455;
+			
+			public const int totalCostLabelTextView = 2131493456;
+			
+			public const int totalCostTextView = 2131493457;
+			
+			public const int totalPaidTextView = 2131493458;
+			
+			public const int tripBookButton = 2131493459;
+			
+			public const int tripCustomAddressFromEditText = 2131493460;
+			
+			public const int tripCustomAddressToEditText = 2131493461;
+			
+			public const int tripDistance = 2131493462;
+			
+			public const int tripFromControl = 2131493463;
+			
+			public const int tripInProgressFragmentHolder = 2131493464;
+			
+			public const int tripInProgressStopTripMenuItem = 2131493465;
+			
+			public const int tripNameDetails = 2131493466;
+			
+			public const int tripNameEditText = 2131493467;
+			
+			public const int tripNameTextView = 2131493468;
+			
+			public const int tripOdometerEnd = 2131493469;
+			
+			public const int tripOdometerStart = 2131493470;
+			
+			public const int tripPurposeSelectorControl = 2131493471;
+			
+			public const int tripToControl = 2131493472;
+			
+			public const int tripsLayout = 2131493473;
+			
+			public const int txtDistance = 2131493474;
+			
+			public const int txtDuration = 2131493475;
+			
+			public const int txtName = 2131493476;
+			
+			public const int txtNoneSelected = 2131493477;
+			
+			public const int txtOdometer = 2131493478;
 			
 			public const int txtOdometerEditor = 2131493036;
 			
+			public const int txtOdometerEnd = 2131493479;
+			
+			public const int txtPrivacyIcon = 2131493480;
+			
+			public const int txtSpeed = 2131493481;
+			
+			public const int txtSpeedUnit = 2131493482;
+			
+			public const int txtSpeedUnit2 = 2131493483;
+			
+			public const int txtVehicle = 2131493484;
+			
+			public const int vehicleLayout = 2131493485;
+			
 			public const int vehicleOdometerEditorUserControl1 = 2131493157;
 			
+			public const int vehicleOdometerLinearLayout = 2131493486;
+			
+			public const int vehicleSelectorControl = 2131493487;
+			
+			public const int vehicleSelectorSimpleControl = 2131493488;
+			
+			public const int vehicleServiceDetailFragment = 2131493489;
+			
+			public const int vehicleServiceEditFragment = 2131493490;
+			
+			public const int vehicleServicesControl = 2131493491;
+			
+			public const int vehicleServicesControl_buttonEdit = 2131493492;
+			
+			public const int vehicleServicesDialogButtonCancel = 2131493493;
+			
+			public const int vehicleServicesDialogButtonOK = 2131493494;
+			
+			public const int vehicleServicesDialogContentControl = 2131493495;
+			
+			public const int vehicleTextView = 2131493496;
+			
+			public const int vehicle_selector_control = 2131493497;
+			
+			public const int vehicle_services_row_text = 2131493498;
+			
+			public const int vehicleserviceschoiceitem_layoutvehicleservices_linearlayout = 2131493499;
+			
+			public const int vehicleservicesviewitem_textview_servicetagname = 2131493500;
+			
+			public const int volumeEditText = 2131493501;
+			
+			public const int volumeLabelTextView = 2131493502;
+			
+			public const int volumeTextView = 2131493503;
+			
+			public const int webView = 2131493504;
+			
 			public const int webview = 2131493012;
+			
+			public const int wvAuthentication = 2131493505;
 			
 			static Id() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -880,6 +1596,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int AddFuelUpFragment = 2130903043;
 			
+			public const int AddFuelUpPhone = 2130903126;
+			
 			public const int AddManualTripActivity = 2130903044;
 			
 			public const int AddManualTripFragment = 2130903045;
@@ -890,6 +1608,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int AlignTextRightAndLeftLayout = 2130903048;
 			
+			public const int AuthenticationView = 2130903127;
+			
 			public const int AutoStartActivity = 2130903049;
 			
 			public const int AutoStartFragment = 2130903050;
@@ -898,9 +1618,13 @@ namespace Briveren.Client.Droid {
 			
 			public const int BluetoothListItem = 2130903052;
 			
+			public const int Dashboard = 2130903128;
+			
 			public const int DashboardActivity = 2130903053;
 			
 			public const int DashboardFragment = 2130903054;
+			
+			public const int DashboardView = 2130903129;
 			
 			public const int EditExpenseActivity = 2130903055;
 			
@@ -909,6 +1633,8 @@ namespace Briveren.Client.Droid {
 			public const int EditFuelUpActivity = 2130903057;
 			
 			public const int EditFuelUpFragment = 2130903058;
+			
+			public const int EditTrip = 2130903130;
 			
 			public const int EditTripActivity = 2130903059;
 			
@@ -924,9 +1650,13 @@ namespace Briveren.Client.Droid {
 			
 			public const int ExpenseListItem = 2130903065;
 			
+			public const int ExpenseListRow = 2130903131;
+			
 			public const int ExpensesActivity = 2130903066;
 			
 			public const int ExpensesFragment = 2130903067;
+			
+			public const int ExpensesListItem = 2130903132;
 			
 			public const int FuelUpDetailActivity = 2130903068;
 			
@@ -936,7 +1666,13 @@ namespace Briveren.Client.Droid {
 			
 			public const int FuelUpListItem = 2130903071;
 			
+			public const int FuelUpListRow = 2130903133;
+			
+			public const int FuelUps = 2130903134;
+			
 			public const int FuelUpsFragment = 2130903072;
+			
+			public const int FuelUpsOverview = 2130903135;
 			
 			public const int GenericPurchaseControl = 2130903073;
 			
@@ -944,9 +1680,13 @@ namespace Briveren.Client.Droid {
 			
 			public const int GpsOptionControl = 2130903075;
 			
+			public const int Info = 2130903136;
+			
 			public const int InfoActivity = 2130903076;
 			
 			public const int LocationControl = 2130903077;
+			
+			public const int LocationVisibilityUserControl = 2130903137;
 			
 			public const int LoginActivity = 2130903078;
 			
@@ -954,19 +1694,29 @@ namespace Briveren.Client.Droid {
 			
 			public const int MessageFragment = 2130903080;
 			
+			public const int NewTrip = 2130903138;
+			
 			public const int NewTripActivity = 2130903081;
 			
 			public const int NewTripFragment = 2130903082;
 			
 			public const int NewTripTabletActivity = 2130903083;
 			
+			public const int NewTripView = 2130903139;
+			
 			public const int NoInternetConnectionScreen = 2130903084;
 			
 			public const int OdometerControl = 2130903085;
 			
+			public const int OdometerDigitsControl = 2130903140;
+			
 			public const int OdometerEditDialogLayout = 2130903086;
 			
+			public const int OdometerUserControl = 2130903141;
+			
 			public const int OdomoterDigitsControl = 2130903087;
+			
+			public const int OfflineAuthView = 2130903142;
 			
 			public const int PlaceControl = 2130903088;
 			
@@ -974,9 +1724,13 @@ namespace Briveren.Client.Droid {
 			
 			public const int PlansFragment = 2130903090;
 			
+			public const int ReferFriend = 2130903143;
+			
 			public const int ReferFriendActivity = 2130903091;
 			
 			public const int ReferFriendFragment = 2130903092;
+			
+			public const int SamsungInAppPurchase = 2130903144;
 			
 			public const int SamsungInAppPurchaseActivity = 2130903093;
 			
@@ -984,15 +1738,23 @@ namespace Briveren.Client.Droid {
 			
 			public const int TagsControl = 2130903095;
 			
+			public const int TagsSelectorDialog = 2130903145;
+			
+			public const int TagsSelectorDialogContent = 2130903146;
+			
 			public const int TagsSelectorDialogContentControl = 2130903096;
 			
 			public const int TagsSelectorDialogControl = 2130903097;
+			
+			public const int Test = 2130903147;
 			
 			public const int TestActivity = 2130903098;
 			
 			public const int TimePeriodSelectionControl = 2130903099;
 			
 			public const int TourActivity = 2130903100;
+			
+			public const int TripBook = 2130903148;
 			
 			public const int TripBookActivity = 2130903101;
 			
@@ -1006,6 +1768,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int TripDetailFragment = 2130903106;
 			
+			public const int TripInProgress = 2130903149;
+			
 			public const int TripInProgressActivity = 2130903107;
 			
 			public const int TripInProgressFragment = 2130903108;
@@ -1014,9 +1778,15 @@ namespace Briveren.Client.Droid {
 			
 			public const int TripPurposeSelectorControl = 2130903110;
 			
+			public const int TripPurposeSelectorUserControl = 2130903150;
+			
 			public const int TripPurposeUserControl = 2130903111;
 			
 			public const int TwoRowSpinnerDropDownItem = 2130903112;
+			
+			public const int TwoRowSpinnerDropdownItem = 2130903151;
+			
+			public const int VehicleSelectionUserControl = 2130903152;
 			
 			public const int VehicleSelectorControl = 2130903113;
 			
@@ -1026,6 +1796,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int VehicleServiceDetailFragment = 2130903116;
 			
+			public const int VehicleServiceEdit = 2130903153;
+			
 			public const int VehicleServiceEditActivity = 2130903117;
 			
 			public const int VehicleServiceEditFragment = 2130903118;
@@ -1033,6 +1805,8 @@ namespace Briveren.Client.Droid {
 			public const int VehicleServiceListHeader = 2130903119;
 			
 			public const int VehicleServiceListItem = 2130903120;
+			
+			public const int VehicleServiceListRow = 2130903154;
 			
 			public const int VehicleServicesControl = 2130903121;
 			
@@ -1043,6 +1817,44 @@ namespace Briveren.Client.Droid {
 			public const int VehicleServicesFragment = 2130903124;
 			
 			public const int VehicleServicesViewControl = 2130903125;
+			
+			public const int bluetoothdevice = 2130903155;
+			
+			public const int editexpense_fragment = 2130903156;
+			
+			public const int editfuelup_fragment = 2130903157;
+			
+			public const int expenseRow = 2130903158;
+			
+			public const int expensesListHeaderView = 2130903159;
+			
+			public const int expenses_activity = 2130903160;
+			
+			public const int fragment_tripbook = 2130903161;
+			
+			public const int fuelup_detail_activity = 2130903162;
+			
+			public const int google_iap_activity = 2130903163;
+			
+			public const int row_dateheader = 2130903164;
+			
+			public const int row_triphistory = 2130903165;
+			
+			public const int tripDetail = 2130903166;
+			
+			public const int tripInProgress = 2130903167;
+			
+			public const int vehicleServiceFragment = 2130903168;
+			
+			public const int vehicleServicesControl = 2130903169;
+			
+			public const int vehicleServicesDialog = 2130903170;
+			
+			public const int vehicleselector_simple_view = 2130903171;
+			
+			public const int vehicleserviceschoiceitem = 2130903172;
+			
+			public const int vehicleservicesviewitem = 2130903173;
 			
 			static Layout() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1064,7 +1876,11 @@ namespace Briveren.Client.Droid {
 			
 			public const int ExpenseDetailActivityMenu = 2131427332;
 			
+			public const int ExpenseEntry = 2131427347;
+			
 			public const int ExpensesActivityMenu = 2131427333;
+			
+			public const int ExpensesFragment = 2131427348;
 			
 			public const int ExpensesFragmentMenu = 2131427334;
 			
@@ -1072,13 +1888,21 @@ namespace Briveren.Client.Droid {
 			
 			public const int FuelUpsFragmentMenu = 2131427336;
 			
+			public const int FuelUpsMenu = 2131427349;
+			
 			public const int MainMenu = 2131427337;
+			
+			public const int MenuItemCheck = 2131427350;
 			
 			public const int NewTripFragmentMenu = 2131427338;
 			
 			public const int NewTripMenu = 2131427339;
 			
+			public const int NewTripOptionsMenu = 2131427351;
+			
 			public const int NewTripTabletMenu = 2131427340;
+			
+			public const int SaveAndResetOptionsMenu = 2131427352;
 			
 			public const int TripBookMenu = 2131427341;
 			
@@ -1088,9 +1912,37 @@ namespace Briveren.Client.Droid {
 			
 			public const int TripInProgressMenu = 2131427344;
 			
+			public const int TripMapFragment = 2131427353;
+			
+			public const int VehicleServiceDetailActionbar = 2131427354;
+			
 			public const int VehicleServiceDetailActivityMenu = 2131427345;
 			
 			public const int VehicleServiceEditFragmentMenu = 2131427346;
+			
+			public const int editDeleteMenu = 2131427355;
+			
+			public const int edit_trip = 2131427356;
+			
+			public const int expenses_menu = 2131427357;
+			
+			public const int fuelup_detail_menu = 2131427358;
+			
+			public const int new_trip = 2131427359;
+			
+			public const int retaining_options_menu = 2131427360;
+			
+			public const int save = 2131427361;
+			
+			public const int saveCancelMenu = 2131427362;
+			
+			public const int save_menu = 2131427363;
+			
+			public const int startStopTripMenu = 2131427364;
+			
+			public const int tripInProgress = 2131427365;
+			
+			public const int trip_detail_menu = 2131427366;
 			
 			static Menu() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1101,6 +1953,10 @@ namespace Briveren.Client.Droid {
 		}
 		
 		public class String {
+			
+			public const int AccountSettings_requirePremiumError = 2131296861;
+			
+			public const int AddExpense = 2131296862;
 			
 			public const int AddExpenseFragment_NoVehicle = 2131296759;
 			
@@ -1159,6 +2015,8 @@ namespace Briveren.Client.Droid {
 			public const int AddManualEntry_SelectVehicle = 2131296621;
 			
 			public const int AddManualEntry_ValidationError = 2131296622;
+			
+			public const int AddTrip = 2131296863;
 			
 			public const int AddTripEntry = 2131296256;
 			
@@ -1222,6 +2080,14 @@ namespace Briveren.Client.Droid {
 			
 			public const int AddVehicleService_VehicleOdometer = 2131296806;
 			
+			public const int AdjustLastTripOdometerInfoHeaderText = 2131296864;
+			
+			public const int AdjustLastTripOdometerInfoMessageText = 2131296865;
+			
+			public const int AlertAcquiringGPS = 2131296866;
+			
+			public const int AlreadyTracking = 2131296867;
+			
 			public const int AppRating_CannotLaunchMarket = 2131296596;
 			
 			public const int AppRating_IfYouEnjoyUsingApp = 2131296594;
@@ -1236,7 +2102,17 @@ namespace Briveren.Client.Droid {
 			
 			public const int AppRating_RateUs = 2131296593;
 			
+			public const int App_Name_Plain = 2131296868;
+			
 			public const int ApplicationLabel = 2131296277;
+			
+			public const int AttributeDriver = 2131296869;
+			
+			public const int AttributePassenger = 2131296870;
+			
+			public const int AttributePrivate = 2131296871;
+			
+			public const int AttributeShared = 2131296872;
 			
 			public const int AutoStart = 2131296583;
 			
@@ -1275,6 +2151,18 @@ namespace Briveren.Client.Droid {
 			public const int AutoStart_Vehicle = 2131296772;
 			
 			public const int AutoStart_YourBluetoothIsTurnedOff = 2131296587;
+			
+			public const int Automations_Title = 2131296873;
+			
+			public const int Cancel = 2131296874;
+			
+			public const int CommandCancel = 2131296875;
+			
+			public const int CommandContinue = 2131296876;
+			
+			public const int Common_premiumServices = 2131296877;
+			
+			public const int Common_sharingFailed = 2131296878;
 			
 			public const int Dashboard = 2131296278;
 			
@@ -1322,6 +2210,12 @@ namespace Briveren.Client.Droid {
 			
 			public const int Data_TrackOrigin_WebManuallyAdded = 2131296294;
 			
+			public const int DeleteExpenseMessageTitle = 2131296879;
+			
+			public const int DeleteFuelUpMessageBody = 2131296880;
+			
+			public const int DurationUnit = 2131296881;
+			
 			public const int EditExpense = 2131296676;
 			
 			public const int EditExpenseFragment_NoVehicle = 2131296760;
@@ -1343,6 +2237,8 @@ namespace Briveren.Client.Droid {
 			public const int EditExpense_VehicleOdometer = 2131296717;
 			
 			public const int EditFuelUp = 2131296677;
+			
+			public const int EditFuelUpVehicleSelectorFootNote = 2131296882;
 			
 			public const int EditFuelUp_Cost = 2131296678;
 			
@@ -1422,6 +2318,28 @@ namespace Briveren.Client.Droid {
 			
 			public const int EditVehicleService_VehicleOdometer = 2131296821;
 			
+			public const int ErrorMessage = 2131296883;
+			
+			public const int ErrorTitle = 2131296884;
+			
+			public const int Error_EndTimeBeforeStartTime = 2131296885;
+			
+			public const int Error_MissingEndDate = 2131296886;
+			
+			public const int Error_MissingEndTime = 2131296887;
+			
+			public const int Error_MissingStartDate = 2131296888;
+			
+			public const int Error_MissingStartTime = 2131296889;
+			
+			public const int Error_MissingTripName = 2131296890;
+			
+			public const int Error_OutOfBoundsOdometerEnd = 2131296891;
+			
+			public const int Error_UpdateOperationFailed = 2131296892;
+			
+			public const int ExpenseAdd_Warning_Cost = 2131296893;
+			
 			public const int ExpenseCategorySelector_FullModeHeader = 2131296826;
 			
 			public const int ExpenseCategorySelector_NoneOption = 2131296791;
@@ -1456,7 +2374,17 @@ namespace Briveren.Client.Droid {
 			
 			public const int ExpenseDetail_Yes = 2131296726;
 			
+			public const int ExpenseDetailsDeleteCancelText = 2131296894;
+			
+			public const int ExpenseDetailsDeleteHeaderText = 2131296895;
+			
+			public const int ExpenseDetailsDeleteMessageText = 2131296896;
+			
+			public const int ExpenseDetailsDeleteSubmitText = 2131296897;
+			
 			public const int ExpenseDistanceString_NA = 2131296840;
+			
+			public const int ExpenseEnterTotalCost = 2131296898;
 			
 			public const int ExpenseIsTankFullString_No = 2131296837;
 			
@@ -1467,6 +2395,8 @@ namespace Briveren.Client.Droid {
 			public const int ExpenseMissedPreviousString_No = 2131296839;
 			
 			public const int ExpenseMissedPreviousString_Yes = 2131296838;
+			
+			public const int ExpensePurchase = 2131296899;
 			
 			public const int ExpenseType_All = 2131296799;
 			
@@ -1518,6 +2448,38 @@ namespace Briveren.Client.Droid {
 			
 			public const int Expenses_Type_Undefined = 2131296668;
 			
+			public const int ExportToCsv_CompletedSuccessfully = 2131296900;
+			
+			public const int ExportToCsv_ErrorWhileSaving = 2131296901;
+			
+			public const int ExportToCsv_ExternalStorageNotAvailable = 2131296902;
+			
+			public const int ExportToCsv_ShareDialogHeader = 2131296903;
+			
+			public const int ExportedDataFragment_ExportError = 2131296904;
+			
+			public const int ExportedDataFragment_ExportIntentTitle = 2131296905;
+			
+			public const int ExportedDataFragment_ExportSuccessfull = 2131296906;
+			
+			public const int ExportedDataFragment_ExternalStorageUnavailable = 2131296907;
+			
+			public const int ForecastEstimatedEnd = 2131296908;
+			
+			public const int Friends = 2131296909;
+			
+			public const int FriendsDesc = 2131296910;
+			
+			public const int FriendsOfFriends = 2131296911;
+			
+			public const int FriendsOfFriendsDesc = 2131296912;
+			
+			public const int FromPlaceOrAddress = 2131296913;
+			
+			public const int FuelUpAdd_VehicleSelector_DefaultString = 2131296914;
+			
+			public const int FuelUpAdd_Warning_PleaseSelectVehicle = 2131296915;
+			
 			public const int FuelUpDetail = 2131296733;
 			
 			public const int FuelUpDetail_AverageConsumption = 2131296739;
@@ -1556,11 +2518,23 @@ namespace Briveren.Client.Droid {
 			
 			public const int FuelUps_TapToLoadMore = 2131296752;
 			
+			public const int FuelUps_TotalAverageConsumptionEmptyUnit = 2131296916;
+			
+			public const int FuelUps_TotalAverageConsumptionText = 2131296917;
+			
 			public const int FuelUps_TotalFuelUpsPlural = 2131296768;
 			
 			public const int FuelUps_Yes = 2131296750;
 			
+			public const int FuelingsFragment_LoadMore = 2131296918;
+			
 			public const int GenericPurchase_BuyPayPalOrCreditCard = 2131296777;
+			
+			public const int GeocodedPlace = 2131296919;
+			
+			public const int GpsTracking = 2131296920;
+			
+			public const int GpsTrackingDescription = 2131296921;
 			
 			public const int GpsTrackingOptionControl_Duration = 2131296309;
 			
@@ -1585,6 +2559,8 @@ namespace Briveren.Client.Droid {
 			public const int InAppPurchase_ProductDataHasNotBeenDownloaded = 2131296632;
 			
 			public const int InAppPurchase_PurchaseProblem = 2131296628;
+			
+			public const int LoadMore = 2131296922;
 			
 			public const int LocationEditor_AddressFrom = 2131296313;
 			
@@ -1620,6 +2596,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int MainScreen_Trip = 2131296637;
 			
+			public const int ManualTracking = 2131296923;
+			
+			public const int ManualTrackingDescription = 2131296924;
+			
 			public const int Menu_AddTripEntry = 2131296325;
 			
 			public const int Menu_CancelTripSharing = 2131296326;
@@ -1652,6 +2632,14 @@ namespace Briveren.Client.Droid {
 			
 			public const int Menu_TripBook = 2131296340;
 			
+			public const int MessageConsumptionNoVehicle = 2131296925;
+			
+			public const int MessageNo = 2131296926;
+			
+			public const int MessageServicesNoVehicle = 2131296927;
+			
+			public const int MessageYes = 2131296928;
+			
 			public const int Messages_CannotReachServer = 2131296341;
 			
 			public const int Messages_DoYouReallyWantToStop = 2131296558;
@@ -1670,6 +2658,16 @@ namespace Briveren.Client.Droid {
 			
 			public const int Messages_TapHereToContinueTracking = 2131296556;
 			
+			public const int Month = 2131296929;
+			
+			public const int More = 2131296930;
+			
+			public const int MyAccount = 2131296931;
+			
+			public const int MyTrackPlaceOrAddress = 2131296932;
+			
+			public const int NavigatingToTrip = 2131296933;
+			
 			public const int NewTrip = 2131296343;
 			
 			public const int NewTrip_AddressFrom = 2131296344;
@@ -1686,7 +2684,13 @@ namespace Briveren.Client.Droid {
 			
 			public const int NewTrip_GpsDialog_Settings = 2131296787;
 			
+			public const int NewTrip_GpsProviderDisabledMessage = 2131296934;
+			
+			public const int NewTrip_GpsProviderDisabledTitle = 2131296935;
+			
 			public const int NewTrip_GpsTracking = 2131296347;
+			
+			public const int NewTrip_Label = 2131296936;
 			
 			public const int NewTrip_Last = 2131296618;
 			
@@ -1706,6 +2710,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int NewTrip_StartLocation = 2131296351;
 			
+			public const int NewTrip_SyncInProgress = 2131296937;
+			
 			public const int NewTrip_Tags = 2131296352;
 			
 			public const int NewTrip_Tags_Edit = 2131296353;
@@ -1720,9 +2726,25 @@ namespace Briveren.Client.Droid {
 			
 			public const int NewTrip_VehicleOdometer = 2131296357;
 			
+			public const int No = 2131296938;
+			
+			public const int NoAvailableTags = 2131296939;
+			
 			public const int NoInternetConnectionScreen_Retry = 2131296542;
 			
 			public const int NoInternetConnectionScreen_Text = 2131296541;
+			
+			public const int NoPlaceFound = 2131296940;
+			
+			public const int NoVehiclesAddedMessageBody = 2131296941;
+			
+			public const int NoVehiclesAddedMessageTitle = 2131296942;
+			
+			public const int Notification_StopTrip = 2131296943;
+			
+			public const int OK = 2131296944;
+			
+			public const int OKMessageText = 2131296945;
 			
 			public const int OdometerControl_Ok = 2131296779;
 			
@@ -1731,6 +2753,8 @@ namespace Briveren.Client.Droid {
 			public const int Odometer_Validation_OdometerEndHigher = 2131296359;
 			
 			public const int Odometer_Validation_OdometerStartLower = 2131296360;
+			
+			public const int Ok = 2131296946;
 			
 			public const int Plans = 2131296361;
 			
@@ -1782,7 +2806,11 @@ namespace Briveren.Client.Droid {
 			
 			public const int Plans_YouAlreadyHavePaidAccount = 2131296578;
 			
+			public const int PleaseWait = 2131296947;
+			
 			public const int ReferFriend = 2131296369;
+			
+			public const int ReferFriend_50Kilometers = 2131296948;
 			
 			public const int ReferFriend_BonusForYou = 2131296370;
 			
@@ -1804,11 +2832,19 @@ namespace Briveren.Client.Droid {
 			
 			public const int ReferFriend_ReferralLinkTitle = 2131296378;
 			
+			public const int ReferFriend_SendByEmail = 2131296949;
+			
 			public const int ReferFriend_SendLinkViaEmail = 2131296554;
 			
 			public const int ReferFriend_SendReferralLinkToFriends = 2131296379;
 			
+			public const int ReferFriend_Subject = 2131296950;
+			
+			public const int SDCard_NotAvailable = 2131296951;
+			
 			public const int SeamlessLogin_CannotConnectToServer_Toast = 2131296380;
+			
+			public const int SelectCategoryNoCategory = 2131296952;
 			
 			public const int Services_BusinessSubscription = 2131296381;
 			
@@ -2010,6 +3046,10 @@ namespace Briveren.Client.Droid {
 			
 			public const int Settings_WebApplication = 2131296436;
 			
+			public const int ShortcutMustBeLoggedIn = 2131296953;
+			
+			public const int ShortcutsMustBeLoggedIn = 2131296954;
+			
 			public const int Shortcuts_StartNewTrip = 2131296437;
 			
 			public const int Shortcuts_StartTrip = 2131296438;
@@ -2056,15 +3096,29 @@ namespace Briveren.Client.Droid {
 			
 			public const int StartTripShortcut_StoppingCurrentTrip_Toast = 2131296451;
 			
+			public const int Statistics_Distance = 2131296955;
+			
+			public const int Statistics_Duration = 2131296956;
+			
 			public const int StopTripShortcut_NoTripToStop_Toast = 2131296452;
 			
 			public const int StopTripShortcut_StoppingTrip_Toast = 2131296453;
+			
+			public const int SyncRequestMessage = 2131296957;
+			
+			public const int Syncing_connectionRequired = 2131296958;
+			
+			public const int Syncing_uploadStarted = 2131296959;
+			
+			public const int TITLE_EDIT_TRIP = 2131296960;
 			
 			public const int TagSelector_SelectTags = 2131296650;
 			
 			public const int TagSelector_SelectTagsForTrip = 2131296651;
 			
 			public const int TagSelector_TagsAreDefinedViaWebInterface = 2131296652;
+			
+			public const int Tags = 2131296961;
 			
 			public const int TagsSelector_Apply = 2131296454;
 			
@@ -2098,13 +3152,31 @@ namespace Briveren.Client.Droid {
 			
 			public const int TimePeriod_ThisYear = 2131296797;
 			
+			public const int ToastFromServerLoading = 2131296962;
+			
+			public const int TotalCost = 2131296963;
+			
+			public const int TotalCostNotEntered = 2131296964;
+			
 			public const int Tour = 2131296460;
 			
+			public const int Trip = 2131296965;
+			
 			public const int TripBook = 2131296653;
+			
+			public const int TripBookReportChooseEmail = 2131296966;
+			
+			public const int TripBookReportFailed = 2131296967;
+			
+			public const int TripBookReportNoSD = 2131296968;
+			
+			public const int TripBookSyncCommDone = 2131296969;
 			
 			public const int TripBook_Distance = 2131296461;
 			
 			public const int TripBook_Duration = 2131296462;
+			
+			public const int TripBook_EmptyStateText = 2131296970;
 			
 			public const int TripBook_ErrorExportingTripBook_RequiresExternalStorage_Toast = 2131296463;
 			
@@ -2252,11 +3324,25 @@ namespace Briveren.Client.Droid {
 			
 			public const int TripInProgress_TripSharingCancelledMessage_Toast = 2131296527;
 			
+			public const int TripInProgress_confirmationTripStoppedSharing = 2131296971;
+			
+			public const int TripInProgress_shareTrip = 2131296972;
+			
+			public const int TripInProgress_title = 2131296973;
+			
+			public const int TripInProgress_validatingShareStatus = 2131296974;
+			
 			public const int TripMap_NoGeographicDataMessage = 2131296528;
 			
 			public const int TripNameControl_NoTripName = 2131296529;
 			
+			public const int TripPurposeSelectorControl_OfflineModeOption = 2131296975;
+			
 			public const int TripPurposeSelector_NoneOption = 2131296792;
+			
+			public const int TripStatisticsUnknown = 2131296976;
+			
+			public const int TryingToFindPosition = 2131296977;
 			
 			public const int UIMapView_TripHasNoGeographicDataToShow = 2131296654;
 			
@@ -2264,11 +3350,35 @@ namespace Briveren.Client.Droid {
 			
 			public const int Units_Second_Shortcut = 2131296531;
 			
+			public const int Update_Changelog_Loading = 2131296978;
+			
+			public const int Update_OfflineCancel = 2131296979;
+			
+			public const int Update_OfflineFound = 2131296980;
+			
+			public const int Update_OfflineFoundMessage = 2131296981;
+			
+			public const int Update_OfflineRetry = 2131296982;
+			
+			public const int Vehicle = 2131296983;
+			
 			public const int VehicleControl_NoVehicle = 2131296532;
+			
+			public const int VehicleManager = 2131296984;
+			
+			public const int VehicleManagerExpenseDelete = 2131296985;
+			
+			public const int VehicleManagerExpenseDeleteConfirm = 2131296986;
+			
+			public const int VehicleNotSelected = 2131296987;
 			
 			public const int VehicleOdometerControl_NoVehicleTapToSelect = 2131296854;
 			
+			public const int VehicleReportSuccess = 2131296988;
+			
 			public const int VehicleSelectorControl_FullModeHeader_FilterByVehicle = 2131296829;
+			
+			public const int VehicleSelectorControl_OfflineModeOption = 2131296989;
 			
 			public const int VehicleSelectorControl_Vehicle = 2131296828;
 			
@@ -2296,6 +3406,16 @@ namespace Briveren.Client.Droid {
 			
 			public const int VehicleServicesControl_None = 2131296835;
 			
+			public const int VehicleServicesCsvSave = 2131296990;
+			
+			public const int VehicleServicesCsvSaveError = 2131296991;
+			
+			public const int VehicleServicesCsvSaveNotPossibleToSaveFile = 2131296992;
+			
+			public const int VehicleServicesCsvSaveStorageUnavailable = 2131296993;
+			
+			public const int VehicleServicesCsvSaveSuccessful = 2131296994;
+			
 			public const int VisibilityPermissionControl_Invisible = 2131296533;
 			
 			public const int VisibilityPermissionControl_Invisible_Subtitle = 2131296534;
@@ -2312,6 +3432,170 @@ namespace Briveren.Client.Droid {
 			
 			public const int PrinerenService_GalriRexIsTrackingYou = 2131296540;
 			
+			public const int WaypointPlaceOrAddress = 2131296995;
+			
+			public const int Year = 2131296996;
+			
+			public const int Yes = 2131296997;
+			
+			public const int activityEditVehicleService = 2131296998;
+			
+			public const int addFuelUp_missingFields = 2131296999;
+			
+			public const int addFuelUp_missingPricePerUnit = 2131297000;
+			
+			public const int addFuelUp_missingTotalCost = 2131297001;
+			
+			public const int addFuelUp_missingUnitsCount = 2131297002;
+			
+			public const int addFuelUp_missingVehicle = 2131297003;
+			
+			public const int addFuelUp_pricePerUnit = 2131297004;
+			
+			public const int addFuelUp_totalCost = 2131297005;
+			
+			public const int addFuelUp_unitsCount = 2131297006;
+			
+			public const int authenticationProgressDialogMessage = 2131297007;
+			
+			public const int authenticationProgressDialogTitle = 2131297008;
+			
+			public const int cancel = 2131297009;
+			
+			public const int cancelLabel = 2131297010;
+			
+			public const int common_ok = 2131297011;
+			
+			public const int common_warning = 2131297012;
+			
+			public const int errorTitle = 2131297013;
+			
+			public const int formMessageAssetSelect = 2131297014;
+			
+			public const int formMessageExpenseCost = 2131297015;
+			
+			public const int formMessageFuelUpCostPerUnit = 2131297016;
+			
+			public const int formMessageFuelUpTotalCost = 2131297017;
+			
+			public const int formMessageFuelUpUnitsCount = 2131297018;
+			
+			public const int fuelUpCostPerUnit = 2131297019;
+			
+			public const int fuelUpOverview_CostPerMileage = 2131297020;
+			
+			public const int fuelUpTotalCost = 2131297021;
+			
+			public const int fuelUpUnitsCount = 2131297022;
+			
+			public const int global_alertdialog_ok = 2131297023;
+			
+			public const int gpsRequired = 2131297024;
+			
+			public const int inSyncMsg_Long = 2131297025;
+			
+			public const int inapp_admin_only = 2131297026;
+			
+			public const int inapp_communication_error = 2131297027;
+			
+			public const int inapp_just_paid = 2131297028;
+			
+			public const int inapp_sync_up_premium_feature = 2131297029;
+			
+			public const int new_trip = 2131297030;
+			
+			public const int new_trip_tariff_expired = 2131297031;
+			
+			public const int no_internet_connection = 2131297032;
+			
+			public const int ok = 2131297033;
+			
+			public const int rateUsHappy = 2131297034;
+			
+			public const int rateUsHappyDialogTitle = 2131297035;
+			
+			public const int rateUsHappy_Rate = 2131297036;
+			
+			public const int rateUsMainDialogTitle = 2131297037;
+			
+			public const int rateUsNeutral = 2131297038;
+			
+			public const int rateUsNeutralDialogTitle = 2131297039;
+			
+			public const int rateUsNeutral_VisitHelpCenter = 2131297040;
+			
+			public const int rateUsUnhappy = 2131297041;
+			
+			public const int rateUsUnhappyDialogMessage = 2131297042;
+			
+			public const int rateUsUnhappyDialogTitle = 2131297043;
+			
+			public const int rateUsUnhappy_ContactUs = 2131297044;
+			
+			public const int refer_friend = 2131297045;
+			
+			public const int registertrip_addservices_empty_content = 2131297046;
+			
+			public const int registertrip_addservices_empty_title = 2131297047;
+			
+			public const int retry = 2131297048;
+			
+			public const int serviceCost = 2131297049;
+			
+			public const int serviceOdometer = 2131297050;
+			
+			public const int string_off = 2131297051;
+			
+			public const int string_on = 2131297052;
+			
+			public const int subscriptionStatus_PlanExpired = 2131297053;
+			
+			public const int subscriptionStatus_TrialExpiredChooseSubscription = 2131297054;
+			
+			public const int syncDisabled = 2131297055;
+			
+			public const int syncDone = 2131297056;
+			
+			public const int syncInitiatedManually = 2131297057;
+			
+			public const int syncIsDisbaled = 2131297058;
+			
+			public const int syncMode_OnDemand = 2131297059;
+			
+			public const int syncMode_PlanExpired = 2131297060;
+			
+			public const int title_settings = 2131297061;
+			
+			public const int toastUnableToSave = 2131297062;
+			
+			public const int track_origin_text_android = 2131297063;
+			
+			public const int track_origin_text_blackberry = 2131297064;
+			
+			public const int track_origin_text_ios = 2131297065;
+			
+			public const int track_origin_text_web = 2131297066;
+			
+			public const int ui_apprating_autoprompt_error = 2131297067;
+			
+			public const int ui_apprating_autoprompt_message = 2131297068;
+			
+			public const int ui_apprating_autoprompt_negativebutton = 2131297069;
+			
+			public const int ui_apprating_autoprompt_neutralbutton = 2131297070;
+			
+			public const int ui_apprating_autoprompt_positivebutton = 2131297071;
+			
+			public const int ui_apprating_autoprompt_thankyou = 2131297072;
+			
+			public const int ui_apprating_autoprompt_title = 2131297073;
+			
+			public const int userRole_Admin = 2131297074;
+			
+			public const int userRole_Member = 2131297075;
+			
+			public const int vehicleServiceAdd_Cost = 2131297076;
+			
 			static String() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -2321,6 +3605,8 @@ namespace Briveren.Client.Droid {
 		}
 		
 		public class Style {
+			
+			public const int AppBaseThemeLight = 2131361817;
 			
 			public const int CellContent = 2131361809;
 			
@@ -2362,6 +3648,14 @@ namespace Briveren.Client.Droid {
 			
 			public const int StandardText = 2131361812;
 			
+			public const int Theme_DefaultTheme = 2131361818;
+			
+			public const int Theme_HoloDark = 2131361819;
+			
+			public const int Theme_HoloLight = 2131361820;
+			
+			public const int Theme_HoloLight_DarkActionBar = 2131361821;
+			
 			public const int Theme_Splash = 2131361802;
 			
 			public const int ThemeHoloDark = 2131361794;
@@ -2372,6 +3666,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int Wrap = 2131361799;
 			
+			public const int briveren_TagCategoryTitleTextAppearance = 2131361822;
+			
 			static Style() {
 				Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -2381,6 +3677,8 @@ namespace Briveren.Client.Droid {
 		}
 		
 		public class Xml {
+			
+			public const int preferences = 2130968577;
 			
 			public const int settings = 2130968576;
 			
