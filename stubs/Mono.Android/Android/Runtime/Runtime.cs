@@ -63,3 +63,16 @@ namespace Android.Runtime
         }
     }
 }
+
+namespace Android.Runtime
+{
+    /// <summary>
+    /// The generated Resource class asks it to update the resource ids; they are final here.
+    /// </summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues()
+        {
+        }
+    }
+}

@@ -82,7 +82,7 @@ namespace Android.Content.Res
                 if (!namesById.ContainsKey(kind))
                 {
                     namesById[kind] = new Dictionary<int, string>();
-                    idsByName[kind] = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+                    idsByName[kind] = new Dictionary<string, int>(StringComparer.Ordinal);
                 }
                 foreach (var field in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
                 {
@@ -284,9 +284,9 @@ namespace Android.Content.Res
         {
             var name = NameOf(kind, resId);
             var directory = Path.Combine(Folder, kind);
-            var file = Directory.Exists(directory)
-                ? Directory.GetFiles(directory).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase))
-                : null;
+            var files = Directory.Exists(directory) ? Directory.GetFiles(directory) : new string[0];
+            var file = files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name)
+                ?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
             if (file == null)
             {
                 throw new NotFoundException("No " + kind + " resource " + name);
