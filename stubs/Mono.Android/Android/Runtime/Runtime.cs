@@ -19,17 +19,6 @@ namespace Android.Runtime
         IntPtr Handle { get; }
     }
 
-    /// <summary>
-    /// Updates the app's resource ids at start-up in Xamarin; here the generated ids are final,
-    /// so there is nothing to update.
-    /// </summary>
-    public static class ResourceIdManager
-    {
-        public static void UpdateIdValues()
-        {
-        }
-    }
-
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class GeneratedEnumAttribute : Attribute
     {
