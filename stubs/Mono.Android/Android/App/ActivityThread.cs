@@ -380,6 +380,7 @@ namespace Android.App
             {
                 Run(activity.PerformDestroy);
             }
+            RemoveDialogsOf(activity);
             activities.Remove(activity);
         }
 
@@ -422,16 +423,36 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The dialog shown last that is still showing.
+        /// The dialog shown last that is still showing on the screen: one of the foreground
+        /// activity's (a stopped activity's dialogs are behind the activity on top).
         /// </summary>
         public static Dialog TopDialog
         {
             get
             {
+                var foreground = Foreground;
                 lock (dialogs)
                 {
-                    return dialogs.LastOrDefault();
+                    return dialogs.LastOrDefault(d => !(d.Context is Activity) || d.Context == foreground);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The activity is destroyed: its dialogs' windows go with it (Android logs a leaked
+        /// window and calls no listener).
+        /// </summary>
+        internal static void RemoveDialogsOf(Activity activity)
+        {
+            List<Dialog> gone;
+            lock (dialogs)
+            {
+                gone = dialogs.Where(d => d.Context == activity).ToList();
+                dialogs.RemoveAll(d => d.Context == activity);
+            }
+            foreach (var dialog in gone)
+            {
+                dialog.WindowRemoved();
             }
         }
 

@@ -170,6 +170,14 @@ namespace Android.App
             }
         }
 
+        /// <summary>
+        /// The window went away with its activity: not showing any more, no listener hears it.
+        /// </summary>
+        internal void WindowRemoved()
+        {
+            IsShowing = false;
+        }
+
         public void Hide()
         {
             Dismiss();

@@ -1,5 +1,5 @@
-// Stand-in for Android.Graphics.Drawables.Drawable and BitmapDrawable (Mono.Android): a drawable is only named here,
-// nothing is drawn.
+// Stand-in for Android.Graphics.Drawables.Drawable and BitmapDrawable (Mono.Android): a drawable
+// is only named here, nothing is drawn.
 namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
