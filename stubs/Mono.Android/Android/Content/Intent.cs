@@ -85,6 +85,7 @@ namespace Android.Content
             Component = other.Component;
             Type = other.Type;
             Flags = other.Flags;
+            otherComponent = other.otherComponent;
             extras.PutAll(other.extras);
             categories.AddRange(other.categories);
         }
@@ -116,6 +117,19 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
         public Intent SetClass(Context packageContext, Type type) { Component = type; return this; }
+
+        /// <summary>
+        /// Names the component by package and class: an app class of that full name, or a class of
+        /// another package (which this device does not have, so the intent leaves the app).
+        /// </summary>
+        public Intent SetClassName(string packageName, string className)
+        {
+            Component = Android.App.ActivityThread.FindType(className);
+            otherComponent = Component == null ? packageName + "/" + className : null;
+            return this;
+        }
+
+        private string otherComponent;
 
         public bool HasExtra(string name) { return extras.ContainsKey(name); }
 
@@ -194,6 +208,7 @@ namespace Android.Content
             if (Data != null) text.Append(" data=").Append(Data);
             if (Type != null) text.Append(" type=").Append(Type);
             if (Component != null) text.Append(" component=").Append(Component.Name);
+            if (otherComponent != null) text.Append(" component=").Append(otherComponent);
             foreach (var key in extras.KeySet().OrderBy(k => k))
             {
                 var value = extras.Get(key);
