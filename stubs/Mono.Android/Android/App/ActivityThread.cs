@@ -162,6 +162,7 @@ namespace Android.App
                 case Context.NotificationService: return new NotificationManager();
                 case Context.LocationService: return new Android.Locations.LocationManager();
                 case Context.PowerService: return new PowerManager();
+                case Context.WifiService: return new Android.Net.Wifi.WifiManager();
                 default: return null;
             }
         }

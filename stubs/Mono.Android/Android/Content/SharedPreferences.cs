@@ -216,14 +216,14 @@ namespace Android.Preferences
 {
     using Android.Content;
 
-    public static class PreferenceManager
+    public partial class PreferenceManager : Java.Lang.Object
     {
         /// <summary>
         /// The app's default preferences file, "&lt;package&gt;_preferences".
         /// </summary>
         public static ISharedPreferences GetDefaultSharedPreferences(Context context)
         {
-            return SharedPreferences.Get(ActivityThread.PackageName + "_preferences");
+            return Android.Content.SharedPreferences.Get(ActivityThread.PackageName + "_preferences");
         }
     }
 }

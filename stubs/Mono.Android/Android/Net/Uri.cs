@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Android.Net
 {
-    public class Uri : Java.Lang.Object
+    public class Uri : Java.Lang.Object, Android.Content.IParcelable
     {
         private readonly string text;
 
