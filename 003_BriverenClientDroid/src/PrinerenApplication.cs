@@ -1,6 +1,7 @@
 using System;
 using Android.App;
 using Android.Runtime;
+using Android.Content;
 using Briveren.Client.Services.Core;
 using Briveren.Client.PlatformSpecific.Abstract;
 using Briveren.Client.PlatformSpecific.Android;
