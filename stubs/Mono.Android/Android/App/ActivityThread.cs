@@ -163,6 +163,7 @@ namespace Android.App
                 case Context.LocationService: return new Android.Locations.LocationManager();
                 case Context.PowerService: return new PowerManager();
                 case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
+                case Context.WifiService: return new Android.Net.Wifi.WifiManager();
                 default: return null;
             }
         }

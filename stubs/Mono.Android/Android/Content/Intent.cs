@@ -143,7 +143,6 @@ namespace Android.Content
         public Intent PutExtra(string name, Bundle value) { extras.PutBundle(name, value); return this; }
         public Intent PutExtra(string name, Intent value) { PutObject(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { PutObject(name, value); return this; }
-        public Intent PutExtra(string name, Android.Net.Uri value) { PutObject(name, value); return this; }
         public Intent PutExtras(Bundle bundle) { extras.PutAll(bundle); return this; }
 
         private readonly Dictionary<string, object> objects = new Dictionary<string, object>();
