@@ -1490,6 +1490,8 @@ namespace Briveren.Client.Droid {
 			
 			public const int tripInProgressFragmentHolder = 2131493464;
 			
+			public const int tripDetailFragmentHolder = 2131493506;
+			
 			public const int tripInProgressStopTripMenuItem = 2131493465;
 			
 			public const int tripNameDetails = 2131493466;

@@ -11,7 +11,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Briveren.Cyradex;
 using Briveren.Client.Services;
-using Briveren.Client.Services.Data;
 using play.billing.v3;
 using Briveren.Data.General;
 using Briveren.Client.Droid.UserControls;

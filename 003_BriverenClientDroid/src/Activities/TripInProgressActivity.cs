@@ -206,7 +206,7 @@ namespace Briveren.Client.Droid.Activities
             {
                 // The converted value is not used outside this block.
                 long currentOdometerRaw = this.App.AppEnvironmentService.Tracker.GetCurrentAssetOdometer();
-                decimal currentOdometer = currentOdometerRaw.ToLocalOdometerValue();
+                double currentOdometer = currentOdometerRaw.ToLocalOdometerValue();
             }
 
             // AssetId is nullable; both null and 0 mean no asset, and the odometer adjustment is

@@ -10,6 +10,7 @@ using Briveren.Client.Services.Services;
 using Briveren.Client.Droid.Services;
 using Briveren.Client.Droid.UserControls;
 using Briveren.Client.Data.General;
+using Briveren.Client.Data.Model;
 using Briveren.Cyradex;
 using Briveren.Web;
 using Android.Graphics;

@@ -13,6 +13,7 @@ using Briveren.Client.Services.Core;
 using Briveren.Client.Services.Services;
 using Briveren.Client.Data;
 using Briveren.Client.Data.General;
+using Briveren.Client.Data.Model;
 using Briveren.Client.Droid.Services;
 using Briveren.Data.General;
 using Android.Text;

@@ -110,6 +110,7 @@ namespace Briveren.Data.General
         Unknown = None,
         Undefined = None,
         StoppedByStopButton = StartStopButton,
+        StopTrackingButtonPressed = StartStopButton,
         ExternalDueToFillingTrackGroupMetadata = ParametersChange,
         InternalDueToTime_3 = TimeAlignment,
         InternalDueToInstantaneousSpeedTooHigh_4 = SpeedingUp,

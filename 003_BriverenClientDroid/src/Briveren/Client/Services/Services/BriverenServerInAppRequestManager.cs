@@ -7,7 +7,7 @@ using Briveren.Client.Services.Core;
 using Briveren.Data.General;
 using Briveren.Web;
 
-namespace Briveren.Client.Services.Data
+namespace Briveren.Client.Services.Services
 {
     /// <summary>
     /// Reports in-app purchases to the server, which updates the account's billing.

@@ -1,0 +1,541 @@
+// The device process of the device host: it starts the app on the Android stand-in, reads one
+// command a line, acts as the user or the phone would, pumps the UI queue, and prints the screen
+// and what left the app (toasts, notifications, intents).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+
+namespace DroidHost
+{
+    public class Device
+    {
+        private readonly string dataFolder;
+        private readonly TextWriter output;
+        private Activity lastForeground;
+
+        public Device(string dataFolder, TextWriter output)
+        {
+            this.dataFolder = dataFolder;
+            this.output = output;
+        }
+
+        private string DeviceStateFile
+        {
+            get { return Path.Combine(dataFolder, "device.txt"); }
+        }
+
+        /// <summary>
+        /// Runs the device: the app's start, then the commands from the input until quit or its
+        /// end. Each start and command ends with the <see cref="HostSession.Ready"/> line.
+        /// </summary>
+        public void Run(TextReader input)
+        {
+            Directory.CreateDirectory(dataFolder);
+            RestoreDeviceState();
+            ActivityThread.Launch(typeof(Briveren.Client.Droid.PrinerenApplication).Assembly, dataFolder);
+            Pump();
+            PrintScreen();
+            output.WriteLine(HostSession.Ready);
+            output.Flush();
+
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0)
+                {
+                    output.WriteLine(HostSession.Ready);
+                    output.Flush();
+                    continue;
+                }
+                output.WriteLine("> " + line);
+                if (line == "quit")
+                {
+                    output.WriteLine(HostSession.Ready);
+                    output.Flush();
+                    return;
+                }
+                try
+                {
+                    Execute(line);
+                }
+                catch (Exception e)
+                {
+                    output.WriteLine("error: " + e.Message);
+                }
+                output.WriteLine(HostSession.Ready);
+                output.Flush();
+            }
+        }
+
+        private static void Pump()
+        {
+            Looper.MainLooper.RunUntilIdle(TimeSpan.FromMilliseconds(400), TimeSpan.FromSeconds(20));
+        }
+
+        private void Execute(string line)
+        {
+            var words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var command = words[0];
+            switch (command)
+            {
+                case "screen":
+                    PrintScreen();
+                    return;
+                case "click":
+                    Click(words[1], words.Length > 2 ? (int?)int.Parse(words[2]) : null, false);
+                    break;
+                case "longclick":
+                    Click(words[1], words.Length > 2 ? (int?)int.Parse(words[2]) : null, true);
+                    break;
+                case "type":
+                    var text = line.Substring(line.IndexOf(words[1], command.Length, StringComparison.Ordinal) + words[1].Length).TrimStart();
+                    RunApp(() => ((TextView)FindView(words[1])).Text = text);
+                    break;
+                case "select":
+                    RunApp(() => ((AdapterView)FindView(words[1])).SetSelection(int.Parse(words[2])));
+                    break;
+                case "check":
+                    RunApp(() => FindView(words[1]).PerformClick());
+                    break;
+                case "menu":
+                    Menu(words[1]);
+                    break;
+                case "tab":
+                    RunApp(() => Foreground.ActionBar.SelectTab(Foreground.ActionBar.Tabs[int.Parse(words[1])]));
+                    break;
+                case "dialog":
+                    DialogCommand(words);
+                    break;
+                case "back":
+                    ActivityThread.Back();
+                    break;
+                case "gps":
+                    Gps(words);
+                    break;
+                case "broadcast":
+                    Broadcast(words);
+                    break;
+                case "view":
+                    ActivityThread.StartActivity(ActivityThread.Application, new Intent(Intent.ActionView, Android.Net.Uri.Parse(words[1])), -1);
+                    break;
+                case "wait":
+                    Looper.MainLooper.RunFor(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
+                    break;
+                default:
+                    output.WriteLine("error: unknown command " + command);
+                    return;
+            }
+            Pump();
+            PrintEvents();
+        }
+
+        private static Activity Foreground
+        {
+            get
+            {
+                var activity = ActivityThread.Foreground;
+                if (activity == null)
+                {
+                    throw new InvalidOperationException("no activity on screen");
+                }
+                return activity;
+            }
+        }
+
+        private static void RunApp(Action action)
+        {
+            ActivityThread.Run(action);
+        }
+
+        #region Acting on views
+
+        /// <summary>
+        /// The view with the Resource.Id name: in the shown dialog first, then on the screen.
+        /// </summary>
+        private static View FindView(string idName)
+        {
+            int id = Resources.System.GetIdentifier(idName, "id", null);
+            if (id == 0)
+            {
+                throw new InvalidOperationException("no id " + idName);
+            }
+            View view = null;
+            var dialog = ActivityThread.TopDialog;
+            if (dialog != null && dialog.ContentView != null)
+            {
+                view = dialog.ContentView.FindViewById(id);
+            }
+            view = view ?? Foreground.FindViewById(id);
+            if (view == null)
+            {
+                throw new InvalidOperationException("no view #" + idName + " on screen");
+            }
+            return view;
+        }
+
+        private static void Click(string idName, int? position, bool longClick)
+        {
+            var view = FindView(idName);
+            var list = view as ListView;
+            var adapterView = view as AdapterView;
+            if (position.HasValue && adapterView != null)
+            {
+                int index = position.Value;
+                var item = list == null ? adapterView.ItemView(index) : ListItemViews(list)[index];
+                long itemId = list == null ? adapterView.RawAdapter.GetItemId(index)
+                    : (index >= list.HeaderViewsCount && index < list.HeaderViewsCount + list.Count ? list.RawAdapter.GetItemId(index - list.HeaderViewsCount) : -1);
+                RunApp(() =>
+                {
+                    bool handled = longClick ? adapterView.PerformItemLongClick(item, index, itemId) : adapterView.PerformItemClick(item, index, itemId);
+                    if (!handled)
+                    {
+                        if (longClick) item.PerformLongClick(); else item.PerformClick();
+                    }
+                });
+                return;
+            }
+            RunApp(() =>
+            {
+                if (longClick) view.PerformLongClick(); else view.PerformClick();
+            });
+        }
+
+        private static void Menu(string idName)
+        {
+            int id = Resources.System.GetIdentifier(idName, "id", null);
+            var activity = Foreground;
+            var item = activity.OptionsMenu.FindItem(id);
+            if (item == null || !item.IsVisible)
+            {
+                throw new InvalidOperationException("no menu item #" + idName);
+            }
+            RunApp(() => activity.PerformOptionsItemSelected(item));
+        }
+
+        private void DialogCommand(string[] words)
+        {
+            var dialog = ActivityThread.TopDialog;
+            if (dialog == null)
+            {
+                throw new InvalidOperationException("no dialog shown");
+            }
+            switch (words[1])
+            {
+                case "positive":
+                    RunApp(() => dialog.ClickButton(DialogButtonType.Positive));
+                    break;
+                case "negative":
+                    RunApp(() => dialog.ClickButton(DialogButtonType.Negative));
+                    break;
+                case "neutral":
+                    RunApp(() => dialog.ClickButton(DialogButtonType.Neutral));
+                    break;
+                default:
+                    RunApp(() => dialog.ClickItem(int.Parse(words[1])));
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region The phone
+
+        private void Gps(string[] words)
+        {
+            if (words[1] == "on" || words[1] == "off")
+            {
+                RunApp(() => Android.Locations.LocationManager.SetGpsEnabled(words[1] == "on"));
+                SaveDeviceState();
+                return;
+            }
+            double latitude = double.Parse(words[1], CultureInfo.InvariantCulture);
+            double longitude = double.Parse(words[2], CultureInfo.InvariantCulture);
+            float speed = words.Length > 3 ? float.Parse(words[3], CultureInfo.InvariantCulture) : 0f;
+            float accuracy = words.Length > 4 ? float.Parse(words[4], CultureInfo.InvariantCulture) : 10f;
+            Android.Locations.LocationManager.Feed(latitude, longitude, speed, accuracy);
+        }
+
+        private void Broadcast(string[] words)
+        {
+            var intent = new Intent(words[1]);
+            foreach (var pair in words.Skip(2))
+            {
+                var equals = pair.IndexOf('=');
+                intent.PutExtra(pair.Substring(0, equals), pair.Substring(equals + 1));
+            }
+            if (intent.Action == Intent.ActionPowerConnected || intent.Action == Intent.ActionPowerDisconnected)
+            {
+                ActivityThread.PowerConnected = intent.Action == Intent.ActionPowerConnected;
+                SaveDeviceState();
+            }
+            ActivityThread.SendBroadcast(intent);
+        }
+
+        private void SaveDeviceState()
+        {
+            File.WriteAllLines(DeviceStateFile, new[]
+            {
+                "gps " + (ActivityThread.GpsEnabled ? "on" : "off"),
+                "power " + (ActivityThread.PowerConnected ? "on" : "off")
+            });
+        }
+
+        /// <summary>
+        /// Device settings survive a restart of the app (they belong to the phone).
+        /// </summary>
+        private void RestoreDeviceState()
+        {
+            if (!File.Exists(DeviceStateFile))
+            {
+                return;
+            }
+            foreach (var line in File.ReadAllLines(DeviceStateFile))
+            {
+                var words = line.Split(' ');
+                if (words[0] == "gps") ActivityThread.GpsEnabled = words[1] == "on";
+                if (words[0] == "power") ActivityThread.PowerConnected = words[1] == "on";
+            }
+        }
+
+        #endregion
+
+        #region Printing
+
+        private void PrintScreen()
+        {
+            var activity = ActivityThread.Foreground;
+            lastForeground = activity;
+            if (activity == null)
+            {
+                output.WriteLine("(no activity)");
+            }
+            else
+            {
+                output.WriteLine(activity.GetType().Name + (string.IsNullOrEmpty(activity.Title) ? string.Empty : " \"" + activity.Title + "\""));
+                if (activity.ContentRoot != null)
+                {
+                    PrintView(activity.ContentRoot, 1);
+                }
+                PrintDialog();
+                foreach (var item in Items(activity.OptionsMenu))
+                {
+                    output.WriteLine("menu #" + IdName(item.ItemId) + " " + Quote(item.TitleFormatted) + (item.IsEnabled ? string.Empty : " [disabled]"));
+                }
+                var actionBar = activity.ActionBar;
+                for (int i = 0; i < actionBar.TabCount; i++)
+                {
+                    output.WriteLine("tab [" + i + "] " + Quote(actionBar.Tabs[i].Text) + (actionBar.SelectedTab == actionBar.Tabs[i] ? " [selected]" : string.Empty));
+                }
+            }
+            PrintEvents();
+        }
+
+        private static IEnumerable<IMenuItem> Items(IMenu menu)
+        {
+            for (int i = 0; i < menu.Size(); i++)
+            {
+                if (menu.GetItem(i).IsVisible)
+                {
+                    yield return menu.GetItem(i);
+                }
+            }
+        }
+
+        private void PrintDialog()
+        {
+            var dialog = ActivityThread.TopDialog;
+            if (dialog == null)
+            {
+                return;
+            }
+            output.WriteLine("dialog " + dialog.GetType().Name + " " + Quote(dialog.Title) + (dialog.Message == null ? string.Empty : " " + Quote(dialog.Message)));
+            if (dialog.ContentView != null)
+            {
+                PrintView(dialog.ContentView, 2);
+            }
+            for (int i = 0; i < dialog.Items.Count; i++)
+            {
+                output.WriteLine("  [" + i + "] " + Quote(dialog.Items[i]));
+            }
+            foreach (var button in new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral })
+            {
+                var view = dialog.GetButton((int)button);
+                if (view != null)
+                {
+                    output.WriteLine("  " + button.ToString().ToLowerInvariant() + " " + Quote(view.Text));
+                }
+            }
+        }
+
+        private void PrintEvents()
+        {
+            if (ActivityThread.Foreground != lastForeground)
+            {
+                lastForeground = ActivityThread.Foreground;
+                output.WriteLine("on " + (lastForeground == null ? "(no activity)" : lastForeground.GetType().Name));
+            }
+            foreach (var toast in Take(Toast.Shown))
+            {
+                output.WriteLine("toast " + Quote(toast));
+            }
+            foreach (var notification in Take(NotificationManager.Posted))
+            {
+                output.WriteLine("notification " + notification);
+            }
+            foreach (var intent in Take(ActivityThread.OutsideIntents))
+            {
+                output.WriteLine("intent " + intent);
+            }
+            foreach (var crash in Take(ActivityThread.Crashes))
+            {
+                output.WriteLine("crash " + crash);
+            }
+        }
+
+        private static List<string> Take(List<string> list)
+        {
+            lock (list)
+            {
+                var items = list.ToList();
+                list.Clear();
+                return items;
+            }
+        }
+
+        private void PrintView(View view, int depth)
+        {
+            bool shown = view.Visibility == ViewStates.Visible;
+            bool print = view.Id != 0 || view.ScreenText != null || view is AdapterView || (view.GetType().Assembly != typeof(View).Assembly);
+            if (print)
+            {
+                var line = new StringBuilder(new string(' ', depth * 2));
+                line.Append(view.GetType().Name);
+                if (view.Id != 0)
+                {
+                    line.Append(" #").Append(IdName(view.Id));
+                }
+                if (view.ScreenText != null)
+                {
+                    line.Append(' ').Append(Quote(view.ScreenText));
+                }
+                var textView = view as TextView;
+                if (textView != null && string.IsNullOrEmpty(textView.Text) && !string.IsNullOrEmpty(textView.Hint))
+                {
+                    line.Append(" hint ").Append(Quote(textView.Hint));
+                }
+                var compound = view as CompoundButton;
+                if (compound != null && compound.Checked)
+                {
+                    line.Append(" [checked]");
+                }
+                if (!view.Enabled)
+                {
+                    line.Append(" [disabled]");
+                }
+                if (!shown)
+                {
+                    line.Append(" [hidden]");
+                }
+                output.WriteLine(line);
+                depth++;
+            }
+            if (!shown)
+            {
+                return;
+            }
+            var adapterView = view as AdapterView;
+            if (adapterView != null)
+            {
+                PrintItems(adapterView, depth);
+                return;
+            }
+            var group = view as ViewGroup;
+            if (group != null)
+            {
+                for (int i = 0; i < group.ChildCount; i++)
+                {
+                    PrintView(group.GetChildAt(i), depth);
+                }
+            }
+        }
+
+        private static List<View> ListItemViews(ListView list)
+        {
+            var views = list.HeaderViews.ToList();
+            for (int i = 0; i < list.Count; i++)
+            {
+                views.Add(list.ItemView(i));
+            }
+            views.AddRange(list.FooterViews);
+            return views;
+        }
+
+        private void PrintItems(AdapterView adapterView, int depth)
+        {
+            var list = adapterView as ListView;
+            var views = list != null ? ListItemViews(list) : Enumerable.Range(0, adapterView.Count).Select(adapterView.ItemView).ToList();
+            for (int i = 0; i < views.Count; i++)
+            {
+                var texts = Texts(views[i]).ToList();
+                var line = new string(' ', depth * 2) + "[" + i + "] " + Quote(string.Join(" | ", texts));
+                if (list == null && i == adapterView.SelectedItemPosition)
+                {
+                    line += " [selected]";
+                }
+                output.WriteLine(line);
+            }
+        }
+
+        private static IEnumerable<string> Texts(View view)
+        {
+            if (view.Visibility != ViewStates.Visible)
+            {
+                yield break;
+            }
+            if (!string.IsNullOrEmpty(view.ScreenText))
+            {
+                yield return view.ScreenText;
+            }
+            var group = view as ViewGroup;
+            if (group != null)
+            {
+                for (int i = 0; i < group.ChildCount; i++)
+                {
+                    foreach (var text in Texts(group.GetChildAt(i)))
+                    {
+                        yield return text;
+                    }
+                }
+            }
+        }
+
+        private static string IdName(int id)
+        {
+            try
+            {
+                return Resources.System.GetResourceEntryName(id);
+            }
+            catch (Resources.NotFoundException)
+            {
+                return "0x" + id.ToString("x");
+            }
+        }
+
+        private static string Quote(string text)
+        {
+            return "\"" + (text ?? string.Empty).Replace("\n", "\\n") + "\"";
+        }
+
+        #endregion
+    }
+}
