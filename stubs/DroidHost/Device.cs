@@ -8,9 +8,11 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Android.App;
+using Android.Bluetooth;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
+using Android.Preferences;
 using Android.Views;
 using Android.Widget;
 
@@ -116,8 +118,26 @@ namespace DroidHost
                 case "dialog":
                     DialogCommand(words);
                     break;
+                case "pref":
+                    Preference(words[1], line.Substring(line.IndexOf(words[1], command.Length, StringComparison.Ordinal) + words[1].Length).TrimStart());
+                    break;
                 case "back":
                     ActivityThread.Back();
+                    break;
+                case "bluetooth":
+                    RunApp(() => BluetoothAdapter.AddBondedDevice(words[2], string.Join(" ", words.Skip(3))));
+                    SaveDeviceState();
+                    break;
+                case "intent":
+                    ActivityThread.StartActivity(ActivityThread.Application, new Intent(words[1]), 0);
+                    break;
+                case "result":
+                    var shortcut = ActivityThread.LastOutsideResult == null ? null : ActivityThread.LastOutsideResult.GetParcelableExtra(Intent.ExtraShortcutIntent) as Intent;
+                    if (shortcut == null)
+                    {
+                        throw new InvalidOperationException("no result to start");
+                    }
+                    ActivityThread.StartActivity(ActivityThread.Application, shortcut, -1);
                     break;
                 case "gps":
                     Gps(words);
@@ -185,7 +205,25 @@ namespace DroidHost
 
         private static void Click(string idName, int? position, bool longClick)
         {
+            var settings = ActivityThread.Foreground as PreferenceActivity;
+            if (settings != null && Resources.System.GetIdentifier(idName, "id", null) == 0)
+            {
+                RunApp(() =>
+                {
+                    if (!settings.UserClickPreference(idName))
+                    {
+                        throw new InvalidOperationException("no preference " + idName);
+                    }
+                });
+                return;
+            }
             var view = FindView(idName);
+            var autoComplete = view as AutoCompleteTextView;
+            if (position.HasValue && autoComplete != null)
+            {
+                RunApp(() => autoComplete.PickDropDownItem(position.Value));
+                return;
+            }
             var list = view as ListView;
             var adapterView = view as AdapterView;
             if (position.HasValue && adapterView != null)
@@ -222,6 +260,22 @@ namespace DroidHost
             RunApp(() => activity.PerformOptionsItemSelected(item));
         }
 
+        private static void Preference(string key, string value)
+        {
+            var settings = ActivityThread.Foreground as PreferenceActivity;
+            if (settings == null)
+            {
+                throw new InvalidOperationException("no settings screen");
+            }
+            RunApp(() =>
+            {
+                if (!settings.UserChangePreference(key, value))
+                {
+                    throw new InvalidOperationException("preference " + key + " not changed");
+                }
+            });
+        }
+
         private void DialogCommand(string[] words)
         {
             var dialog = ActivityThread.TopDialog;
@@ -239,6 +293,14 @@ namespace DroidHost
                     break;
                 case "neutral":
                     RunApp(() => dialog.ClickButton(DialogButtonType.Neutral));
+                    break;
+                case "date":
+                    var date = DateTime.ParseExact(words[2], "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                    RunApp(() => ((DatePickerDialog)dialog).UserSetDate(date.Year, date.Month, date.Day));
+                    break;
+                case "time":
+                    var time = TimeSpan.ParseExact(words[2], @"hh\:mm", CultureInfo.InvariantCulture);
+                    RunApp(() => ((TimePickerDialog)dialog).UserSetTime(time.Hours, time.Minutes));
                     break;
                 default:
                     RunApp(() => dialog.ClickItem(int.Parse(words[1])));
@@ -271,7 +333,12 @@ namespace DroidHost
             foreach (var pair in words.Skip(2))
             {
                 var equals = pair.IndexOf('=');
-                intent.PutExtra(pair.Substring(0, equals), pair.Substring(equals + 1));
+                var key = pair.Substring(0, equals);
+                var value = pair.Substring(equals + 1);
+                if (key == "device")
+                    intent.PutExtra(BluetoothDevice.ExtraDevice, BluetoothAdapter.DefaultAdapter.GetRemoteDevice(value));
+                else
+                    intent.PutExtra(key, value);
             }
             if (intent.Action == Intent.ActionPowerConnected || intent.Action == Intent.ActionPowerDisconnected)
             {
@@ -283,11 +350,13 @@ namespace DroidHost
 
         private void SaveDeviceState()
         {
-            File.WriteAllLines(DeviceStateFile, new[]
+            var lines = new List<string>
             {
                 "gps " + (ActivityThread.GpsEnabled ? "on" : "off"),
                 "power " + (ActivityThread.PowerConnected ? "on" : "off")
-            });
+            };
+            lines.AddRange(BluetoothAdapter.DefaultAdapter.BondedDevices.Select(d => "bluetooth " + d.Address + " " + d.Name));
+            File.WriteAllLines(DeviceStateFile, lines);
         }
 
         /// <summary>
@@ -304,6 +373,7 @@ namespace DroidHost
                 var words = line.Split(' ');
                 if (words[0] == "gps") ActivityThread.GpsEnabled = words[1] == "on";
                 if (words[0] == "power") ActivityThread.PowerConnected = words[1] == "on";
+                if (words[0] == "bluetooth") BluetoothAdapter.AddBondedDevice(words[1], string.Join(" ", words.Skip(2)));
             }
         }
 
@@ -325,6 +395,17 @@ namespace DroidHost
                 if (activity.ContentRoot != null)
                 {
                     PrintView(activity.ContentRoot, 1);
+                }
+                var settings = activity as PreferenceActivity;
+                if (settings != null)
+                {
+                    foreach (var preference in settings.ScreenPreferences)
+                    {
+                        output.WriteLine(new string(' ', (preference.Depth + 1) * 2) + "pref #" + preference.Key + " " + Quote(preference.Title)
+                            + (string.IsNullOrEmpty(preference.Summary) ? string.Empty : " " + Quote(preference.Summary))
+                            + (preference.ScreenValue == null ? string.Empty : " = " + Quote(preference.ScreenValue))
+                            + (preference.Enabled ? string.Empty : " [disabled]"));
+                    }
                 }
                 PrintDialog();
                 foreach (var item in Items(activity.OptionsMenu))
@@ -396,6 +477,10 @@ namespace DroidHost
             {
                 output.WriteLine("intent " + intent);
             }
+            foreach (var result in Take(ActivityThread.OutsideResults))
+            {
+                output.WriteLine("result " + result);
+            }
             foreach (var crash in Take(ActivityThread.Crashes))
             {
                 output.WriteLine("crash " + crash);
@@ -433,7 +518,7 @@ namespace DroidHost
                 {
                     line.Append(" hint ").Append(Quote(textView.Hint));
                 }
-                var compound = view as CompoundButton;
+                var compound = view as ICheckable;
                 if (compound != null && compound.Checked)
                 {
                     line.Append(" [checked]");
@@ -458,6 +543,14 @@ namespace DroidHost
             {
                 PrintItems(adapterView, depth);
                 return;
+            }
+            var autoComplete = view as AutoCompleteTextView;
+            if (autoComplete != null && autoComplete.IsPopupShowing)
+            {
+                for (int i = 0; i < autoComplete.DropDownItems.Count; i++)
+                {
+                    output.WriteLine(new string(' ', depth * 2) + "[" + i + "] " + Quote(autoComplete.DropDownItems[i]));
+                }
             }
             var group = view as ViewGroup;
             if (group != null)

@@ -31,6 +31,17 @@ namespace Android.App
         public static readonly List<string> OutsideIntents = new List<string>();
 
         /// <summary>
+        /// The result an activity started from outside the app (by the host, as the launcher
+        /// does) finished with, as text, since the host last took them.
+        /// </summary>
+        public static readonly List<string> OutsideResults = new List<string>();
+
+        /// <summary>
+        /// The last result intent an activity started from outside the app finished with.
+        /// </summary>
+        public static Intent LastOutsideResult { get; private set; }
+
+        /// <summary>
         /// Unhandled exceptions, as text, since the host last took them.
         /// </summary>
         public static readonly List<string> Crashes = new List<string>();
@@ -278,7 +289,7 @@ namespace Android.App
 
             var activity = (Activity)Create(type);
             activity.Intent = intent;
-            if (requestCode >= 0 && caller != null)
+            if (requestCode >= 0)
             {
                 activity.ResultTo = caller;
                 activity.RequestCode = requestCode;
@@ -300,6 +311,7 @@ namespace Android.App
             if (activity.IsFinishing)
             {
                 // finished in OnCreate: the previous screen comes back
+                DeliverResult(activity);
                 Destroy(activity);
                 ResumeTop();
                 return;
@@ -342,14 +354,35 @@ namespace Android.App
                     // still being created: DoStartActivity destroys it
                     return;
                 }
-                var resultTo = activity.ResultTo;
-                if (resultTo != null && resultTo == Foreground)
-                {
-                    Run(() => resultTo.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData));
-                }
+                DeliverResult(activity);
                 ResumeTop();
                 Destroy(activity);
             });
+        }
+
+        /// <summary>
+        /// Hands a finishing activity's result to the activity that asked for it (which is on top
+        /// now), or records it when it was asked for from outside the app.
+        /// </summary>
+        private static void DeliverResult(Activity activity)
+        {
+            if (activity.RequestCode < 0)
+            {
+                return;
+            }
+            var resultTo = activity.ResultTo;
+            if (resultTo == null)
+            {
+                LastOutsideResult = activity.ResultCode == Result.Ok ? activity.ResultData : null;
+                lock (OutsideResults)
+                {
+                    OutsideResults.Add(activity.ResultCode + (activity.ResultData == null ? string.Empty : " " + activity.ResultData));
+                }
+            }
+            else if (resultTo == Foreground)
+            {
+                Run(() => resultTo.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData));
+            }
         }
 
         private static void ResumeTop()
