@@ -196,12 +196,12 @@ namespace Android.Content.Res
             {
                 return value;
             }
-            if (kind == "string")
-            {
-                return GetString(IdOf("string", name));
-            }
             XElement element;
-            return values.TryGetValue(Kind(kind) + "/" + Normalize(name), out element) ? Resolve(element.Value) : value;
+            if (!values.TryGetValue(Kind(kind) + "/" + Normalize(name), out element))
+            {
+                return value;
+            }
+            return kind == "string" ? Unescape(element.Value) : Resolve(element.Value);
         }
 
         private static string Unescape(string text)
