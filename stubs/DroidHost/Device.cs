@@ -94,6 +94,13 @@ namespace DroidHost
                     PrintScreen();
                     return;
                 case "click":
+                case "check":
+                    if (words.Length > 3)
+                    {
+                        var child = RowView(words[1], int.Parse(words[2]), words[3]);
+                        RunApp(() => child.PerformClick());
+                        break;
+                    }
                     Click(words[1], words.Length > 2 ? (int?)int.Parse(words[2]) : null, false);
                     break;
                 case "longclick":
@@ -101,13 +108,13 @@ namespace DroidHost
                     break;
                 case "type":
                     var text = line.Substring(line.IndexOf(words[1], command.Length, StringComparison.Ordinal) + words[1].Length).TrimStart();
-                    RunApp(() => ((TextView)FindView(words[1])).Text = text);
+                    var textView = (TextView)FindView(words[1]);
+                    RunApp(() => textView.Text = text);
                     break;
                 case "select":
-                    RunApp(() => ((AdapterView)FindView(words[1])).SetSelection(int.Parse(words[2])));
-                    break;
-                case "check":
-                    RunApp(() => FindView(words[1]).PerformClick());
+                    var spinner = (AdapterView)(words.Length > 4 ? RowView(words[1], int.Parse(words[2]), words[3]) : FindView(words[1]));
+                    int selection = int.Parse(words[words.Length > 4 ? 4 : 2]);
+                    RunApp(() => spinner.SetSelection(selection));
                     break;
                 case "menu":
                     Menu(words[1]);
@@ -196,9 +203,28 @@ namespace DroidHost
                 view = dialog.ContentView.FindViewById(id);
             }
             view = view ?? Foreground.FindViewById(id);
-            if (view == null)
+            if (view == null || !view.IsShown)
             {
                 throw new InvalidOperationException("no view #" + idName + " on screen");
+            }
+            return view;
+        }
+
+        /// <summary>
+        /// A view inside item N of a list (the item's view as the adapter makes it).
+        /// </summary>
+        private static View RowView(string listIdName, int position, string idName)
+        {
+            var list = FindView(listIdName) as AdapterView;
+            if (list == null)
+            {
+                throw new InvalidOperationException("#" + listIdName + " is no list");
+            }
+            var item = list is ListView ? ListItemViews((ListView)list)[position] : list.ItemView(position);
+            var view = item.FindViewById(Resources.System.GetIdentifier(idName, "id", null));
+            if (view == null)
+            {
+                throw new InvalidOperationException("no view #" + idName + " in item " + position);
             }
             return view;
         }
@@ -208,13 +234,12 @@ namespace DroidHost
             var settings = ActivityThread.Foreground as PreferenceActivity;
             if (settings != null && Resources.System.GetIdentifier(idName, "id", null) == 0)
             {
-                RunApp(() =>
+                bool clicked = false;
+                RunApp(() => clicked = settings.UserClickPreference(idName));
+                if (!clicked)
                 {
-                    if (!settings.UserClickPreference(idName))
-                    {
-                        throw new InvalidOperationException("no preference " + idName);
-                    }
-                });
+                    throw new InvalidOperationException("preference " + idName + " not clicked");
+                }
                 return;
             }
             var view = FindView(idName);
@@ -248,6 +273,28 @@ namespace DroidHost
             });
         }
 
+        /// <summary>
+        /// The check boxes (and other checkable views) of a view tree, in layout order.
+        /// </summary>
+        private static IEnumerable<View> Checkables(View view)
+        {
+            if (view is ICheckable && view.IsShown)
+            {
+                yield return view;
+            }
+            var group = view as ViewGroup;
+            if (group != null)
+            {
+                for (int i = 0; i < group.ChildCount; i++)
+                {
+                    foreach (var child in Checkables(group.GetChildAt(i)))
+                    {
+                        yield return child;
+                    }
+                }
+            }
+        }
+
         private static void Menu(string idName)
         {
             int id = Resources.System.GetIdentifier(idName, "id", null);
@@ -267,13 +314,12 @@ namespace DroidHost
             {
                 throw new InvalidOperationException("no settings screen");
             }
-            RunApp(() =>
+            bool changed = false;
+            RunApp(() => changed = settings.UserChangePreference(key, value));
+            if (!changed)
             {
-                if (!settings.UserChangePreference(key, value))
-                {
-                    throw new InvalidOperationException("preference " + key + " not changed");
-                }
-            });
+                throw new InvalidOperationException("preference " + key + " not changed");
+            }
         }
 
         private void DialogCommand(string[] words)
@@ -303,7 +349,14 @@ namespace DroidHost
                     RunApp(() => ((TimePickerDialog)dialog).UserSetTime(time.Hours, time.Minutes));
                     break;
                 default:
-                    RunApp(() => dialog.ClickItem(int.Parse(words[1])));
+                    int index = int.Parse(words[1]);
+                    if (dialog.Items.Count == 0 && dialog.ContentView != null)
+                    {
+                        var checkable = Checkables(dialog.ContentView).ElementAt(index);
+                        RunApp(() => checkable.PerformClick());
+                        break;
+                    }
+                    RunApp(() => dialog.ClickItem(index));
                     break;
             }
         }
@@ -443,6 +496,14 @@ namespace DroidHost
             if (dialog.ContentView != null)
             {
                 PrintView(dialog.ContentView, 2);
+                if (dialog.Items.Count == 0)
+                {
+                    var checkables = Checkables(dialog.ContentView).ToList();
+                    for (int i = 0; i < checkables.Count; i++)
+                    {
+                        output.WriteLine("  [" + i + "] " + Quote(checkables[i].ScreenText) + (((ICheckable)checkables[i]).Checked ? " [checked]" : string.Empty));
+                    }
+                }
             }
             for (int i = 0; i < dialog.Items.Count; i++)
             {

@@ -24,7 +24,7 @@ namespace Briveren.Client.Droid.Activities
 			base.OnCreate(bundle);
 			activityLabel = GetString(Resource.String.refer_friend);
 
-			this.SetContentView(Resource.Layout.ReferFriend);
+			this.SetContentView(Resource.Layout.ReferFriendActivity);
 		}
 
 		protected override void OnStart()

@@ -373,7 +373,7 @@ namespace Briveren.Client.Droid.Activities
             // is matched against those strings.
             List<string> entryValues = new List<string>();
             List<string> entries = new List<string>();
-            foreach (DecimalNumberFormat format in (DecimalNumberFormat[])Enum.GetValues(typeof(DecimalNumberFormat)))
+            foreach (DecimalNumberFormat format in ((DecimalNumberFormat[])Enum.GetValues(typeof(DecimalNumberFormat))).Distinct())
             {
                 // Every number format renders the same sample amount, 1234.56, so the choices
                 // differ only in their separators.
@@ -385,7 +385,7 @@ namespace Briveren.Client.Droid.Activities
 
             entryValues = new List<string>();
             entries     = new List<string>();
-            foreach (CurrencyFormat format in (CurrencyFormat[])Enum.GetValues(typeof(CurrencyFormat)))
+            foreach (CurrencyFormat format in ((CurrencyFormat[])Enum.GetValues(typeof(CurrencyFormat))).Distinct())
             {
                 // Placeholder 0 takes the amount and placeholder 1 the symbol; a sample of "1" and
                 // "$" shows only where the symbol sits.
@@ -397,7 +397,7 @@ namespace Briveren.Client.Droid.Activities
 
             entryValues = new List<string>();
             entries = new List<string>();
-            foreach (FuelingUnit format in (FuelingUnit[])Enum.GetValues(typeof(FuelingUnit)))
+            foreach (FuelingUnit format in ((FuelingUnit[])Enum.GetValues(typeof(FuelingUnit))).Distinct())
             {
                 // Default is left out, so the user can only pick a concrete fuel unit.
                 if (format == FuelingUnit.Default)

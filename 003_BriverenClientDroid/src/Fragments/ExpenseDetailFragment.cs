@@ -103,7 +103,7 @@ namespace Briveren.Client.Droid.Fragments
 
             // The expense is reloaded on every resume, so edits made on another screen show when
             // the user returns. ExpenseId must be set before the fragment first resumes.
-            var expense = BriverenRepositoryService.GetExpense(this.ExpenseId);
+            var expense = BriverenRepositoryService.GetExpense(this.ExpenseId, true);
 
             var expenseViewModel = new ExpenseViewModel(base.Activity, expense);
 

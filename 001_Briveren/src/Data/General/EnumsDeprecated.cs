@@ -218,13 +218,13 @@ namespace Briveren.Data.General
         Danish = 8, Italian = 9, French = 10, Polish = 11, Indonesian = 12, Greek = 13, Norwegian = 14, Swedish = 15,
         Unknown = Undefined,
         English_UnitedStates = English,
-        Default = 16,
-        Arabic = 17,
-        Dutch = 18,
-        Estonian = 19,
-        Finnish = 20,
-        Lithuanian = 21,
-        Romanian = 22
+        Default = English,
+        Arabic = 16,
+        Dutch = 17,
+        Estonian = 18,
+        Finnish = 19,
+        Lithuanian = 20,
+        Romanian = 21
     }
 
     /// <summary>

@@ -68,6 +68,12 @@ namespace Briveren.Client.Localization
 
         public static string TimePeriod_AllTime { get { return "All time"; } }
 
+        public static string TimePeriod_LastHour { get { return "Last hour"; } }
+
+        public static string TimePeriod_Today { get { return "Today"; } }
+
+        public static string TimePeriod_ThisWeek { get { return "This week"; } }
+
         public static string TimePeriod_Last3Months { get { return "Last 3 months"; } }
 
         public static string TimePeriod_Last6Months { get { return "Last 6 months"; } }

@@ -23,6 +23,7 @@ namespace Android.App
         private static readonly List<Dialog> dialogs = new List<Dialog>();
         private static readonly Dictionary<string, object> systemServices = new Dictionary<string, object>();
         private static int startId;
+        private static int pendingActivityStarts;
 
         /// <summary>
         /// Intents that no activity, service or receiver of the app handles (a browser, mail or
@@ -239,12 +240,15 @@ namespace Android.App
         public static void StartActivity(Context from, Intent intent, int requestCode)
         {
             var caller = from as Activity;
+            System.Threading.Interlocked.Increment(ref pendingActivityStarts);
             Post(() =>
             {
+                System.Threading.Interlocked.Decrement(ref pendingActivityStarts);
                 var type = ComponentsFor<ActivityAttribute>(intent).FirstOrDefault();
                 if (type == null)
                 {
                     RecordOutside(intent);
+                    ResumeTop();
                     return;
                 }
                 DoStartActivity(type, intent, caller, requestCode);
@@ -310,15 +314,21 @@ namespace Android.App
             }
             if (activity.IsFinishing)
             {
-                // finished in OnCreate: the previous screen comes back
+                // finished in OnCreate: the previous screen comes back (unless it started another)
                 DeliverResult(activity);
                 Destroy(activity);
-                ResumeTop();
+                if (pendingActivityStarts == 0)
+                {
+                    ResumeTop();
+                }
                 return;
             }
             if (top != null && top.LifecycleState != Activity.State.Destroyed)
             {
-                Run(top.PerformStop);
+                if (top.LifecycleState == Activity.State.Paused || top.LifecycleState == Activity.State.Started)
+                {
+                    Run(top.PerformStop);
+                }
                 var topAttribute = top.GetType().GetCustomAttribute<ActivityAttribute>();
                 if ((topAttribute != null && topAttribute.NoHistory) || (top.Intent != null && (top.Intent.Flags & ActivityFlags.NoHistory) != 0))
                 {
@@ -355,7 +365,12 @@ namespace Android.App
                     return;
                 }
                 DeliverResult(activity);
-                ResumeTop();
+                // an activity that finishes and starts another (Finish(); StartActivity(...))
+                // does not bring back the screen below first
+                if (pendingActivityStarts == 0)
+                {
+                    ResumeTop();
+                }
                 Destroy(activity);
             });
         }

@@ -181,15 +181,22 @@ namespace Android.Content
                     {
                         preferences.values.Clear();
                     }
+                    changed = new List<string>();
                     foreach (var pair in changes)
                     {
+                        object old;
+                        bool had = preferences.values.TryGetValue(pair.Key, out old);
+                        // as on Android, only keys whose value really changes are reported
+                        if (pair.Value == null ? had : !had || !ValueEquals(old, pair.Value))
+                        {
+                            changed.Add(pair.Key);
+                        }
                         if (pair.Value == null)
                             preferences.values.Remove(pair.Key);
                         else
                             preferences.values[pair.Key] = pair.Value;
                     }
                     preferences.Save();
-                    changed = changes.Keys.ToList();
                     changes.Clear();
                 }
                 List<ISharedPreferencesOnSharedPreferenceChangeListener> listeners;
@@ -207,6 +214,17 @@ namespace Android.Content
             public void Apply()
             {
                 Commit();
+            }
+
+            private static bool ValueEquals(object a, object b)
+            {
+                var listA = a as IEnumerable<string>;
+                var listB = b as IEnumerable<string>;
+                if (listA != null && listB != null && !(a is string))
+                {
+                    return listA.SequenceEqual(listB);
+                }
+                return Equals(a, b);
             }
         }
     }

@@ -107,6 +107,7 @@ namespace Android.Views
             {
                 AddChildren(element, group);
             }
+            view.LayoutParameters = new ViewGroup.LayoutParams(Dimension(attributes.GetAttributeValue(null, "layout_width")), Dimension(attributes.GetAttributeValue(null, "layout_height")));
             view.FinishInflate();
             return view;
         }
@@ -124,6 +125,25 @@ namespace Android.Views
                 {
                     group.AddView(view);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A layout_width/layout_height value: match_parent, wrap_content or a size.
+        /// </summary>
+        private static int Dimension(string value)
+        {
+            switch (value)
+            {
+                case "match_parent":
+                case "fill_parent":
+                    return ViewGroup.LayoutParams.MatchParent;
+                case null:
+                case "wrap_content":
+                    return ViewGroup.LayoutParams.WrapContent;
+                default:
+                    int size;
+                    return int.TryParse(new string(Resources.System.Resolve(value).TakeWhile(char.IsDigit).ToArray()), out size) ? size : ViewGroup.LayoutParams.WrapContent;
             }
         }
 

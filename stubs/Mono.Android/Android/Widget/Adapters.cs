@@ -478,6 +478,14 @@ namespace Android.Widget
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
+        /// <summary>
+        /// The header and footer views count as the list's own views.
+        /// </summary>
+        public override View FindViewById(int id)
+        {
+            return base.FindViewById(id) ?? headers.Concat(footers).Select(v => v.FindViewById(id)).FirstOrDefault(v => v != null);
+        }
+
         public ChoiceMode ChoiceMode { get; set; }
         public int HeaderViewsCount { get { return headers.Count; } }
         public int FooterViewsCount { get { return footers.Count; } }

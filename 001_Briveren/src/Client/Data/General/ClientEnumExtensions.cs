@@ -26,6 +26,12 @@ namespace Briveren.Client.Data.General
                     return i18n.TimePeriod_ThisYear;
                 case TimePeriod.AllTime:
                     return i18n.TimePeriod_AllTime;
+                case TimePeriod.Hour:
+                    return i18n.TimePeriod_LastHour;
+                case TimePeriod.Today:
+                    return i18n.TimePeriod_Today;
+                case TimePeriod.Week:
+                    return i18n.TimePeriod_ThisWeek;
                 default:
                     return "n/a";
             }
@@ -95,6 +101,19 @@ namespace Briveren.Client.Data.General
                     fromSutc = int.MaxValue;
                     var thisYr = new DateTime(DateTime.Now.Year, 1, 1, 0, 0, 0).ToUniversalTime();
                     toSutc = thisYr.ToCyradexTime();
+                    break;
+                case TimePeriod.Hour:
+                    fromSutc = int.MaxValue;
+                    toSutc = DateTime.UtcNow.AddHours(-1).ToCyradexTime();
+                    break;
+                case TimePeriod.Today:
+                    fromSutc = int.MaxValue;
+                    toSutc = DateTime.Today.ToUniversalTime().ToCyradexTime();
+                    break;
+                case TimePeriod.Week:
+                    // The week starts on Monday.
+                    fromSutc = int.MaxValue;
+                    toSutc = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7)).ToUniversalTime().ToCyradexTime();
                     break;
                 default:
                     // Any value not listed falls back to the ThisMonth range.

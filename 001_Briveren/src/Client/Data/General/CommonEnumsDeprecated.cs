@@ -51,7 +51,7 @@ namespace Briveren.Client.Data.General
         Hour = 6,
         Today = 7,
         Week = 8,
-        Month = 9,
-        Year = 10
+        Month = ThisMonth,
+        Year = ThisYear
     }
 }
