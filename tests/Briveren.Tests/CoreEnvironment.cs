@@ -15,8 +15,19 @@ namespace Briveren.Tests
     /// </summary>
     public static class CoreEnvironment
     {
+        /// <summary>
+        /// The HTTP port of the TripServer the tests host; BRIVEREN_SERVER names it before the
+        /// client's Constants are first read.
+        /// </summary>
+        public const int ServerHttpPort = 5089;
+
         private static readonly object initLock = new object();
         private static string folder;
+
+        static CoreEnvironment()
+        {
+            Environment.SetEnvironmentVariable("BRIVEREN_SERVER", "http://127.0.0.1:" + ServerHttpPort);
+        }
 
         public static void Open()
         {
