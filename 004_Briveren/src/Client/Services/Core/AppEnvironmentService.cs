@@ -28,6 +28,8 @@ namespace Briveren.Client.Services.Core
         private AppStatus appStatus;
         private bool startOrStopInProgress;
         private SignalRService signalRService;
+        private SyncMode appliedSyncMode;
+        private bool appliedSyncOnWifiOnly;
 
         public delegate void OnSessionLostHandler();
         public delegate void OnStartStopCompletedHandler(bool stopped);
@@ -127,9 +129,13 @@ namespace Briveren.Client.Services.Core
                 SaveAppStatus();
             }
 
-            if (CommunicationManager != null)
+            // The connection is told only of a real change of the sync settings.
+            var communication = settings.CommunicationSettings;
+            if (CommunicationManager != null && (communication.PreferredSyncMode != appliedSyncMode || communication.SyncOnWifiOnly != appliedSyncOnWifiOnly))
             {
-                CommunicationManager.HandleCommunicationSettingsChanged(settings.CommunicationSettings);
+                appliedSyncMode = communication.PreferredSyncMode;
+                appliedSyncOnWifiOnly = communication.SyncOnWifiOnly;
+                CommunicationManager.HandleCommunicationSettingsChanged(communication);
             }
 
             var handler = OnApplicationSettingsChanged;
@@ -333,6 +339,8 @@ namespace Briveren.Client.Services.Core
                 BriverenRepositoryService.Init(dbId, InstallationId);
             }
 
+            appliedSyncMode = GetAppSettings().CommunicationSettings.PreferredSyncMode;
+            appliedSyncOnWifiOnly = GetAppSettings().CommunicationSettings.SyncOnWifiOnly;
             CommunicationManager = new CommunicationManager(session, GetAppSettings().CommunicationSettings, InstallationId, Tracker);
             CommunicationManager.OnSessionLost += CommunicationManager_OnSessionLost;
             CommunicationManager.InSyncWithServer += CommunicationManager_InSyncWithServer;
@@ -354,8 +362,6 @@ namespace Briveren.Client.Services.Core
                 CommunicationManager.Dispose();
                 CommunicationManager = null;
             }
-
-            BriverenAppRepository.Stop();
         }
 
         private void CommunicationManager_OnSessionLost()

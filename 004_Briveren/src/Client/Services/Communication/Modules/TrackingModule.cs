@@ -2520,7 +2520,7 @@ namespace Briveren.Client.Services.Communication.Modules
             dbItem.YTo = m.YTo;
             dbItem.LongAddressTo = m.LongAddressTo;
             // ShortAddressTo is assigned from m.LongAddressTo.
-            dbItem.ShortAddressTo = m.LongAddressTo;
+            dbItem.ShortAddressTo = m.ShortAddressTo;
             dbItem.SerializedReverseGeocodingTo = m.SerializedReverseGeocodingTo;
             dbItem.Duration = m.Duration;
             dbItem.TrackLength = m.TrackLength;
