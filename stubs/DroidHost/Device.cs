@@ -521,10 +521,22 @@ namespace DroidHost
 
         private void PrintEvents()
         {
+            string last = null;
+            foreach (var screen in Take(ActivityThread.ScreensShown))
+            {
+                if (screen != last)
+                {
+                    output.WriteLine("on " + screen);
+                    last = screen;
+                }
+            }
             if (ActivityThread.Foreground != lastForeground)
             {
                 lastForeground = ActivityThread.Foreground;
-                output.WriteLine("on " + (lastForeground == null ? "(no activity)" : lastForeground.GetType().Name));
+                if (lastForeground == null)
+                {
+                    output.WriteLine("on (no activity)");
+                }
             }
             foreach (var toast in Take(Toast.Shown))
             {

@@ -43,6 +43,12 @@ namespace Android.App
         public static Intent LastOutsideResult { get; private set; }
 
         /// <summary>
+        /// The activities that came on screen (were resumed), by class name, since the host last
+        /// took them.
+        /// </summary>
+        public static readonly List<string> ScreensShown = new List<string>();
+
+        /// <summary>
         /// Unhandled exceptions, as text, since the host last took them.
         /// </summary>
         public static readonly List<string> Crashes = new List<string>();
@@ -283,6 +289,7 @@ namespace Android.App
                 if (existing.LifecycleState != Activity.State.Resumed)
                 {
                     Run(existing.PerformResume);
+                    Shown(existing);
                 }
                 foreach (var above in activities.Skip(activities.IndexOf(existing) + 1).ToList())
                 {
@@ -311,6 +318,7 @@ namespace Android.App
             if (!activity.IsFinishing)
             {
                 Run(activity.PerformResume);
+                Shown(activity);
             }
             if (activity.IsFinishing)
             {
@@ -413,6 +421,15 @@ namespace Android.App
                 Run(top.PerformStart);
             }
             Run(top.PerformResume);
+            Shown(top);
+        }
+
+        private static void Shown(Activity activity)
+        {
+            lock (ScreensShown)
+            {
+                ScreensShown.Add(activity.GetType().Name);
+            }
         }
 
         private static void Destroy(Activity activity)
