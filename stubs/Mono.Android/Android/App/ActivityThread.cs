@@ -23,6 +23,7 @@ namespace Android.App
         private static readonly List<Dialog> dialogs = new List<Dialog>();
         private static readonly Dictionary<string, object> systemServices = new Dictionary<string, object>();
         private static int startId;
+        private static int pendingActivityStarts;
 
         /// <summary>
         /// Intents that no activity, service or receiver of the app handles (a browser, mail or
@@ -40,6 +41,12 @@ namespace Android.App
         /// The last result intent an activity started from outside the app finished with.
         /// </summary>
         public static Intent LastOutsideResult { get; private set; }
+
+        /// <summary>
+        /// The activities that came on screen (were resumed), by class name, since the host last
+        /// took them.
+        /// </summary>
+        public static readonly List<string> ScreensShown = new List<string>();
 
         /// <summary>
         /// Unhandled exceptions, as text, since the host last took them.
@@ -239,12 +246,15 @@ namespace Android.App
         public static void StartActivity(Context from, Intent intent, int requestCode)
         {
             var caller = from as Activity;
+            System.Threading.Interlocked.Increment(ref pendingActivityStarts);
             Post(() =>
             {
+                System.Threading.Interlocked.Decrement(ref pendingActivityStarts);
                 var type = ComponentsFor<ActivityAttribute>(intent).FirstOrDefault();
                 if (type == null)
                 {
                     RecordOutside(intent);
+                    ResumeTop();
                     return;
                 }
                 DoStartActivity(type, intent, caller, requestCode);
@@ -279,6 +289,7 @@ namespace Android.App
                 if (existing.LifecycleState != Activity.State.Resumed)
                 {
                     Run(existing.PerformResume);
+                    Shown(existing);
                 }
                 foreach (var above in activities.Skip(activities.IndexOf(existing) + 1).ToList())
                 {
@@ -307,18 +318,25 @@ namespace Android.App
             if (!activity.IsFinishing)
             {
                 Run(activity.PerformResume);
+                Shown(activity);
             }
             if (activity.IsFinishing)
             {
-                // finished in OnCreate: the previous screen comes back
+                // finished in OnCreate: the previous screen comes back (unless it started another)
                 DeliverResult(activity);
                 Destroy(activity);
-                ResumeTop();
+                if (pendingActivityStarts == 0)
+                {
+                    ResumeTop();
+                }
                 return;
             }
             if (top != null && top.LifecycleState != Activity.State.Destroyed)
             {
-                Run(top.PerformStop);
+                if (top.LifecycleState == Activity.State.Paused || top.LifecycleState == Activity.State.Started)
+                {
+                    Run(top.PerformStop);
+                }
                 var topAttribute = top.GetType().GetCustomAttribute<ActivityAttribute>();
                 if ((topAttribute != null && topAttribute.NoHistory) || (top.Intent != null && (top.Intent.Flags & ActivityFlags.NoHistory) != 0))
                 {
@@ -355,7 +373,12 @@ namespace Android.App
                     return;
                 }
                 DeliverResult(activity);
-                ResumeTop();
+                // an activity that finishes and starts another (Finish(); StartActivity(...))
+                // does not bring back the screen below first
+                if (pendingActivityStarts == 0)
+                {
+                    ResumeTop();
+                }
                 Destroy(activity);
             });
         }
@@ -398,6 +421,15 @@ namespace Android.App
                 Run(top.PerformStart);
             }
             Run(top.PerformResume);
+            Shown(top);
+        }
+
+        private static void Shown(Activity activity)
+        {
+            lock (ScreensShown)
+            {
+                ScreensShown.Add(activity.GetType().Name);
+            }
         }
 
         private static void Destroy(Activity activity)
