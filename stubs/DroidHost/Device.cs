@@ -191,6 +191,18 @@ namespace DroidHost
         /// </summary>
         private static View FindView(string idName)
         {
+            var slash = idName.LastIndexOf('/');
+            if (slash > 0)
+            {
+                // "outer/inner": the inner view inside the outer one (for ids controls repeat)
+                var outer = FindView(idName.Substring(0, slash));
+                var inner = outer.FindViewById(Resources.System.GetIdentifier(idName.Substring(slash + 1), "id", null));
+                if (inner == null || !inner.IsShown)
+                {
+                    throw new InvalidOperationException("no view #" + idName + " on screen");
+                }
+                return inner;
+            }
             int id = Resources.System.GetIdentifier(idName, "id", null);
             if (id == 0)
             {
@@ -247,6 +259,17 @@ namespace DroidHost
             if (position.HasValue && autoComplete != null)
             {
                 RunApp(() => autoComplete.PickDropDownItem(position.Value));
+                return;
+            }
+            var layout = view as ViewGroup;
+            if (position.HasValue && layout != null && !(view is AdapterView))
+            {
+                // item N of a layout the app fills with rows
+                var row = layout.GetChildAt(position.Value);
+                RunApp(() =>
+                {
+                    if (longClick) row.PerformLongClick(); else row.PerformClick();
+                });
                 return;
             }
             var list = view as ListView;
@@ -549,6 +572,10 @@ namespace DroidHost
             foreach (var intent in Take(ActivityThread.OutsideIntents))
             {
                 output.WriteLine("intent " + intent);
+            }
+            foreach (var script in Take(Android.Webkit.WebView.JavaScriptCalls))
+            {
+                output.WriteLine("javascript " + script.Substring("javascript:".Length));
             }
             foreach (var result in Take(ActivityThread.OutsideResults))
             {

@@ -61,7 +61,7 @@ namespace Briveren.Client.Droid.Activities
                 this.TrackGroupId = new Guid(trackGroupIdBytes);
             }
 
-            SetContentView(Resource.Layout.EditTrip);
+            SetContentView(Resource.Layout.EditTripActivity);
 
             EditTripFragment = (EditTripFragment)this.FragmentManager.FindFragmentById(Resource.Id.EditTripFragment);
             // Subscribed once per creation. The fragment lives in this activity's own layout, so

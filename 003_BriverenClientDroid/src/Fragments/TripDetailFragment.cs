@@ -365,12 +365,11 @@ namespace Briveren.Client.Droid.Fragments
                 if (TrackGroup.AssetId.HasValue && TrackGroup.AssetId != 0)
                 {
                     vehicleTextView.Text = BriverenRepositoryService.GetAsset(TrackGroup.AssetId.Value).Name;
-                    // Odometer readings are stored in miles, unlike the trip distance, which is
-                    // stored in meters.
-                    odometerFromTextView.Text = string.Format("{0:0.0}", Measurement.ConvertDistance(TrackGroup.OdometerStart, DistanceUnit.Mile, distanceUnit));
+                    // Odometer readings are stored in meters, like the trip distance.
+                    odometerFromTextView.Text = string.Format("{0:0.0}", Measurement.ConvertDistance(TrackGroup.OdometerStart, DistanceUnit.Meter, distanceUnit));
                     odometerFromUnitTextView.Text = distanceUnit.GetText();
 
-                    odometerToTextView.Text = string.Format("{0:0.0}", Measurement.ConvertDistance(TrackGroup.OdometerEnd, DistanceUnit.Mile, distanceUnit));
+                    odometerToTextView.Text = string.Format("{0:0.0}", Measurement.ConvertDistance(TrackGroup.OdometerEnd, DistanceUnit.Meter, distanceUnit));
                     odometerToUnitTextView.Text = distanceUnit.GetText();
                 }
                 else

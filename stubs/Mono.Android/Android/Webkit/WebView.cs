@@ -70,6 +70,12 @@ namespace Android.Webkit
         public string PageText { get; private set; }
 
         /// <summary>
+        /// For the device host: the javascript: URLs any web view loaded since the host last took
+        /// them.
+        /// </summary>
+        public static readonly List<string> JavaScriptCalls = new List<string>();
+
+        /// <summary>
         /// For the device host: the javascript: URLs the app loaded, in order.
         /// </summary>
         public IList<string> JavaScriptUrls
@@ -104,6 +110,10 @@ namespace Android.Webkit
                 lock (javaScriptUrls)
                 {
                     javaScriptUrls.Add(url);
+                }
+                lock (JavaScriptCalls)
+                {
+                    JavaScriptCalls.Add(url);
                 }
                 return;
             }
