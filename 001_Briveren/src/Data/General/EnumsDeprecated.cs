@@ -622,6 +622,7 @@ namespace Briveren.Data.General
         Short = KilometerLike,
         ShortUnit = KilometerLike,
         Os = KilometerLike,
-        Meter = MeterLike
+        // The odometer's ("meter's") unit: the expense CSV writes odometers in km or miles.
+        Meter = KilometerLike
     }
 }

@@ -345,13 +345,31 @@ namespace Android.Widget
             new Handler(Looper.MainLooper).Post(RaiseSelected);
         }
 
+        /// <summary>
+        /// Selects item N and lays the view out at once, as Android does: with no ItemSelected
+        /// handler at that moment, the change is never reported.
+        /// </summary>
         public void SetSelection(int position, bool animate)
         {
             SetSelection(position);
+            if (ItemSelected == null)
+            {
+                reportedPosition = SelectedItemPosition;
+            }
         }
+
+        /// <summary>
+        /// The selection last reported (or checked with no handler); Android reports a change once.
+        /// </summary>
+        private int reportedPosition = InvalidPosition;
 
         private void RaiseSelected()
         {
+            if (SelectedItemPosition == reportedPosition)
+            {
+                return;
+            }
+            reportedPosition = SelectedItemPosition;
             if (SelectedItemPosition >= 0 && SelectedItemPosition < Count)
             {
                 var handler = ItemSelected;

@@ -440,7 +440,8 @@ namespace Briveren.Client.Services.Services
             var updatedExpensesHashset = new HashSet<Expense>();
 
             // The down segment is filtered to fill-ups with an odometer before merging, because
-            // the loop dereferences Odometer.Value. The up segment is used as returned.
+            // the loop dereferences Odometer.Value, and to those the up segment lacks: both
+            // segments start with the fill-up at aroundOdometer. The up segment is used as returned.
             var fillUpSegmentDown = BriverenAppRepository.GetFillUpSegmentDown(assetId, aroundOdometer);
 
             var list = BriverenAppRepository.GetFillUpSegmentUp(assetId, aroundOdometer);
@@ -448,7 +449,7 @@ namespace Briveren.Client.Services.Services
             if (list != null && list.Length > 0)
                 fillUpSegment.AddRange(list);
             if (fillUpSegmentDown != null && fillUpSegmentDown.Length > 0)
-                fillUpSegment.AddRange(fillUpSegmentDown.Where(f => f.ExpenseType == ExpenseType.FuelUp && f.Odometer.HasValue));
+                fillUpSegment.AddRange(fillUpSegmentDown.Where(f => f.ExpenseType == ExpenseType.FuelUp && f.Odometer.HasValue && !fillUpSegment.Any(u => u.ExpenseId == f.ExpenseId)));
 
             Expense mostRecentFillUpWithFullTank;
             Expense previousFillUp;
