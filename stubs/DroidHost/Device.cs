@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Android.App;
 using Android.Bluetooth;
@@ -136,7 +137,17 @@ namespace DroidHost
                     SaveDeviceState();
                     break;
                 case "intent":
-                    ActivityThread.StartActivity(ActivityThread.Application, new Intent(words[1]), 0);
+                    var launch = new Intent(words[1]);
+                    if (words.Length > 2)
+                    {
+                        // the launcher's choice among the activities that filter the action
+                        launch.Component = typeof(Briveren.Client.Droid.PrinerenApplication).Assembly.GetTypes().FirstOrDefault(t => t.Name == words[2]);
+                        if (launch.Component == null)
+                        {
+                            throw new InvalidOperationException("no activity " + words[2]);
+                        }
+                    }
+                    ActivityThread.StartActivity(ActivityThread.Application, launch, 0);
                     break;
                 case "result":
                     var shortcut = ActivityThread.LastOutsideResult == null ? null : ActivityThread.LastOutsideResult.GetParcelableExtra(Intent.ExtraShortcutIntent) as Intent;
@@ -154,6 +165,16 @@ namespace DroidHost
                     break;
                 case "view":
                     ActivityThread.StartActivity(ActivityThread.Application, new Intent(Intent.ActionView, Android.Net.Uri.Parse(words[1])), -1);
+                    break;
+                case "link":
+                    Link(words[1], line.Substring(line.IndexOf(words[1], command.Length, StringComparison.Ordinal) + words[1].Length).TrimStart());
+                    break;
+                case "purchase":
+                    play.billing.v3.BillingService.TestPurchase(words[1], words[2]);
+                    break;
+                case "crash":
+                    var message = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1) : "crash command";
+                    new Handler(Looper.MainLooper).Post(() => { throw new InvalidOperationException(message); });
                     break;
                 case "wait":
                     Looper.MainLooper.RunFor(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
@@ -271,6 +292,26 @@ namespace DroidHost
             {
                 if (longClick) view.PerformLongClick(); else view.PerformClick();
             });
+        }
+
+        /// <summary>
+        /// The user taps the link of a web view's page whose text (or address) is the given one.
+        /// </summary>
+        private static void Link(string idName, string text)
+        {
+            var webView = FindView(idName) as Android.Webkit.WebView;
+            if (webView == null)
+            {
+                throw new InvalidOperationException("#" + idName + " is no web view");
+            }
+            var link = System.Text.RegularExpressions.Regex.Matches(webView.PageText ?? string.Empty, "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase)
+                .Cast<System.Text.RegularExpressions.Match>()
+                .FirstOrDefault(m => WebUtility.HtmlDecode(m.Groups[2].Value.Trim()) == text || WebUtility.HtmlDecode(m.Groups[1].Value) == text);
+            if (link == null)
+            {
+                throw new InvalidOperationException("no link \"" + text + "\" on the page");
+            }
+            RunApp(() => webView.UserClickLink(WebUtility.HtmlDecode(link.Groups[1].Value)));
         }
 
         /// <summary>

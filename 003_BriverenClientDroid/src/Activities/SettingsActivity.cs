@@ -145,6 +145,8 @@ namespace Briveren.Client.Droid.Activities
             legalPreference.PreferenceClick                 += legalPreference_PreferenceClick;
             tourPreference                                  = FindPreference("Tour");
             tourPreference.PreferenceClick                  += tourPreference_PreferenceClick;
+            FindPreference("RateUs").PreferenceClick        += rateUsPreference_PreferenceClick;
+            FindPreference("ReferFriend").PreferenceClick   += referFriendPreference_PreferenceClick;
 
             Preference signOutPreference                    = FindPreference("SignOut");
             signOutPreference.PreferenceClick               += signOutPreference_PreferenceClick;

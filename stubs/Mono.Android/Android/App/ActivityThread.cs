@@ -420,6 +420,11 @@ namespace Android.App
                 Run(top.PerformRestart);
                 Run(top.PerformStart);
             }
+            if (top.IsFinishing)
+            {
+                // finished in OnStart: Android does not resume it
+                return;
+            }
             Run(top.PerformResume);
             Shown(top);
         }
