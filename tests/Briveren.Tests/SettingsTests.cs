@@ -48,6 +48,14 @@ namespace Briveren.Tests
             }
         }
 
+        public static System.Collections.Generic.List<string> Rows(string device, string sql)
+        {
+            using (var connection = new SQLiteConnection(Directory.GetFiles(Path.Combine(device, "files"), "db_*").Single()))
+            {
+                return connection.QueryScalars<string>(sql);
+            }
+        }
+
         public static string Preferences(string device, string name = "briveren.client.droid_preferences")
         {
             var file = Path.Combine(device, "shared_prefs", name + ".xml");
@@ -188,6 +196,118 @@ namespace Briveren.Tests
                 Assert.DoesNotContain("intent Intent", refused);
                 Assert.Null(SignInTests.AccountIdPreference(device));
                 Shows("on LoginActivity", host.Send("back"));
+            }
+        }
+
+        [Fact]
+        public void PlansShowTheFreePlanAndOnlyATestPurchaseReachesTheServer()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (var server = StartServer(SignInTests.NewFolder("server"), AdminSeed()))
+            using (var host = new HostSession(device))
+            {
+                host.Send("wait 2");
+                var google = host.Send("click premiumButton") + host.Send("screen");
+                Shows("on GoogleInAppPurchaseActivity", google);
+                Shows("TextView #currentPlanTextView \"Free, upgrade to Premium\"", google);
+                Shows("LinearLayout #googleInAppLayout [hidden]", google);
+                host.Send("back");
+                host.Send("click settingsButton");
+                Shows("#currentPlanTextView \"Free, upgrade to Premium\"", host.Send("click ManageSubscription") + host.Send("screen"));
+                host.Send("back");
+
+                // a trial admin may buy: the store stand-in answers unpaid until the test's purchase
+                server.SetBilling(BillingStatus.TrialPeriod, SubscriptionPlan.None, Briveren.Cyradex.Time.Now + 3 * 86400);
+                host.Send("click SynchronizeNow");
+                host.Send("wait 2");
+                host.Send("back");
+                Shows("Button #buySubscription1YearButton \"1 Year (€9.99)\"", host.Send("click premiumButton") + host.Send("screen"));
+                Shows("toast \"Purchase failure. Error: User canceled\"", host.Send("click buySubscription1YearButton"));
+                Assert.Empty(server.State.Purchases);
+
+                host.Send("purchase com.galrirex.vezma.1yearnonrenew GPA.1234");
+                host.Send("click buySubscription1YearButton");
+                host.Send("wait 1");
+                var purchase = server.State.Purchases.Single().Fields;
+                Assert.Equal("com.galrirex.vezma.1yearnonrenew", purchase["purchaseId"]);
+                Assert.Contains("GPA.1234", purchase["purchaseData"]);
+            }
+        }
+
+        [Fact]
+        public void ReferAFriendSharesTheAccountsReferralLink()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                host.Send("wait 2");
+                host.Send("click settingsButton");
+                Shows("on ReferFriendActivity", host.Send("click ReferFriend"));
+                var shared = host.Send("click ReferFriendsend_YourReferralLinkButton");
+                // the seed account's id 5c8d2f3a-7b41-4e6a-9d0c-2f1e8a6b4c10, base64url
+                Shows("intent Intent action=android.intent.action.CHOOSER", shared);
+                Shows("[Intent action=android.intent.action.SEND type=text/plain", shared);
+                Shows("android.intent.extra.TEXT=https://app.tripreferral.example/r/Oi-NXEF7ak6dDC8eimtMEA]", shared);
+            }
+        }
+
+        [Fact]
+        public void InfoTourHelpLegalAndReportAProblem()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                host.Send("wait 2");
+                // the changelog's site is out of reach here: the retry dialog shows
+                var info = host.Send("click infoButton") + host.Send("wait 2") + host.Send("screen");
+                Shows("WebView #webView \"http://www.app-site.example/changelog\" [hidden]", info);
+                Shows("dialog AlertDialog \"You are offline\"", info);
+                Shows("on InfoActivity", host.Send("dialog positive") + host.Send("wait 2"));
+                Shows("on DashboardActivity", host.Send("dialog negative"));
+
+                host.Send("click settingsButton");
+                Shows("on InfoActivity", host.Send("click CurrentInfo"));
+                host.Send("wait 2");
+                host.Send("dialog negative");
+                Shows("on TourActivity", host.Send("click Tour") + host.Send("wait 1"));
+                Shows("on DashboardActivity", host.Send("link TourWebView Start using the app"));
+
+                host.Send("click settingsButton");
+                Shows("intent Intent action=android.intent.action.VIEW data=http://help.tracker.example", host.Send("click Help"));
+                Shows("intent Intent action=android.intent.action.VIEW data=http://www.tracker.example/legal", host.Send("click Legal"));
+                Shows("intent Intent action=android.intent.action.SEND type=message/rfc822 android.intent.extra.EMAIL=support@tracker.example", host.Send("click ReportProblem"));
+            }
+        }
+
+        [Fact]
+        public void RatingInstallReferrerAndCrashReport()
+        {
+            var device = SignInTests.NewFolder("device");
+            var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var server = new Server(new ServerOptions { DataFolder = SignInTests.NewFolder("server"), HttpPort = CoreEnvironment.ServerHttpPort, Log = log.Enqueue });
+            server.Start();
+            using (server)
+            using (var host = new HostSession(device))
+            {
+                host.Send("wait 2");
+                host.Send("click settingsButton");
+                Shows("[0] \"I like it\"", host.Send("click RateUs") + host.Send("screen"));
+                host.Send("dialog 0");
+                Shows("intent Intent action=android.intent.action.VIEW data=market://details?id=com.galrirex", host.Send("dialog 0"));
+
+                host.Send("broadcast com.android.vending.INSTALL_REFERRER referrer=utm_source=friend&utm_medium=referral");
+                Shows("<string name=\"CampaignInfo\">utm_source=friend&amp;utm_medium=referral</string>", Preferences(device));
+                host.Send("click SignOut");
+                host.Send("wait 2");
+                Assert.Contains(log, line => line.Contains("/Account/SignInMobile?") && line.Contains("campaignInfo=utm_source%3Dfriend%26utm_medium%3Dreferral"));
+
+                var report = Path.Combine(device, "sdcard", "Prineren", "android-crash-report.txt");
+                Shows("crash InvalidOperationException: broken", host.Send("crash broken"));
+                Shows(": broken || System.InvalidOperationException", File.ReadAllText(report));
+                Shows("DashboardActivity", host.Send("restart"));
+                Assert.False(File.Exists(report));
             }
         }
     }
