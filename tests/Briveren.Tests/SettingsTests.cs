@@ -98,6 +98,12 @@ namespace Briveren.Tests
                 Shows("toast \"Synchronization is disabled.\"", settings);
                 Shows("= \"manual\" [disabled]", settings);
                 Shows("pref #ManageSubscription \"Manage subscription\" \"Your plan has expired.\"", settings);
+
+                host.Send("back");
+                host.Send("click newTripButton");
+                var trip = host.Send("click StartTrackingButton") + host.Send("screen");
+                Shows("TextView #txtSpeedUnit \"mi\"", trip);
+                Shows("TextView #txtSpeedUnit2 \"mph\"", trip);
                 }
             }
         }
@@ -124,16 +130,27 @@ namespace Briveren.Tests
                     host.Send("wait 3");
                     Assert.Equal("USD", server.State.Company.CurrencySymbol);
 
-                    // another client (the web app) adds a vehicle; the Expenses sync menu brings it
+                    // another client (the web app) adds vehicles; the screens' sync menus bring them
                     lock (server.State.Lock)
                     {
                         server.State.Vehicles.Add(new VehicleRecord { AssetId = 3, Name = "Ford Transit", AssetTypeId = 2, SyncVersion = 2 });
                     }
                     host.Send("back");
+                    host.Send("click newTripButton");
+                    host.Send("menu menu_sync");
+                    host.Send("wait 3");
+                    host.Send("back");
+                    Shows("[3] \"Ford Transit\"", host.Send("click newTripButton") + host.Send("screen"));
+
+                    lock (server.State.Lock)
+                    {
+                        server.State.Vehicles.Add(new VehicleRecord { AssetId = 4, Name = "Iveco Daily", AssetTypeId = 2, SyncVersion = 3 });
+                    }
+                    host.Send("back");
                     host.Send("click expensesButton");
                     host.Send("menu SyncManually");
                     host.Send("wait 3");
-                    Assert.Equal(1, Scalar<int>(device, "SELECT COUNT(*) FROM Asset WHERE Name = 'Ford Transit'"));
+                    Assert.Equal(1, Scalar<int>(device, "SELECT COUNT(*) FROM Asset WHERE Name = 'Iveco Daily'"));
                 }
             }
             finally
