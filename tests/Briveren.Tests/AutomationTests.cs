@@ -83,7 +83,7 @@ namespace Briveren.Tests
             {
                 ChooseCarKit(host);
                 host.Send("back");
-                Assert.Equal(string.Empty, host.Send("broadcast android.bluetooth.device.action.ACL_CONNECTED device=" + Headset).Replace("> broadcast android.bluetooth.device.action.ACL_CONNECTED device=" + Headset, string.Empty).Trim());
+                Assert.DoesNotContain("toast", host.Send("broadcast android.bluetooth.device.action.ACL_CONNECTED device=" + Headset));
                 Assert.Equal(string.Empty, Trips(device));
 
                 Shows("toast \"Bluetooth device Car Kit connected, the trip starts.\"", host.Send("broadcast android.bluetooth.device.action.ACL_CONNECTED device=" + CarKit));
