@@ -169,9 +169,6 @@ namespace DroidHost
                 case "link":
                     Link(words[1], line.Substring(line.IndexOf(words[1], command.Length, StringComparison.Ordinal) + words[1].Length).TrimStart());
                     break;
-                case "purchase":
-                    play.billing.v3.BillingService.TestPurchase(words[1], words[2]);
-                    break;
                 case "crash":
                     var message = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1) : "crash command";
                     new Handler(Looper.MainLooper).Post(() => { throw new InvalidOperationException(message); });

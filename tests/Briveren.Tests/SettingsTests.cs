@@ -83,7 +83,7 @@ namespace Briveren.Tests
                 var settings = host.Send("click settingsButton") + host.Send("wait 2") + host.Send("screen");
                 Shows("pref #TeamRole \"Team role\" \"Administrator at Example Fleet Ltd.\"", settings);
                 Shows("pref #ManageVehicles \"Manage vehicles\"\n", settings.Replace("\r", ""));
-                Shows("pref #ManageSubscription \"Manage subscription\" \"Premium trial\"", settings);
+                Shows("pref #ManageSubscription \"Manage subscription\" \"Premium trial: 2 left\"", settings);
 
                 host.Send("pref MeasurementUnits imperial");
                 host.Send("pref CurrencySymbol USD");
@@ -242,7 +242,9 @@ namespace Briveren.Tests
                 Shows("toast \"Purchase failure. Error: User canceled\"", host.Send("click buySubscription1YearButton"));
                 Assert.Empty(server.State.Purchases);
 
-                host.Send("purchase com.galrirex.vezma.1yearnonrenew GPA.1234");
+                host.TestPurchase("com.galrirex.vezma.1yearnonrenew", "GPA.1234");
+                host.Send("wait 2");
+                host.Send("click premiumButton");
                 host.Send("click buySubscription1YearButton");
                 host.Send("wait 1");
                 var purchase = server.State.Purchases.Single().Fields;

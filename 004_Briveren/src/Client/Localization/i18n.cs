@@ -50,7 +50,7 @@ namespace Briveren.Client.Localization
 
         public static string Services_NoGpsReceived { get { return "No GPS position received"; } }
 
-        public static string Services_PremiumTrial { get { return "Premium trial"; } }
+        public static string Services_PremiumTrial { get { return "Premium trial: {0}"; } }
 
         public static string Services_ProSubscription { get { return "Pro subscription"; } }
 
