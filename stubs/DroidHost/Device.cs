@@ -577,6 +577,10 @@ namespace DroidHost
             {
                 output.WriteLine("javascript " + script.Substring("javascript:".Length));
             }
+            foreach (var change in Take(ActivityThread.ServiceChanges))
+            {
+                output.WriteLine("service " + change);
+            }
             foreach (var result in Take(ActivityThread.OutsideResults))
             {
                 output.WriteLine("result " + result);

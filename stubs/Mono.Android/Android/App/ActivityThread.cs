@@ -53,6 +53,20 @@ namespace Android.App
         /// </summary>
         public static readonly List<string> Crashes = new List<string>();
 
+        /// <summary>
+        /// Services that were created or destroyed, as "NAME started" / "NAME stopped", since the
+        /// host last took them.
+        /// </summary>
+        public static readonly List<string> ServiceChanges = new List<string>();
+
+        private static void ServiceChanged(Type type, string change)
+        {
+            lock (ServiceChanges)
+            {
+                ServiceChanges.Add(type.Name + " " + change);
+            }
+        }
+
         public static Assembly AppAssembly { get; private set; }
 
         public static Application Application { get; private set; }
@@ -553,6 +567,7 @@ namespace Android.App
                 {
                     service = (Service)Create(type);
                     services[type] = service;
+                    ServiceChanged(type, "started");
                     Run(service.OnCreate);
                 }
                 Run(() => service.OnStartCommand(intent, 0, ++startId));
@@ -571,6 +586,7 @@ namespace Android.App
                 if (services.TryGetValue(type, out service))
                 {
                     services.Remove(type);
+                    ServiceChanged(type, "stopped");
                     Run(service.OnDestroy);
                 }
             });
