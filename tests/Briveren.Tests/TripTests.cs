@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using DroidHost;
+using Briveren.BriverenServer.Messages;
+using Briveren.Data.General;
+using Briveren.Web;
 using SQLite;
 using TripServer;
 using Xunit;
@@ -132,6 +135,164 @@ namespace Briveren.Tests
 
                 // sign-out (6) leaves for the sign-in screen
                 Assert.Contains("on LoginActivity", Run(host, "back", "click settingsButton", "click SignOut"));
+            }
+        }
+
+        [Fact]
+        public void TheTripDetailShowsPlacesFiguresAndTheMap()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (var server = SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                // from the seed's Office to its Warehouse
+                var detail = Run(host, "wait 2", "gps 48.1451 17.1279 20", "click newTripButton", "type TripNameEditText Stock pickup",
+                    "click StartTrackingButton", "wait 2", "gps 48.1612 17.1356 20", "wait 2", "gps 48.1772 17.1432 20", "wait 2",
+                    "click btnStopRecording", "wait 3", "screen");
+                Assert.Contains("on TripDetailActivity", detail);
+                Assert.Contains("TextView #addressFromTextView \"Mlynske nivy 5, Bratislava, Slovakia\"", detail);
+                Assert.Contains("TextView #placeToTextView \"Warehouse\"", detail);
+                Assert.Contains("TextView #distanceTextView \"3.7\"", detail);
+                Assert.Contains("TextView #odometerToTextView \"84253.7\"", detail);
+
+                var points = "javascript Init([[48.1451,17.1279],[48.1451,17.1279],[48.1772,17.1432]],true)";
+                var map = host.Send("tab 1") + host.Send("screen");
+                Assert.Contains(points, map);
+                Assert.Contains("WebView \"file:///android_asset/TripMapTemplate.htm\"", map);
+                var full = host.Send("click fullscreenButton");
+                Assert.Contains("on MapActivity", full);
+                Assert.Contains(points, full);
+
+                Assert.Contains("on EditTripActivity", Run(host, "back", "menu EditTripBarButton"));
+            }
+        }
+
+        [Fact]
+        public void TheTripBookListsNewestFirstAndLoadsOlderTripsFromTheServer()
+        {
+            var first = SignInTests.NewFolder("device");
+            var second = SignInTests.NewFolder("device");
+            using (var server = SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var one = new HostSession(first))
+            {
+                Run(one, "wait 2", "click tripBookButton");
+                AddManualTrip(one, "Recent trip", "2025-03-10", "08:00", "09:00", "84010");
+                using (var two = new HostSession(second))
+                {
+                    var book = Run(two, "wait 2", "click tripBookButton", "wait 2", "screen");
+                    Assert.Contains("TextView #tripNameTextView \"Business - Recent trip\"", book);
+
+                    AddManualTrip(one, "Older trip", "2025-03-01", "07:00", "07:30", "84020");
+                    var books = new[] { Run(one, "screen"), Run(two, "click loadMoreButton", "wait 3", "screen") };
+                    foreach (var shown in books)
+                    {
+                        var recent = shown.IndexOf("TextView #dateTitleView \"03/10/2025\"", StringComparison.Ordinal);
+                        var older = shown.IndexOf("TextView #dateTitleView \"03/01/2025\"", StringComparison.Ordinal);
+                        Assert.True(recent > 0 && older > recent, shown);
+                        Assert.True(shown.IndexOf("\"Business - Older trip\"", StringComparison.Ordinal) > older, shown);
+                    }
+                    Assert.Contains("toast \"Uploading to the server is a premium feature.\"", two.Send("menu menu_sync"));
+                }
+            }
+        }
+
+        private static MessageRequestResponseTrackGroupInfoSync ServerGroup(Server server, Func<MessageRequestResponseTrackGroupInfoSync, bool> match)
+        {
+            lock (server.State.Lock)
+            {
+                return server.State.Groups.FirstOrDefault(match);
+            }
+        }
+
+        [Fact]
+        public void AddAManualTripWithTheAppsOwnErrors()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (var server = SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                Run(host, "wait 2", "click tripBookButton", "menu menu_trip_add", "click SaveButton");
+                Assert.Contains("dialog AlertDialog \"\" \"Please enter a trip name.\"", host.Send("screen"));
+                Run(host, "dialog positive", "type TripNameEditText Client visit", "click startDateEditText", "dialog date 2025-03-10",
+                    "click startTimeEditText", "dialog time 08:00", "click endDateEditText", "dialog date 2025-03-10", "menu action_save");
+                Assert.Contains("dialog AlertDialog \"\" \"Please enter the end time.\"", host.Send("screen"));
+
+                var saved = Run(host, "dialog positive", "click endTimeEditText", "dialog time 09:30", "select VehicleSpinner 0",
+                    "click distanceControl/OdometerView1", "type distanceControl/OdometerValueEditText 42.5", "click btnEditTags",
+                    "dialog 0", "click btnApply", "click SaveButton", "wait 2", "screen");
+                Assert.Contains("on TripBookActivity", saved);
+                Assert.Contains("TextView #tripNameTextView \"Business - Client visit\"", saved);
+                Assert.Contains("TextView #distanceTextView \"42.5 km\"", saved);
+                Assert.Contains("TextView #durationTextView \"01:30:00\"", saved);
+
+                var group = ServerGroup(server, g => g.Name == "Client visit");
+                Assert.NotNull(group);
+                Assert.Equal(TrackOrigin.MobileAppManuallyAdded, group.TrackOrigin);
+                Assert.Contains(201, group.AttributeValues);
+            }
+        }
+
+        [Fact]
+        public void EditATripFromItsDetail()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (var server = SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                Run(host, "wait 2", "click tripBookButton");
+                AddManualTrip(host, "Client visit", "2025-03-10", "08:00", "09:00", "84040");
+                var detail = Run(host, "click tripsLayout 1", "menu EditTripBarButton", "type tripNameEditText Client meeting",
+                    "select TrackPurposeSpinner 1", "type tripToControl/customAddressEditText Hlavna 1, Senec",
+                    "click tripOdometerEnd/OdometerView1", "type tripOdometerEnd/OdometerValueEditText 84045",
+                    "click tagsControlSave", "wait 2", "screen");
+                Assert.Contains("on TripDetailActivity", detail);
+                Assert.Contains("TextView #tripNameTextView \"Private - Client meeting\"", detail);
+                Assert.Contains("TextView #addressToTextView \"Hlavna 1, Senec\"", detail);
+                Assert.Contains("TextView #odometerToTextView \"84045.0\"", detail);
+                Assert.Contains("TextView #distanceTextView \"45.0\"", detail);
+
+                var group = ServerGroup(server, g => g.Name == "Client meeting");
+                Assert.NotNull(group);
+                Assert.Equal("Hlavna 1, Senec", group.CustomAddressTo);
+                Assert.Contains(102, group.AttributeValues);
+            }
+        }
+
+        [Fact]
+        public void ExportTheTripBook()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (var server = SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                Run(host, "wait 2", "click tripBookButton");
+                AddManualTrip(host, "Client visit", "2025-03-10", "08:00", "09:00", "84040");
+                var export = host.Send("menu menu_trip_book_export");
+                var file = Path.Combine(device, "sdcard", "Prineren", "tripbook.csv");
+                Assert.Contains("intent Intent action=android.intent.action.CHOOSER", export);
+                Assert.Contains("action=android.intent.action.SEND type=text/csv android.intent.extra.STREAM=[file://" + file + "]", export);
+                var rows = File.ReadAllLines(file);
+                Assert.Contains(rows, r => r.Contains("\"Business\",\"Client visit\",\"Dana\"") && r.Contains("\"Office\"") && r.Contains("\"84000.0\",\"84040.0\",\"km\""));
+            }
+        }
+
+        [Fact]
+        public void ShareALiveTripOnlyWhenPremium()
+        {
+            var device = SignInTests.NewFolder("device");
+            using (var server = SignInTests.StartServer(SignInTests.NewFolder("server")))
+            using (var host = new HostSession(device))
+            {
+                Run(host, "wait 2", "click newTripButton", "select gpsTrackingOptionSpinner 1", "click StartTrackingButton");
+                var free = host.Send("menu shareTripBarButton");
+                Assert.Contains("toast \"This feature requires a premium account.\"", free);
+                Assert.DoesNotContain("intent ", free);
+
+                server.SetPremium(true);
+                var shared = Run(host, "menu syncNowBarButton", "wait 2", "menu shareTripBarButton", "wait 2");
+                var group = ServerGroup(server, g => g.ShareToken.HasValue);
+                Assert.NotNull(group);
+                Assert.Contains("android.intent.extra.TEXT=https://app.tripshare.example/shared/" + group.TrackGroupId.ToBase64UrlString() + "/" + group.ShareToken.Value.ToBase64UrlString(), shared);
             }
         }
 
