@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using DroidHost;
 using Briveren.BriverenServer.Messages;
 using Briveren.Data.General;
 using Briveren.Web;
+using DroidHost;
 using SQLite;
 using TripServer;
 using Xunit;
