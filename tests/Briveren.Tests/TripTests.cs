@@ -164,6 +164,12 @@ namespace Briveren.Tests
                 Assert.Contains(points, full);
 
                 Assert.Contains("on EditTripActivity", Run(host, "back", "menu EditTripBarButton"));
+
+                // an expense of the trip's vehicle at an odometer within the trip is the trip's
+                var expenses = Run(host, "restart", "wait 2", "click expensesButton", "menu NewExpense", "select spinnerVehicleSelector_Vehicles 1",
+                    "type TotalCostMoneyEditText 7.50", "click SaveButton", "back", "click tripBookButton", "click tripsLayout 1", "wait 2", "screen");
+                Assert.Contains("TextView #expenseOdometer \"84253.7 km\"", expenses);
+                Assert.Contains("TextView #expenseTotal \"7,50 EUR\"", expenses);
             }
         }
 
