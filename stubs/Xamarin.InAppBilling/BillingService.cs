@@ -73,17 +73,6 @@ namespace play.billing.v3
         }
 
         /// <summary>
-        /// Test hook: forgets every purchase made with <see cref="TestPurchase"/>.
-        /// </summary>
-        public static void TestReset()
-        {
-            lock (storeLock)
-            {
-                testPurchases.Clear();
-            }
-        }
-
-        /// <summary>
         /// Binds to the store; it is always reachable, so the task gives true.
         /// </summary>
         public Task<bool> Connect()

@@ -17,13 +17,5 @@ namespace Org.Achartengine.Model
         {
             AddPoint(date, value);
         }
-
-        /// <summary>
-        /// The date of a point, the object given to <see cref="Add"/>.
-        /// </summary>
-        public object GetDate(int index)
-        {
-            return GetXValue(index);
-        }
     }
 }

@@ -33,17 +33,6 @@ namespace Org.Achartengine.Model
             }
         }
 
-        /// <summary>
-        /// The X value of a point as it was added (for a <see cref="TimeSeries"/> the date object).
-        /// </summary>
-        protected object GetXValue(int index)
-        {
-            lock (points)
-            {
-                return points[index].Key;
-            }
-        }
-
         protected void AddPoint(object x, double y)
         {
             lock (points)

@@ -50,32 +50,9 @@ namespace Org.Achartengine.Renderer
             seriesRenderers.Add(renderer);
         }
 
-        public XYSeriesRenderer GetSeriesRendererAt(int index)
-        {
-            return seriesRenderers[index];
-        }
-
-        /// <summary>
-        /// The lower end of the Y axis of a scale (0 when unset).
-        /// </summary>
-        public double GetYAxisMin(int scale)
-        {
-            double value;
-            return yAxisMin.TryGetValue(scale, out value) ? value : 0;
-        }
-
         public void SetYAxisMin(double min, int scale)
         {
             yAxisMin[scale] = min;
-        }
-
-        /// <summary>
-        /// The upper end of the Y axis of a scale (0 when unset).
-        /// </summary>
-        public double GetYAxisMax(int scale)
-        {
-            double value;
-            return yAxisMax.TryGetValue(scale, out value) ? value : 0;
         }
 
         public void SetYAxisMax(double max, int scale)

@@ -7,7 +7,6 @@ namespace Android
         public sealed class Id
         {
             public const int Text1 = 0x01020014;
-            public const int Text2 = 0x01020015;
             public const int Home = 0x0102002c;
             public const int Content = 0x01020002;
             public const int List = 0x0102000a;
@@ -15,13 +14,10 @@ namespace Android
 
         public sealed class Layout
         {
-            public const int SimpleListItem1 = 0x01090003;
             public const int SimpleSpinnerItem = 0x01090008;
             public const int SimpleSpinnerDropDownItem = 0x01090009;
             public const int SimpleDropDownItem1Line = 0x0109000a;
             public const int SimpleDropDownItemLine1 = 0x0109000a;
-            public const int SimpleListItemSingleChoice = 0x01090011;
-            public const int SimpleListItemMultipleChoice = 0x01090010;
         }
 
         public sealed class Color
@@ -33,9 +29,6 @@ namespace Android
 
         public sealed class Drawable
         {
-            public const int IcDialogAlert = 0x01080027;
-            public const int IcDialogInfo = 0x0108009b;
-            public const int IcMenuShare = 0x0108004b;
         }
 
         public sealed class Style

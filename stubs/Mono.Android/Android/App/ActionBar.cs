@@ -13,16 +13,6 @@ namespace Android.App
         Tabs = 2
     }
 
-    [Flags]
-    public enum ActionBarDisplayOptions
-    {
-        UseLogo = 1,
-        ShowHome = 2,
-        HomeAsUp = 4,
-        ShowTitle = 8,
-        ShowCustom = 16
-    }
-
     public class ActionBar : Java.Lang.Object
     {
         private readonly Activity activity;
@@ -41,17 +31,11 @@ namespace Android.App
 
         public bool IsShowing { get; private set; } = true;
 
-        public ActionBarDisplayOptions DisplayOptions { get; set; }
-
-        public Android.Views.View CustomView { get; set; }
-
         public IList<Tab> Tabs { get { return tabs.AsReadOnly(); } }
 
         public int TabCount { get { return tabs.Count; } }
 
         public Tab SelectedTab { get; private set; }
-
-        public int SelectedNavigationIndex { get { return SelectedTab == null ? -1 : tabs.IndexOf(SelectedTab); } }
 
         public Tab NewTab()
         {
@@ -68,12 +52,6 @@ namespace Android.App
             {
                 SelectTab(tab);
             }
-        }
-
-        public void RemoveAllTabs()
-        {
-            tabs.Clear();
-            SelectedTab = null;
         }
 
         /// <summary>
@@ -99,40 +77,11 @@ namespace Android.App
             transaction.CommitNow();
         }
 
-        public void SetSelectedNavigationItem(int position)
-        {
-            SelectTab(tabs[position]);
-        }
-
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
-        {
-        }
-
-        public void SetHomeButtonEnabled(bool enabled)
-        {
-        }
-
-        public void SetDisplayShowTitleEnabled(bool showTitle)
-        {
-        }
-
-        public void SetDisplayShowHomeEnabled(bool showHome)
-        {
-        }
-
-        public void SetDisplayShowCustomEnabled(bool showCustom)
-        {
-        }
-
         public void SetIcon(int resId)
         {
         }
 
         public void SetIcon(Drawable icon)
-        {
-        }
-
-        public void SetLogo(int resId)
         {
         }
 
@@ -213,23 +162,6 @@ namespace Android.App
 
             public Tab SetIcon(Drawable icon)
             {
-                return this;
-            }
-
-            public Tab SetTag(object tag)
-            {
-                Tag = tag;
-                return this;
-            }
-
-            public Tab SetCustomView(Android.Views.View view)
-            {
-                return this;
-            }
-
-            public Tab SetTabListener(ITabListener tabListener)
-            {
-                listener = tabListener;
                 return this;
             }
 

@@ -64,8 +64,6 @@ namespace Android.App
 
         public bool IsFinishing { get; internal set; }
 
-        public bool IsDestroyed { get { return LifecycleState == State.Destroyed; } }
-
         public Application Application { get { return ActivityThread.Application; } }
 
         public virtual bool HasWindowFocus { get { return LifecycleState == State.Resumed; } }
@@ -89,11 +87,7 @@ namespace Android.App
 
         public virtual IWindowManager WindowManager { get { return Window.WindowManager; } }
 
-        public virtual View CurrentFocus { get { return null; } }
-
         public virtual ActionBar ActionBar { get { return actionBar ?? (actionBar = new ActionBar(this)); } }
-
-        internal ActionBar ActionBarIfAny { get { return actionBar; } }
 
         public virtual FragmentManager FragmentManager { get { return fragmentManager ?? (fragmentManager = new FragmentManager(this)); } }
 
@@ -147,10 +141,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState)
-        {
-        }
-
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
         }
@@ -162,18 +152,6 @@ namespace Android.App
         public virtual void OnBackPressed()
         {
             Finish();
-        }
-
-        public virtual void OnAttachedToWindow()
-        {
-        }
-
-        public virtual void OnWindowFocusChanged(bool hasFocus)
-        {
-        }
-
-        protected virtual void OnUserLeaveHint()
-        {
         }
 
         internal void PerformCreate(Bundle savedInstanceState)
@@ -361,11 +339,6 @@ namespace Android.App
             return false;
         }
 
-        public virtual bool OnMenuItemSelected(int featureId, IMenuItem item)
-        {
-            return false;
-        }
-
         public virtual void InvalidateOptionsMenu()
         {
             optionsMenu = null;
@@ -452,21 +425,6 @@ namespace Android.App
             }
             OnPrepareDialog(id, dialog);
             dialog.Show();
-        }
-
-        public void DismissDialog(int id)
-        {
-            Dialog dialog;
-            if (managedDialogs.TryGetValue(id, out dialog))
-            {
-                dialog.Dismiss();
-            }
-        }
-
-        public void RemoveDialog(int id)
-        {
-            DismissDialog(id);
-            managedDialogs.Remove(id);
         }
 
         #endregion

@@ -29,10 +29,6 @@ namespace Android.App
         public virtual void OnTerminate()
         {
         }
-
-        public virtual void OnLowMemory()
-        {
-        }
     }
 
     public enum StartCommandResult

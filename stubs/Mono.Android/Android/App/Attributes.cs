@@ -20,8 +20,6 @@ namespace Android.App
         public LaunchMode LaunchMode { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public string TaskAffinity { get; set; }
-        public Type ParentActivity { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
     }
 
@@ -42,7 +40,6 @@ namespace Android.App
         public string Label { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }
-        public bool AllowBackup { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
@@ -57,40 +54,9 @@ namespace Android.App
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
         public string DataHost { get; set; }
-        public string DataPath { get; set; }
-        public string DataPathPrefix { get; set; }
-        public string DataMimeType { get; set; }
         public string Label { get; set; }
         public string Icon { get; set; }
         public int Priority { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true, Inherited = false)]
-    public sealed class MetaDataAttribute : Attribute
-    {
-        public MetaDataAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
-        public string Value { get; set; }
-        public string Resource { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class UsesPermissionAttribute : Attribute
-    {
-        public UsesPermissionAttribute()
-        {
-        }
-
-        public UsesPermissionAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; set; }
     }
 }
 

@@ -83,8 +83,6 @@ namespace Android.App
         /// </summary>
         public virtual IList<string> Items { get { return new string[0]; } }
 
-        internal IDictionary<DialogButtonType, Button> Buttons { get { return buttons; } }
-
         public virtual void SetTitle(string title)
         {
             Title = title;
@@ -245,11 +243,6 @@ namespace Android.App
         void Cancel();
     }
 
-    public interface IDialogInterfaceOnClickListener
-    {
-        void OnClick(IDialogInterface dialog, int which);
-    }
-
     public enum DialogButtonType
     {
         Positive = -1,
@@ -296,11 +289,6 @@ namespace Android.App
             SetButton((int)DialogButtonType.Positive, text, handler);
         }
 
-        public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler)
-        {
-            SetButton((int)DialogButtonType.Negative, text, handler);
-        }
-
         public override bool ClickItem(int which)
         {
             if (which < 0 || which >= items.Count)
@@ -343,7 +331,6 @@ namespace Android.App
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
             public Builder SetView(View view) { dialog.SetContentView(view); return this; }
             public Builder SetView(int layoutResId) { dialog.SetContentView(layoutResId); return this; }
-            public Builder SetCustomTitle(View view) { return this; }
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
@@ -391,25 +378,6 @@ namespace Android.App
                 return SetItems(dialog.Context.Resources.GetStringArray(itemsId), handler);
             }
 
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
-            {
-                return SetItems(items, handler);
-            }
-
-            public Builder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler)
-            {
-                dialog.items.Clear();
-                dialog.items.AddRange(items);
-                dialog.checkedItems = checkedItems ?? new bool[items.Length];
-                dialog.multiChoiceClick = handler;
-                return this;
-            }
-
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener)
-            {
-                return this;
-            }
-
             public AlertDialog Create()
             {
                 return dialog;
@@ -421,11 +389,6 @@ namespace Android.App
                 return dialog;
             }
         }
-    }
-
-    public interface IDialogInterfaceOnCancelListener
-    {
-        void OnCancel(IDialogInterface dialog);
     }
 
     public class DialogMultiChoiceClickEventArgs : EventArgs
@@ -450,10 +413,6 @@ namespace Android.App
 
         public bool Indeterminate { get; set; }
 
-        public void SetProgressStyle(ProgressDialogStyle style)
-        {
-        }
-
         public static ProgressDialog Show(Context context, string title, string message)
         {
             return Show(context, title, message, true, false);
@@ -474,11 +433,5 @@ namespace Android.App
             dialog.Show();
             return dialog;
         }
-    }
-
-    public enum ProgressDialogStyle
-    {
-        Spinner = 0,
-        Horizontal = 1
     }
 }

@@ -46,19 +46,13 @@ namespace Android.App
 
         public bool IsHidden { get; internal set; }
 
-        public bool IsResumed { get { return state == StateResumed; } }
-
         public bool IsDetached { get { return Activity == null; } }
 
         public bool IsRemoving { get; internal set; }
 
-        public bool RetainInstance { get; set; }
-
         public bool HasOptionsMenu { get; private set; }
 
         public FragmentManager FragmentManager { get { return Activity == null ? null : Activity.FragmentManager; } }
-
-        public FragmentManager ChildFragmentManager { get { return FragmentManager; } }
 
         public Android.Content.Res.Resources Resources { get { return Android.Content.Res.Resources.System; } }
 
@@ -376,11 +370,6 @@ namespace Android.App
             return added.LastOrDefault(f => f.Id == id || f.ContainerId == id);
         }
 
-        public Fragment FindFragmentByTag(string tag)
-        {
-            return added.LastOrDefault(f => f.Tag == tag);
-        }
-
         public bool ExecutePendingTransactions()
         {
             List<Action> work;
@@ -395,12 +384,6 @@ namespace Android.App
             }
             return work.Count > 0;
         }
-
-        public void PopBackStack()
-        {
-        }
-
-        public int BackStackEntryCount { get { return 0; } }
 
         internal void Schedule(Action action)
         {
@@ -561,36 +544,11 @@ namespace Android.App
             return this;
         }
 
-        public FragmentTransaction Detach(Fragment fragment)
-        {
-            return this;
-        }
-
-        public FragmentTransaction AddToBackStack(string name)
-        {
-            return this;
-        }
-
-        public FragmentTransaction SetTransition(FragmentTransit transit)
-        {
-            return this;
-        }
-
-        public FragmentTransaction SetCustomAnimations(int enter, int exit)
-        {
-            return this;
-        }
-
         public int Commit()
         {
             var work = operations.ToList();
             manager.Schedule(() => work.ForEach(operation => operation()));
             return 0;
-        }
-
-        public int CommitAllowingStateLoss()
-        {
-            return Commit();
         }
 
         /// <summary>
@@ -604,13 +562,5 @@ namespace Android.App
             }
             operations.Clear();
         }
-    }
-
-    public enum FragmentTransit
-    {
-        None = 0,
-        FragmentOpen = 4097,
-        FragmentClose = 8194,
-        FragmentFade = 4099
     }
 }

@@ -62,14 +62,6 @@ namespace Android.App
             {
             }
 
-            public Builder SetContentTitle(string title) { notification.ContentTitle = title; return this; }
-            public Builder SetContentText(string text) { notification.ContentText = text; return this; }
-            public Builder SetSmallIcon(int icon) { notification.Icon = icon; return this; }
-            public Builder SetTicker(string tickerText) { notification.TickerText = tickerText; return this; }
-            public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
-            public Builder SetOngoing(bool ongoing) { return this; }
-            public Builder SetAutoCancel(bool autoCancel) { return this; }
-            public Builder SetWhen(long when) { return this; }
             public Notification Build() { return notification; }
         }
     }
@@ -95,10 +87,6 @@ namespace Android.App
         }
 
         public void Cancel(int id)
-        {
-        }
-
-        public void CancelAll()
         {
         }
     }
@@ -128,16 +116,6 @@ namespace Android.App
         internal bool IsService { get; private set; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-        {
-            return new PendingIntent(intent, false);
-        }
-
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-        {
-            return new PendingIntent(intent, true);
-        }
-
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
             return new PendingIntent(intent, false);
         }

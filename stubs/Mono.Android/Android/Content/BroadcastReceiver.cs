@@ -14,9 +14,5 @@ namespace Android.Content
         }
 
         public abstract void OnReceive(Context context, Intent intent);
-
-        public void AbortBroadcast()
-        {
-        }
     }
 }

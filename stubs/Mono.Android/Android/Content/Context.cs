@@ -25,14 +25,7 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string PowerService = "power";
         public const string WifiService = "wifi";
-        public const string ConnectivityService = "connectivity";
-        public const string TelephonyService = "phone";
         public const string InputMethodService = "input_method";
-        public const string AlarmService = "alarm";
-        public const string BluetoothService = "bluetooth";
-        public const string AudioService = "audio";
-        public const string VibratorService = "vibrator";
-        public const string ActivityService = "activity";
 
         protected Context()
         {
@@ -57,18 +50,6 @@ namespace Android.Content
         public virtual Looper MainLooper { get { return Looper.MainLooper; } }
 
         public virtual Java.IO.File FilesDir { get { return ActivityThread.AppFolder("files"); } }
-
-        public virtual Java.IO.File CacheDir { get { return ActivityThread.AppFolder("cache"); } }
-
-        public virtual Java.IO.File GetExternalFilesDir(string type)
-        {
-            return ActivityThread.AppFolder(Path.Combine("sdcard", "Android", "data", PackageName, "files"));
-        }
-
-        public virtual Java.IO.File GetDatabasePath(string name)
-        {
-            return new Java.IO.File(ActivityThread.AppFolder("databases"), name);
-        }
 
         public string GetString(int resId)
         {
@@ -129,10 +110,6 @@ namespace Android.Content
         public virtual bool BindService(Intent service, IServiceConnection connection, Bind flags)
         {
             return false;
-        }
-
-        public virtual void UnbindService(IServiceConnection connection)
-        {
         }
     }
 

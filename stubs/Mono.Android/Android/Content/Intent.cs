@@ -30,20 +30,14 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionCall = "android.intent.action.CALL";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionCreateShortcut = "android.intent.action.CREATE_SHORTCUT";
         public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
         public const string ActionPowerConnected = "android.intent.action.ACTION_POWER_CONNECTED";
         public const string ActionPowerDisconnected = "android.intent.action.ACTION_POWER_DISCONNECTED";
-        public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-        public const string CategoryHome = "android.intent.category.HOME";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
@@ -53,7 +47,6 @@ namespace Android.Content
         public const string ExtraShortcutIntent = "android.intent.extra.shortcut.INTENT";
         public const string ExtraShortcutName = "android.intent.extra.shortcut.NAME";
         public const string ExtraShortcutIconResource = "android.intent.extra.shortcut.ICON_RESOURCE";
-        public const string ExtraShortcutIcon = "android.intent.extra.shortcut.ICON";
 
         private readonly Bundle extras = new Bundle();
         private readonly List<string> categories = new List<string>();
@@ -94,8 +87,6 @@ namespace Android.Content
 
         public Android.Net.Uri Data { get; set; }
 
-        public string DataString { get { return Data == null ? null : Data.ToString(); } }
-
         public string Type { get; set; }
 
         /// <summary>
@@ -107,16 +98,11 @@ namespace Android.Content
 
         public ICollection<string> Categories { get { return categories; } }
 
-        public Bundle Extras { get { return extras; } }
-
-        public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { categories.Add(category); return this; }
-        public Intent SetClass(Context packageContext, Type type) { Component = type; return this; }
 
         /// <summary>
         /// Names the component by package and class: an app class of that full name, or a class of
@@ -131,8 +117,6 @@ namespace Android.Content
 
         private string otherComponent;
 
-        public bool HasExtra(string name) { return extras.ContainsKey(name); }
-
         public Intent PutExtra(string name, string value) { extras.PutString(name, value); return this; }
         public Intent PutExtra(string name, string[] value) { extras.PutStringArrayList(name, value == null ? null : value.ToList()); return this; }
         public Intent PutExtra(string name, int value) { extras.PutInt(name, value); return this; }
@@ -143,7 +127,6 @@ namespace Android.Content
         public Intent PutExtra(string name, Bundle value) { extras.PutBundle(name, value); return this; }
         public Intent PutExtra(string name, Intent value) { PutObject(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { PutObject(name, value); return this; }
-        public Intent PutExtras(Bundle bundle) { extras.PutAll(bundle); return this; }
 
         private readonly Dictionary<string, object> objects = new Dictionary<string, object>();
 
@@ -152,10 +135,7 @@ namespace Android.Content
         public string GetStringExtra(string name) { return extras.GetString(name); }
         public int GetIntExtra(string name, int defaultValue) { return extras.GetInt(name, defaultValue); }
         public long GetLongExtra(string name, long defaultValue) { return extras.GetLong(name, defaultValue); }
-        public bool GetBooleanExtra(string name, bool defaultValue) { return extras.GetBoolean(name, defaultValue); }
-        public double GetDoubleExtra(string name, double defaultValue) { return extras.ContainsKey(name) ? extras.GetDouble(name) : defaultValue; }
         public byte[] GetByteArrayExtra(string name) { return extras.GetByteArray(name); }
-        public Bundle GetBundleExtra(string name) { return extras.GetBundle(name); }
 
         public Java.Lang.Object GetParcelableExtra(string name)
         {
@@ -231,11 +211,6 @@ namespace Android.Content
         }
 
         public IntentFilter(string action)
-        {
-            actions.Add(action);
-        }
-
-        public void AddAction(string action)
         {
             actions.Add(action);
         }

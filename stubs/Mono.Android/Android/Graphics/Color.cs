@@ -25,27 +25,11 @@ namespace Android.Graphics
 
         public byte A { get { return (byte)(argb >> 24); } }
         public byte R { get { return (byte)(argb >> 16); } }
-        public byte G { get { return (byte)(argb >> 8); } }
         public byte B { get { return (byte)argb; } }
-
-        public int ToArgb()
-        {
-            return argb;
-        }
 
         public static implicit operator int(Color color)
         {
             return color.argb;
-        }
-
-        public static Color Argb(int a, int r, int g, int b)
-        {
-            return new Color(a, r, g, b);
-        }
-
-        public static Color Rgb(int r, int g, int b)
-        {
-            return new Color(r, g, b);
         }
 
         /// <summary>
@@ -69,11 +53,7 @@ namespace Android.Graphics
         public static Color Black { get { return new Color(255, 0, 0, 0); } }
         public static Color White { get { return new Color(255, 255, 255, 255); } }
         public static Color Red { get { return new Color(255, 255, 0, 0); } }
-        public static Color Green { get { return new Color(255, 0, 255, 0); } }
-        public static Color Blue { get { return new Color(255, 0, 0, 255); } }
         public static Color Gray { get { return new Color(255, 136, 136, 136); } }
-        public static Color DarkGray { get { return new Color(255, 68, 68, 68); } }
-        public static Color LightGray { get { return new Color(255, 204, 204, 204); } }
         public static Color Yellow { get { return new Color(255, 255, 255, 0); } }
         public static Color Orange { get { return new Color(255, 255, 165, 0); } }
 

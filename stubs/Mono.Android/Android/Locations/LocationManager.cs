@@ -69,9 +69,6 @@ namespace Android.Locations
         public float Accuracy { get; set; }
         public float Bearing { get; set; }
         public long Time { get; set; }
-        public bool HasSpeed { get { return true; } }
-        public bool HasAccuracy { get { return true; } }
-        public bool HasAltitude { get { return Altitude != 0; } }
 
         public float DistanceTo(Location other)
         {
@@ -86,10 +83,6 @@ namespace Android.Locations
     {
         public Accuracy Accuracy { get; set; }
         public Power PowerRequirement { get; set; }
-        public bool AltitudeRequired { get; set; }
-        public bool SpeedRequired { get; set; }
-        public bool BearingRequired { get; set; }
-        public bool CostAllowed { get; set; }
     }
 
     public class LocationManager : Java.Lang.Object
@@ -176,11 +169,6 @@ namespace Android.Locations
         public string GetBestProvider(Criteria criteria, bool enabledOnly)
         {
             return !enabledOnly || ActivityThread.GpsEnabled ? GpsProvider : null;
-        }
-
-        public Location GetLastKnownLocation(string provider)
-        {
-            return lastFix == null ? null : new Location(lastFix);
         }
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)

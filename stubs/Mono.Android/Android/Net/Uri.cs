@@ -18,11 +18,6 @@ namespace Android.Net
             return uriString == null ? null : new Uri(uriString);
         }
 
-        public static Uri FromFile(Java.IO.File file)
-        {
-            return new Uri("file://" + file.AbsolutePath);
-        }
-
         public string Scheme
         {
             get

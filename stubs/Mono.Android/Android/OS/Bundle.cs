@@ -78,7 +78,6 @@ namespace Android.OS
         public byte[] GetByteArray(string key) { return GetValue<byte[]>(key, null); }
         public int[] GetIntArray(string key) { return GetValue<int[]>(key, null); }
         public IList<string> GetStringArrayList(string key) { return GetValue<IList<string>>(key, null); }
-        public Bundle GetBundle(string key) { return GetValue<Bundle>(key, null); }
         public double GetDouble(string key, double defaultValue) { return GetValue(key, defaultValue); }
 
         /// <summary>

@@ -37,11 +37,6 @@ namespace Android.OS
             mainLooper = new Looper(Thread.CurrentThread);
         }
 
-        public static Looper MyLooper()
-        {
-            return mainLooper != null && mainLooper.IsCurrentThread ? mainLooper : null;
-        }
-
         public bool IsCurrentThread
         {
             get { return Thread == Thread.CurrentThread; }
@@ -152,11 +147,6 @@ namespace Android.OS
         {
             looper.Post(action, delayMillis);
             return true;
-        }
-
-        public void RemoveCallbacks(Action action)
-        {
-            looper.Remove(action);
         }
     }
 }

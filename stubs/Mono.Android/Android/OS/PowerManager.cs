@@ -16,7 +16,6 @@ namespace Android.OS
 
     public class PowerManager : Java.Lang.Object
     {
-        public bool IsScreenOn { get { return true; } }
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag)
         {

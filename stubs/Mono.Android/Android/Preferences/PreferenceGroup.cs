@@ -25,11 +25,6 @@ namespace Android.Preferences
             get { return preferences.Count; }
         }
 
-        public Preference GetPreference(int index)
-        {
-            return preferences[index];
-        }
-
         /// <summary>
         /// Adds the entry at the end; on a screen it takes its stored (or default) value.
         /// </summary>

@@ -22,39 +22,13 @@ namespace Android.Util
 
     public class DisplayMetrics : Java.Lang.Object
     {
-        public float Density { get; set; } = 1f;
         public float ScaledDensity { get; set; } = 1f;
-        public int WidthPixels { get; set; } = 720;
-        public int HeightPixels { get; set; } = 1280;
-        public int DensityDpi { get; set; } = 160;
-        public float Xdpi { get; set; } = 160f;
-        public float Ydpi { get; set; } = 160f;
     }
 
     public static class Log
     {
         public static int Debug(string tag, string message) { return 0; }
         public static int Info(string tag, string message) { return 0; }
-        public static int Warn(string tag, string message) { return 0; }
         public static int Error(string tag, string message) { return 0; }
-        public static int Verbose(string tag, string message) { return 0; }
-    }
-
-    public enum ComplexUnitType
-    {
-        Px = 0,
-        Dip = 1,
-        Sp = 2,
-        Pt = 3,
-        In = 4,
-        Mm = 5
-    }
-
-    public static class TypedValue
-    {
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
-        {
-            return value;
-        }
     }
 }

@@ -53,15 +53,9 @@ namespace Android.Views
 
         public IWindowManager WindowManager { get { return new WindowManagerImpl(); } }
 
-        public View DecorView { get { return (context as Android.App.Activity)?.ContentRoot; } }
-
-        public void SetSoftInputMode(SoftInput mode) { }
         public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
         public void SetTitle(string title) { }
-        public bool RequestFeature(WindowFeatures featureId) { return true; }
-        public void SetFeatureInt(WindowFeatures featureId, int value) { }
 
         private class WindowManagerImpl : Java.Lang.Object, IWindowManager
         {
@@ -78,18 +72,8 @@ namespace Android.Views
     {
         public int Width { get { return 720; } }
         public int Height { get { return 1280; } }
-        public SurfaceOrientation Rotation { get { return SurfaceOrientation.Rotation0; } }
 
-        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
         public void GetSize(Android.Graphics.Point outSize) { outSize.X = Width; outSize.Y = Height; }
-    }
-
-    public enum SurfaceOrientation
-    {
-        Rotation0 = 0,
-        Rotation90 = 1,
-        Rotation180 = 2,
-        Rotation270 = 3
     }
 
     public enum MotionEventActions
@@ -103,7 +87,6 @@ namespace Android.Views
     public class MotionEvent : Java.Lang.Object
     {
         public MotionEventActions Action { get; set; }
-        public float GetX() { return 0; }
         public float GetY() { return 0; }
     }
 
@@ -141,7 +124,6 @@ namespace Android.Views.Animations
 {
     public class Animation : Java.Lang.Object
     {
-        public long Duration { get; set; }
     }
 }
 

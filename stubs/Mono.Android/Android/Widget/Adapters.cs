@@ -55,23 +55,9 @@ namespace Android.Widget
             return GetView(position, convertView, parent);
         }
 
-        public virtual bool HasStableIds { get { return false; } }
-
         public virtual bool IsEmpty { get { return Count == 0; } }
 
-        public virtual int ViewTypeCount { get { return 1; } }
-
-        public virtual int GetItemViewType(int position)
-        {
-            return 0;
-        }
-
         public virtual bool IsEnabled(int position)
-        {
-            return true;
-        }
-
-        public virtual bool AreAllItemsEnabled()
         {
             return true;
         }
@@ -82,11 +68,6 @@ namespace Android.Widget
             {
                 observer.OnChanged();
             }
-        }
-
-        public void NotifyDataSetInvalidated()
-        {
-            NotifyDataSetChanged();
         }
 
         public void RegisterDataSetObserver(Android.Database.DataSetObserver observer)
@@ -234,12 +215,6 @@ namespace Android.Widget
             NotifyDataSetChanged();
         }
 
-        public void AddAll(ICollection<T> collection)
-        {
-            items.AddRange(collection.Cast<object>());
-            NotifyDataSetChanged();
-        }
-
         public void Insert(T item, int index)
         {
             items.Insert(index, item);
@@ -271,32 +246,6 @@ namespace Android.Widget
         public int Count { get { return RawAdapter == null ? 0 : RawAdapter.Count; } }
 
         public int SelectedItemPosition { get; private set; } = InvalidPosition;
-
-        public Java.Lang.Object SelectedItem { get { return SelectedItemPosition < 0 || SelectedItemPosition >= Count ? null : RawAdapter.GetItem(SelectedItemPosition); } }
-
-        public long SelectedItemId { get { return SelectedItemPosition < 0 || SelectedItemPosition >= Count ? long.MinValue : RawAdapter.GetItemId(SelectedItemPosition); } }
-
-        public View EmptyView { get; set; }
-
-        public Java.Lang.Object GetItemAtPosition(int position)
-        {
-            return RawAdapter.GetItem(position);
-        }
-
-        public long GetItemIdAtPosition(int position)
-        {
-            return RawAdapter.GetItemId(position);
-        }
-
-        public void SetOnItemClickListener(IOnItemClickListener listener)
-        {
-            ItemClick += (s, e) => listener.OnItemClick(this, e.View, e.Position, e.Id);
-        }
-
-        public void SetOnItemSelectedListener(IOnItemSelectedListener listener)
-        {
-            ItemSelected += (s, e) => listener.OnItemSelected(this, e.View, e.Position, e.Id);
-        }
 
         /// <summary>
         /// The view of item N as the adapter makes it.
@@ -392,17 +341,6 @@ namespace Android.Widget
         internal void OnAdapterSet()
         {
             AdapterChanged();
-        }
-
-        public interface IOnItemClickListener
-        {
-            void OnItemClick(AdapterView parent, View view, int position, long id);
-        }
-
-        public interface IOnItemSelectedListener
-        {
-            void OnItemSelected(AdapterView parent, View view, int position, long id);
-            void OnNothingSelected(AdapterView parent);
         }
 
         public class ItemClickEventArgs : EventArgs
@@ -506,56 +444,13 @@ namespace Android.Widget
 
         public ChoiceMode ChoiceMode { get; set; }
         public int HeaderViewsCount { get { return headers.Count; } }
-        public int FooterViewsCount { get { return footers.Count; } }
-        public int FirstVisiblePosition { get { return 0; } }
-        public int LastVisiblePosition { get { return Count - 1; } }
         public IList<View> HeaderViews { get { return headers; } }
         public IList<View> FooterViews { get { return footers; } }
 
-        public event EventHandler<AbsListView.ScrollEventArgs> Scroll;
-        public event EventHandler<AbsListView.ScrollStateChangedEventArgs> ScrollStateChanged;
-
         public void AddHeaderView(View v) { headers.Add(v); }
         public void AddHeaderView(View v, Java.Lang.Object data, bool isSelectable) { headers.Add(v); }
-        public bool RemoveHeaderView(View v) { return headers.Remove(v); }
         public void AddFooterView(View v) { footers.Add(v); }
         public void AddFooterView(View v, Java.Lang.Object data, bool isSelectable) { footers.Add(v); }
-        public bool RemoveFooterView(View v) { return footers.Remove(v); }
-        public void SetItemChecked(int position, bool value) { }
-        public void SmoothScrollToPosition(int position) { }
-        public void SetDivider(Android.Graphics.Drawables.Drawable divider) { }
-        public int DividerHeight { get; set; }
-    }
-
-    public static class AbsListView
-    {
-        public class ScrollEventArgs : EventArgs
-        {
-            public ScrollEventArgs(ListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
-            {
-                View = view;
-                FirstVisibleItem = firstVisibleItem;
-                VisibleItemCount = visibleItemCount;
-                TotalItemCount = totalItemCount;
-            }
-
-            public ListView View { get; private set; }
-            public int FirstVisibleItem { get; private set; }
-            public int VisibleItemCount { get; private set; }
-            public int TotalItemCount { get; private set; }
-        }
-
-        public class ScrollStateChangedEventArgs : EventArgs
-        {
-            public ScrollStateChangedEventArgs(ListView view, ScrollState scrollState)
-            {
-                View = view;
-                ScrollState = scrollState;
-            }
-
-            public ListView View { get; private set; }
-            public ScrollState ScrollState { get; private set; }
-        }
     }
 
     public enum ScrollState
@@ -578,10 +473,6 @@ namespace Android.Widget
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public Spinner(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
-        public string Prompt { get; set; }
-
-        public void SetPromptId(int promptId) { Prompt = Android.Content.Res.Resources.System.GetString(promptId); }
-
         /// <summary>
         /// A spinner shows its first item once it has an adapter.
         /// </summary>
@@ -600,10 +491,6 @@ namespace Android.Database
     public abstract class DataSetObserver : Java.Lang.Object
     {
         public virtual void OnChanged()
-        {
-        }
-
-        public virtual void OnInvalidated()
         {
         }
     }

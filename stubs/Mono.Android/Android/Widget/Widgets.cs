@@ -41,8 +41,6 @@ namespace Android.Widget
 
         public Orientation Orientation { get; set; }
 
-        public void SetGravity(GravityFlags gravity) { }
-
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
@@ -89,20 +87,6 @@ namespace Android.Widget
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ScrollView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
-
-        public void ScrollTo(int x, int y) { }
-        public bool FullScroll(FocusSearchDirection direction) { return true; }
-        public void SmoothScrollTo(int x, int y) { }
-    }
-
-    public enum FocusSearchDirection
-    {
-        Backward = 1,
-        Forward = 2,
-        Left = 17,
-        Up = 33,
-        Right = 66,
-        Down = 130
     }
 
     public class TextView : View
@@ -171,49 +155,19 @@ namespace Android.Widget
         public Typeface Typeface { get; set; }
         public float TextSize { get; set; }
         public GravityFlags Gravity { get; set; }
-        public InputTypes InputType { get; set; }
-        public int LineCount { get { return Text.Split('\n').Length; } }
-        public int MaxLines { get; set; }
-        public TextUtils.TruncateAt Ellipsize { get; set; }
-        public Android.Text.IMovementMethod MovementMethod { get; set; }
-        public IEditable EditableText { get { return new Editable(Text); } }
 
         public void SetText(string value, BufferType type) { Text = value; }
         public void SetText(int resid) { Text = Resources.GetString(resid); }
         public void SetText(Java.Lang.ICharSequence value, BufferType type) { TextFormatted = value; }
         public void SetTextColor(Color color) { }
         public void SetTextColor(Android.Content.Res.ColorStateList colors) { }
-        public void SetTextSize(ComplexUnitType unit, float size) { TextSize = size; }
         public void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; }
-        public void SetTextAppearance(Context context, int resid) { }
         public void SetSingleLine(bool singleLine) { }
         public void SetSingleLine() { }
-        public void SetLines(int lines) { }
-        public void SetMaxLines(int maxlines) { MaxLines = maxlines; }
-        public void SetHint(int resid) { Hint = Resources.GetString(resid); }
-        public void SetHintTextColor(Color color) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
-        public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
-        public void SetFilters(IInputFilter[] filters) { }
-        public void SetShadowLayer(float radius, float dx, float dy, Color color) { }
-        public void SetError(string error, Drawable icon) { Error = error; }
         public string Error { get; set; }
         public void Append(string text) { Text = Text + text; }
-        public void AddTextChangedListener(ITextWatcher watcher)
-        {
-            TextChanged += (s, e) => watcher.OnTextChanged(e.Text, e.Start, e.BeforeCount, e.AfterCount);
-            AfterTextChanged += (s, e) => watcher.AfterTextChanged(e.Editable);
-        }
-
-        /// <summary>
-        /// The key the keyboard's action button sends (the device host's "type" ends with it).
-        /// </summary>
-        public void OnEditorAction(ImeAction actionCode)
-        {
-            var handler = EditorAction;
-            if (handler != null) handler(this, new EditorActionEventArgs(false, actionCode, null));
-        }
 
         public override string ScreenText { get { return Text; } }
 
@@ -241,7 +195,6 @@ namespace Android.Widget
 
         public void SetSelection(int index) { }
         public void SetSelection(int start, int stop) { }
-        public void SelectAll() { }
     }
 
     public class Button : TextView
@@ -290,13 +243,6 @@ namespace Android.Widget
             Checked = !Checked;
         }
 
-        public void SetOnCheckedChangeListener(IOnCheckedChangeListener listener)
-        {
-            CheckedChange += (s, e) => listener.OnCheckedChanged(this, e.IsChecked);
-        }
-
-        public void SetButtonDrawable(int resid) { }
-
         /// <summary>
         /// A tap toggles the button, then raises Click.
         /// </summary>
@@ -309,11 +255,6 @@ namespace Android.Widget
             Toggle();
             base.PerformClick();
             return true;
-        }
-
-        public interface IOnCheckedChangeListener
-        {
-            void OnCheckedChanged(CompoundButton buttonView, bool isChecked);
         }
 
         public class CheckedChangeEventArgs : EventArgs
@@ -343,29 +284,6 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
 
         public void SetImageResource(int resId) { Drawable = new Drawable(Resources.GetResourceEntryName(resId)); }
-        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; }
-        public void SetImageBitmap(Bitmap bm) { }
-        public void SetColorFilter(Color color) { }
-        public void SetScaleType(ScaleType scaleType) { }
-    }
-
-    public class ImageButton : ImageView
-    {
-        public ImageButton(Context context) : base(context) { }
-        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageButton(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
-    }
-
-    public enum ScaleType
-    {
-        Matrix = 0,
-        FitXy = 1,
-        FitStart = 2,
-        FitCenter = 3,
-        FitEnd = 4,
-        Center = 5,
-        CenterCrop = 6,
-        CenterInside = 7
     }
 
     public enum BufferType

@@ -28,8 +28,6 @@ namespace Java.IO
 
         public bool Exists() { return System.IO.File.Exists(path) || System.IO.Directory.Exists(path); }
 
-        public bool IsDirectory { get { return System.IO.Directory.Exists(path); } }
-
         /// <summary>
         /// The file's size in bytes, 0 when it does not exist.
         /// </summary>

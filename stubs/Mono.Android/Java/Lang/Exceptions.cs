@@ -45,14 +45,6 @@ namespace Java.Lang
         }
     }
 
-    public class IllegalArgumentException : RuntimeException
-    {
-        public IllegalArgumentException(string message)
-            : base(message)
-        {
-        }
-    }
-
     public class SecurityException : RuntimeException
     {
         public SecurityException(string message)

@@ -16,11 +16,6 @@ namespace Java.Util
 
         public static Locale Default { get; private set; } = new Locale("en", "US");
 
-        public static void SetDefault(Locale locale)
-        {
-            Default = locale;
-        }
-
         public string Language { get; private set; }
 
         public string Country { get; private set; }

@@ -8,7 +8,6 @@ namespace Android.Content.PM
     {
         public const string FeatureLocationGps = "android.hardware.location.gps";
         public const string FeatureBluetooth = "android.hardware.bluetooth";
-        public const string FeatureTelephony = "android.hardware.telephony";
 
         internal static readonly PackageManager Instance = new PackageManager();
 
@@ -19,25 +18,6 @@ namespace Android.Content.PM
         {
             return name == FeatureLocationGps || name == FeatureBluetooth;
         }
-
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-        {
-            return new PackageInfo { PackageName = packageName, VersionName = "4.9.61", VersionCode = 6000 };
-        }
-    }
-
-    public class PackageInfo : Java.Lang.Object
-    {
-        public string PackageName { get; set; }
-        public string VersionName { get; set; }
-        public int VersionCode { get; set; }
-    }
-
-    [Flags]
-    public enum PackageInfoFlags
-    {
-        Activities = 1,
-        MetaData = 128
     }
 
     public enum ScreenOrientation

@@ -229,21 +229,9 @@ namespace Android.Content.Res
             return new Java.Lang.String(GetString(resId));
         }
 
-        public string GetQuantityString(int resId, int quantity, params object[] formatArgs)
-        {
-            var element = Value("plurals", resId);
-            var item = element.Elements("item").FirstOrDefault(e => (string)e.Attribute("quantity") == (quantity == 1 ? "one" : "other")) ?? element.Elements("item").First();
-            return Java.Lang.String.Format(Unescape(item.Value), formatArgs);
-        }
-
         public string[] GetStringArray(int resId)
         {
             return Value("array", resId).Elements("item").Select(e => Resolve(Unescape(e.Value))).ToArray();
-        }
-
-        public Java.Lang.ICharSequence[] GetTextArray(int resId)
-        {
-            return GetStringArray(resId).Select(s => (Java.Lang.ICharSequence)new Java.Lang.String(s)).ToArray();
         }
 
         public int[] GetIntArray(int resId)
@@ -264,23 +252,6 @@ namespace Android.Content.Res
         public bool GetBoolean(int resId)
         {
             return bool.Parse(Value("boolean", resId).Value.Trim());
-        }
-
-        public int GetInteger(int resId)
-        {
-            return int.Parse(Value("integer", resId).Value.Trim(), CultureInfo.InvariantCulture);
-        }
-
-        public float GetDimension(int resId)
-        {
-            var text = Value("dimension", resId).Value.Trim();
-            var number = new string(text.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
-            return float.Parse(number, CultureInfo.InvariantCulture);
-        }
-
-        public int GetDimensionPixelSize(int resId)
-        {
-            return (int)GetDimension(resId);
         }
 
         public Drawable GetDrawable(int resId)
