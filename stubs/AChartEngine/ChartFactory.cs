@@ -14,7 +14,7 @@ namespace Org.Achartengine
         /// </summary>
         public static GraphicalView GetTimeChartView(Context context, XYMultipleSeriesDataset dataset, XYMultipleSeriesRenderer renderer, string format)
         {
-            return new GraphicalView(context, dataset, renderer, format);
+            return new GraphicalView(context, dataset);
         }
     }
 }

@@ -1,38 +1,25 @@
 // Stand-in for Org.Achartengine.GraphicalView (AChartEngine): the view that draws a chart; nothing
-// is drawn here, the view keeps the dataset, renderer and date format it was built with.
+// is drawn here, the view keeps the dataset it was built with.
 using System.Globalization;
 using System.Text;
 using Android.Content;
 using Android.Views;
 using Org.Achartengine.Model;
-using Org.Achartengine.Renderer;
 
 namespace Org.Achartengine
 {
     public class GraphicalView : View
     {
-        internal GraphicalView(Context context, XYMultipleSeriesDataset dataset, XYMultipleSeriesRenderer renderer, string dateFormat)
+        internal GraphicalView(Context context, XYMultipleSeriesDataset dataset)
             : base(context)
         {
             Dataset = dataset;
-            Renderer = renderer;
-            DateFormat = dateFormat;
         }
 
         /// <summary>
         /// The series the chart shows (the same object the app built, so points added later show).
         /// </summary>
         public XYMultipleSeriesDataset Dataset { get; private set; }
-
-        /// <summary>
-        /// The renderer the chart was built with.
-        /// </summary>
-        public XYMultipleSeriesRenderer Renderer { get; private set; }
-
-        /// <summary>
-        /// The date format of a time chart's X axis labels; null when the library chooses it.
-        /// </summary>
-        public string DateFormat { get; private set; }
 
         /// <summary>
         /// The number of points of each series, e.g. "chart: 3 points" (one number per series).

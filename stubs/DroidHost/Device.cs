@@ -102,10 +102,7 @@ namespace DroidHost
                         RunApp(() => child.PerformClick());
                         break;
                     }
-                    Click(words[1], words.Length > 2 ? (int?)int.Parse(words[2]) : null, false);
-                    break;
-                case "longclick":
-                    Click(words[1], words.Length > 2 ? (int?)int.Parse(words[2]) : null, true);
+                    Click(words[1], words.Length > 2 ? (int?)int.Parse(words[2]) : null);
                     break;
                 case "type":
                     var text = line.Substring(line.IndexOf(words[1], command.Length, StringComparison.Ordinal) + words[1].Length).TrimStart();
@@ -259,7 +256,7 @@ namespace DroidHost
             return view;
         }
 
-        private static void Click(string idName, int? position, bool longClick)
+        private static void Click(string idName, int? position)
         {
             var settings = ActivityThread.Foreground as PreferenceActivity;
             if (settings != null && Resources.System.GetIdentifier(idName, "id", null) == 0)
@@ -284,10 +281,7 @@ namespace DroidHost
             {
                 // item N of a layout the app fills with rows
                 var row = layout.GetChildAt(position.Value);
-                RunApp(() =>
-                {
-                    if (longClick) row.PerformLongClick(); else row.PerformClick();
-                });
+                RunApp(() => row.PerformClick());
                 return;
             }
             var list = view as ListView;
@@ -300,18 +294,14 @@ namespace DroidHost
                     : (index >= list.HeaderViewsCount && index < list.HeaderViewsCount + list.Count ? list.RawAdapter.GetItemId(index - list.HeaderViewsCount) : -1);
                 RunApp(() =>
                 {
-                    bool handled = longClick ? adapterView.PerformItemLongClick(item, index, itemId) : adapterView.PerformItemClick(item, index, itemId);
-                    if (!handled)
+                    if (!adapterView.PerformItemClick(item, index, itemId))
                     {
-                        if (longClick) item.PerformLongClick(); else item.PerformClick();
+                        item.PerformClick();
                     }
                 });
                 return;
             }
-            RunApp(() =>
-            {
-                if (longClick) view.PerformLongClick(); else view.PerformClick();
-            });
+            RunApp(() => view.PerformClick());
         }
 
         /// <summary>

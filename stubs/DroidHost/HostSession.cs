@@ -17,7 +17,6 @@ namespace DroidHost
         public const string Ready = "\u0004";
 
         private readonly string dataFolder;
-        private readonly System.Collections.Generic.List<string> testPurchases = new System.Collections.Generic.List<string>();
         private Process device;
         private BlockingCollection<string> lines;
 
@@ -68,16 +67,6 @@ namespace DroidHost
             return StartDevice();
         }
 
-        /// <summary>
-        /// Test hook: restarts the app with a store stand-in that holds a purchase of the SKU, so
-        /// that only a test's own call can buy; returns what the start printed.
-        /// </summary>
-        public string TestPurchase(string sku, string orderId)
-        {
-            testPurchases.AddRange(new[] { "--test-purchase", sku, orderId });
-            return Restart();
-        }
-
         private string StartDevice()
         {
             var self = typeof(HostSession).Assembly.Location;
@@ -92,7 +81,6 @@ namespace DroidHost
             start.ArgumentList.Add("--worker");
             start.ArgumentList.Add("--data");
             start.ArgumentList.Add(dataFolder);
-            testPurchases.ForEach(start.ArgumentList.Add);
             device = Process.Start(start);
             var output = new BlockingCollection<string>();
             var reader = device.StandardOutput;

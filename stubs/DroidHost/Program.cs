@@ -22,11 +22,6 @@ namespace DroidHost
                 {
                     worker = true;
                 }
-                else if (args[i] == "--test-purchase" && worker && i + 2 < args.Length)
-                {
-                    play.billing.v3.BillingService.TestPurchase(args[i + 1], args[i + 2]);
-                    i += 2;
-                }
             }
 
             if (worker)

@@ -173,19 +173,8 @@ namespace TripServer
         }
 
         /// <summary>
-        /// Whether the server issued this session token.
-        /// </summary>
-        public bool IsSessionIssued(long sessionToken)
-        {
-            lock (State.Lock)
-            {
-                return State.Sessions.ContainsKey(sessionToken);
-            }
-        }
-
-        /// <summary>
         /// Sets the account's billing (sync parameters 2000-2002), which clients receive with the
-        /// next generic response. The server starts with the seed's billing (free, no plan).
+        /// next generic response. The server starts unpaid, with no trial and no plan.
         /// </summary>
         public void SetBilling(BillingStatus status, SubscriptionPlan plan = SubscriptionPlan.None, int trialEndsOnSutc = 0)
         {
@@ -208,17 +197,6 @@ namespace TripServer
             else
             {
                 SetBilling(BillingStatus.Unpaid);
-            }
-        }
-
-        public BillingStatus BillingStatus
-        {
-            get
-            {
-                lock (State.Lock)
-                {
-                    return State.Billing.Status;
-                }
             }
         }
 

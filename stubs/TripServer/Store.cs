@@ -153,7 +153,12 @@ namespace TripServer
     {
         public AccountRecord Account { get; set; }
         public CompanyRecord Company { get; set; }
-        public BillingRecord Billing { get; set; }
+        /// <summary>
+        /// The account's billing: each start is unpaid, with no trial and no plan; neither the seed
+        /// nor the data folder sets it, only a test's own call (<see cref="Server.SetBilling"/>).
+        /// </summary>
+        [JsonIgnore]
+        public BillingRecord Billing { get; set; } = new BillingRecord { Status = BillingStatus.Unpaid, Plan = SubscriptionPlan.None };
         public List<VehicleRecord> Vehicles { get; set; } = new List<VehicleRecord>();
         public List<AttributeRecord> Attributes { get; set; } = new List<AttributeRecord>();
         public List<PlaceRecord> Places { get; set; } = new List<PlaceRecord>();
@@ -234,12 +239,7 @@ namespace TripServer
         public static StoreState Load(string dataFolder, string seedFile)
         {
             string path = Path.Combine(dataFolder, "store.json");
-            StoreState state = Read(File.Exists(path) ? path : seedFile);
-            if (state.Billing == null)
-            {
-                state.Billing = new BillingRecord { Status = BillingStatus.Unpaid, Plan = SubscriptionPlan.None };
-            }
-            return state;
+            return Read(File.Exists(path) ? path : seedFile);
         }
 
         /// <summary>

@@ -1,11 +1,10 @@
 // Stand-in for play.billing.v3.BillingService (Google Play in-app billing v3 component): the app's
 // connection to Google Play billing. There is no store here, so it answers as for a user who has
 // paid nothing: no product is owned, product listings carry a price, and a purchase flow ends
-// without a purchase (cancelled). Only a test's own call (TestPurchase) can make a purchase.
+// without a purchase (cancelled).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
 using System.Threading.Tasks;
 using Android.Content;
 
@@ -20,57 +19,24 @@ namespace play.billing.v3
         /// </summary>
         private const string ListedPrice = "€9.99";
 
-        private const string ItemTypeInApp = "inapp";
-
         /// <summary>
         /// Google Play's reserved test product that always answers "item unavailable".
         /// </summary>
         private const string SkuItemUnavailable = "android.test.item_unavailable";
 
-        private static readonly object storeLock = new object();
-        private static readonly List<TestPurchaseRecord> testPurchases = new List<TestPurchaseRecord>();
-
-        private readonly Context context;
         private readonly IPlayListener listener;
         private bool connected;
 
         public BillingService(Context context, IPlayListener listener, string publicKey)
         {
-            this.context = context;
             this.listener = listener;
-            PublicKey = publicKey;
             CurrentInventory = new Inventory();
         }
 
         /// <summary>
-        /// The app's licence key from the store, kept as given.
-        /// </summary>
-        public string PublicKey { get; private set; }
-
-        /// <summary>
-        /// The purchases loaded with <see cref="GetPurchases"/> or bought with <see cref="Buy"/>.
+        /// The purchases the app has cached; the store owns none for this user, so it stays empty.
         /// </summary>
         public Inventory CurrentInventory { get; private set; }
-
-        /// <summary>
-        /// Test hook: the user owns a purchase of <paramref name="sku"/> with
-        /// <paramref name="orderId"/>. From now on GetPurchases returns it until it is consumed, and
-        /// the next Buy of that sku succeeds with it. Normal runs never call this.
-        /// </summary>
-        public static void TestPurchase(string sku, string orderId)
-        {
-            lock (storeLock)
-            {
-                testPurchases.RemoveAll(p => p.Sku == sku);
-                testPurchases.Add(new TestPurchaseRecord
-                {
-                    Sku = sku,
-                    OrderId = orderId,
-                    Token = Guid.NewGuid().ToString("N"),
-                    Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
-                });
-            }
-        }
 
         /// <summary>
         /// Binds to the store; it is always reachable, so the task gives true.
@@ -111,21 +77,6 @@ namespace play.billing.v3
 
         internal Response ExecuteBuy(Buy buy)
         {
-            Purchase purchase = null;
-            lock (storeLock)
-            {
-                var record = testPurchases.FirstOrDefault(p => p.Sku == buy.Sku && !p.Bought);
-                if (record != null)
-                {
-                    record.Bought = true;
-                    purchase = ToPurchase(record);
-                }
-            }
-            if (purchase != null)
-            {
-                CurrentInventory.AddPurchase(purchase);
-                return new Response(true, MessageOk);
-            }
             if (buy.Sku == SkuItemUnavailable)
             {
                 return new Response(false, "Item unavailable");
@@ -136,28 +87,12 @@ namespace play.billing.v3
 
         internal Response ExecuteConsume(ConsumePurchase consume)
         {
-            lock (storeLock)
-            {
-                int removed = testPurchases.RemoveAll(p => p.Token == consume.Purchase.PurchaseToken);
-                return removed > 0 ? new Response(true, MessageOk) : new Response(false, "Item not owned");
-            }
+            return new Response(false, "Item not owned");
         }
 
         internal PurchasesResponse ExecuteGetPurchases(GetPurchases request)
         {
-            var purchases = new List<Purchase>();
-            if (request.ItemType == ItemTypeInApp)
-            {
-                lock (storeLock)
-                {
-                    purchases.AddRange(testPurchases.Select(ToPurchase));
-                }
-            }
-            foreach (var purchase in purchases)
-            {
-                CurrentInventory.AddPurchase(purchase);
-            }
-            return new PurchasesResponse(purchases);
+            return new PurchasesResponse(new List<Purchase>());
         }
 
         internal SkuDetailsResponse ExecuteGetSkuDetails(GetSkuDetails request)
@@ -167,32 +102,6 @@ namespace play.billing.v3
                 .Select(sku => new SkuDetails(sku, ListedPrice))
                 .ToList();
             return new SkuDetailsResponse(details);
-        }
-
-        private Purchase ToPurchase(TestPurchaseRecord record)
-        {
-            var json = JsonSerializer.Serialize(new
-            {
-                orderId = record.OrderId,
-                packageName = context.PackageName,
-                productId = record.Sku,
-                purchaseTime = record.Time,
-                purchaseState = 0,
-                purchaseToken = record.Token
-            });
-            return new Purchase(record.Sku, record.OrderId, record.Token, json);
-        }
-
-        /// <summary>
-        /// A purchase a test made; Bought once a Buy has returned it.
-        /// </summary>
-        private sealed class TestPurchaseRecord
-        {
-            public string Sku;
-            public string OrderId;
-            public string Token;
-            public long Time;
-            public bool Bought;
         }
     }
 }

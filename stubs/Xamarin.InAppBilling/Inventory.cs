@@ -1,5 +1,5 @@
 // Stand-in for play.billing.v3.Inventory (Google Play in-app billing v3 component): the purchases
-// the billing service has loaded or bought, cached on the app's side.
+// the app has cached; the billing stand-in owns none, so it stays empty.
 using System.Collections.Generic;
 
 namespace play.billing.v3
@@ -30,18 +30,6 @@ namespace play.billing.v3
             lock (purchases)
             {
                 purchases.RemoveAll(p => p.Sku == sku);
-            }
-        }
-
-        /// <summary>
-        /// Caches a purchase, replacing the one of the same product.
-        /// </summary>
-        internal void AddPurchase(Purchase purchase)
-        {
-            lock (purchases)
-            {
-                purchases.RemoveAll(p => p.Sku == purchase.Sku);
-                purchases.Add(purchase);
             }
         }
     }

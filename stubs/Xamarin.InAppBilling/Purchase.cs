@@ -4,14 +4,6 @@ namespace play.billing.v3
 {
     public class Purchase
     {
-        internal Purchase(string sku, string orderId, string purchaseToken, string originalJson)
-        {
-            Sku = sku;
-            OrderId = orderId;
-            PurchaseToken = purchaseToken;
-            OriginalJson = originalJson;
-        }
-
         public string Sku { get; private set; }
 
         public string OrderId { get; private set; }

@@ -5,9 +5,8 @@ namespace play.billing.v3
     public static class Security
     {
         /// <summary>
-        /// Whether purchase data must carry a valid store signature. Kept as set; the stand-in's
-        /// only purchases are the ones a test makes with <see cref="BillingService.TestPurchase"/>,
-        /// so there is no store signature to check.
+        /// Whether purchase data must carry a valid store signature. Kept as set; the stand-in
+        /// owns no purchase, so there is no store signature to check.
         /// </summary>
         public static bool ExpectSignature { get; set; }
     }

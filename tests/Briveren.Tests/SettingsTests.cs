@@ -217,7 +217,7 @@ namespace Briveren.Tests
         }
 
         [Fact]
-        public void PlansShowTheFreePlanAndOnlyATestPurchaseReachesTheServer()
+        public void PlansShowTheFreePlanAndABuyEndsWithoutAPurchase()
         {
             var device = SignInTests.NewFolder("device");
             using (var server = StartServer(SignInTests.NewFolder("server"), AdminSeed()))
@@ -233,23 +233,15 @@ namespace Briveren.Tests
                 Shows("#currentPlanTextView \"Free, upgrade to Premium\"", host.Send("click ManageSubscription") + host.Send("screen"));
                 host.Send("back");
 
-                // a trial admin may buy: the store stand-in answers unpaid until the test's purchase
+                // a trial admin may buy: the store stand-in answers unpaid
                 server.SetBilling(BillingStatus.TrialPeriod, SubscriptionPlan.None, Briveren.Cyradex.Time.Now + 3 * 86400);
                 host.Send("click SynchronizeNow");
                 host.Send("wait 2");
                 host.Send("back");
                 Shows("Button #buySubscription1YearButton \"1 Year (€9.99)\"", host.Send("click premiumButton") + host.Send("screen"));
                 Shows("toast \"Purchase failure. Error: User canceled\"", host.Send("click buySubscription1YearButton"));
-                Assert.Empty(server.State.Purchases);
-
-                host.TestPurchase("com.galrirex.vezma.1yearnonrenew", "GPA.1234");
-                host.Send("wait 2");
-                host.Send("click premiumButton");
-                host.Send("click buySubscription1YearButton");
                 host.Send("wait 1");
-                var purchase = server.State.Purchases.Single().Fields;
-                Assert.Equal("com.galrirex.vezma.1yearnonrenew", purchase["purchaseId"]);
-                Assert.Contains("GPA.1234", purchase["purchaseData"]);
+                Assert.Empty(server.State.Purchases);
             }
         }
 

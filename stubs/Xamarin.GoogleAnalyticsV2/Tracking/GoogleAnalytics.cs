@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.GoogleAnalyticsV2.Tracking.GoogleAnalytics (Xamarin.GoogleAnalyticsV2): the
-// Google Analytics v2 entry point; nothing is sent anywhere, the trackers record their hits in memory.
+// Google Analytics v2 entry point; nothing is sent anywhere.
 using System.Collections.Generic;
 using Android.Content;
 
@@ -41,7 +41,7 @@ namespace Xamarin.GoogleAnalyticsV2.Tracking
                 Tracker tracker;
                 if (!trackers.TryGetValue(trackingId ?? string.Empty, out tracker))
                 {
-                    tracker = new Tracker(trackingId);
+                    tracker = new Tracker();
                     trackers.Add(trackingId ?? string.Empty, tracker);
                 }
                 return tracker;

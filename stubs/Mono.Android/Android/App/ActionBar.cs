@@ -114,17 +114,9 @@ namespace Android.App
             public FragmentTransaction FragmentTransaction { get; private set; }
         }
 
-        public interface ITabListener
-        {
-            void OnTabSelected(Tab tab, FragmentTransaction ft);
-            void OnTabUnselected(Tab tab, FragmentTransaction ft);
-            void OnTabReselected(Tab tab, FragmentTransaction ft);
-        }
-
         public class Tab : Java.Lang.Object
         {
             private readonly ActionBar actionBar;
-            private ITabListener listener;
 
             internal Tab(ActionBar actionBar)
             {
@@ -172,21 +164,18 @@ namespace Android.App
 
             internal void RaiseSelected(FragmentTransaction transaction)
             {
-                if (listener != null) listener.OnTabSelected(this, transaction);
                 var handler = TabSelected;
                 if (handler != null) handler(this, new TabEventArgs(transaction));
             }
 
             internal void RaiseUnselected(FragmentTransaction transaction)
             {
-                if (listener != null) listener.OnTabUnselected(this, transaction);
                 var handler = TabUnselected;
                 if (handler != null) handler(this, new TabEventArgs(transaction));
             }
 
             internal void RaiseReselected(FragmentTransaction transaction)
             {
-                if (listener != null) listener.OnTabReselected(this, transaction);
                 var handler = TabReselected;
                 if (handler != null) handler(this, new TabEventArgs(transaction));
             }

@@ -375,10 +375,6 @@ namespace Android.App
         /// </summary>
         public bool PerformOptionsItemSelected(IMenuItem item)
         {
-            if (((MenuItem)item).PerformClick())
-            {
-                return true;
-            }
             if (OnOptionsItemSelected(item))
             {
                 return true;

@@ -2,7 +2,6 @@
 // is kept by the device, which the host prints and whose buttons and items it taps.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
@@ -145,24 +144,18 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The back key while the dialog shows: a KeyPress handler gets the key down and up (as
-        /// Android's key listener does); unless it handled the key, a cancelable dialog cancels.
+        /// The back key while the dialog shows: the KeyPress handlers get the key down and up first
+        /// (as Android's key listener does); then a cancelable dialog that still shows cancels.
         /// </summary>
         internal void PerformBack()
         {
             var handler = KeyPress;
             if (handler != null)
             {
-                var down = new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
-                handler(this, down);
-                var up = new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
-                handler(this, up);
-                if (down.Handled)
-                {
-                    return;
-                }
+                handler(this, new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back)));
+                handler(this, new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back)));
             }
-            if (Cancelable)
+            if (IsShowing && Cancelable)
             {
                 Cancel();
             }
@@ -254,8 +247,6 @@ namespace Android.App
     {
         private readonly List<string> items = new List<string>();
         private EventHandler<DialogClickEventArgs> itemClick;
-        private bool[] checkedItems;
-        private EventHandler<DialogMultiChoiceClickEventArgs> multiChoiceClick;
 
         protected AlertDialog(Context context)
             : base(context)
@@ -264,14 +255,7 @@ namespace Android.App
 
         public override IList<string> Items
         {
-            get
-            {
-                if (checkedItems == null)
-                {
-                    return items;
-                }
-                return items.Select((item, i) => checkedItems[i] ? item + " [checked]" : item).ToList();
-            }
+            get { return items; }
         }
 
         public void SetMessage(string message)
@@ -294,12 +278,6 @@ namespace Android.App
             if (which < 0 || which >= items.Count)
             {
                 return false;
-            }
-            if (checkedItems != null)
-            {
-                checkedItems[which] = !checkedItems[which];
-                if (multiChoiceClick != null) multiChoiceClick(this, new DialogMultiChoiceClickEventArgs(which, checkedItems[which]));
-                return true;
             }
             if (itemClick != null) itemClick(this, new DialogClickEventArgs(which));
             Dismiss();
@@ -389,19 +367,6 @@ namespace Android.App
                 return dialog;
             }
         }
-    }
-
-    public class DialogMultiChoiceClickEventArgs : EventArgs
-    {
-        public DialogMultiChoiceClickEventArgs(int which, bool isChecked)
-        {
-            Which = which;
-            IsChecked = isChecked;
-        }
-
-        public int Which { get; private set; }
-
-        public bool IsChecked { get; private set; }
     }
 
     public class ProgressDialog : AlertDialog

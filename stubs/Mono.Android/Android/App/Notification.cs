@@ -6,18 +6,6 @@ using Android.Content;
 
 namespace Android.App
 {
-    [Flags]
-    public enum NotificationFlags
-    {
-        ShowLights = 1,
-        OngoingEvent = 2,
-        Insistent = 4,
-        OnlyAlertOnce = 8,
-        AutoCancel = 16,
-        NoClear = 32,
-        ForegroundService = 64
-    }
-
     public class Notification : Java.Lang.Object
     {
         public Notification()
@@ -33,8 +21,6 @@ namespace Android.App
         public int Icon { get; set; }
 
         public string TickerText { get; set; }
-
-        public NotificationFlags Flags { get; set; }
 
         public string ContentTitle { get; set; }
 

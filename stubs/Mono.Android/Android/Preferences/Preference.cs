@@ -183,19 +183,6 @@ namespace Android.Preferences
             return ShouldPersist ? Store.GetString(Key, defaultReturnValue) : defaultReturnValue;
         }
 
-        internal void PersistBoolean(bool value)
-        {
-            if (ShouldPersist && value != Store.GetBoolean(Key, !value))
-            {
-                Store.Edit().PutBoolean(Key, value).Commit();
-            }
-        }
-
-        internal bool GetPersistedBoolean(bool defaultReturnValue)
-        {
-            return ShouldPersist ? Store.GetBoolean(Key, defaultReturnValue) : defaultReturnValue;
-        }
-
         /// <summary>
         /// Called when the entry joins a screen: it takes its stored value, or its default value
         /// when the key has none (which is then stored).

@@ -1,6 +1,5 @@
-// Stand-in for Android.Preferences.ListPreference, EditTextPreference and CheckBoxPreference
-// (Mono.Android): entries with a value the user picks, types or toggles. List and text values are
-// stored as strings, check box values as booleans, under the entry's key. There are no dialogs:
+// Stand-in for Android.Preferences.ListPreference and EditTextPreference (Mono.Android): entries
+// with a value the user picks or types, stored as strings under the entry's key. There are no dialogs:
 // the device host hands the new value to PreferenceActivity.UserChangePreference.
 using System;
 using Android.Content;
@@ -195,78 +194,6 @@ namespace Android.Preferences
                 return false;
             }
             Text = newValue;
-            return true;
-        }
-    }
-
-    public class CheckBoxPreference : Preference
-    {
-        private bool isChecked;
-        private bool checkedSet;
-
-        public CheckBoxPreference(Context context)
-            : base(context)
-        {
-        }
-
-        public CheckBoxPreference(Context context, IAttributeSet attrs)
-            : base(context, attrs)
-        {
-        }
-
-        /// <summary>
-        /// The state; setting it stores it (when it differs from the stored one).
-        /// </summary>
-        public bool Checked
-        {
-            get
-            {
-                return isChecked;
-            }
-            set
-            {
-                if (isChecked != value || !checkedSet)
-                {
-                    isChecked = value;
-                    checkedSet = true;
-                    PersistBoolean(value);
-                }
-            }
-        }
-
-        public override string ScreenValue
-        {
-            get { return isChecked ? "true" : "false"; }
-        }
-
-        internal override void OnSetInitialValue(bool restorePersistedValue, string defaultValue)
-        {
-            Checked = restorePersistedValue ? GetPersistedBoolean(isChecked) : string.Equals(defaultValue, "true", StringComparison.OrdinalIgnoreCase);
-        }
-
-        /// <summary>
-        /// A tap toggles the box (if PreferenceChange accepts the new state).
-        /// </summary>
-        internal override void OnClick()
-        {
-            bool newValue = !isChecked;
-            if (CallChangeListener(newValue))
-            {
-                Checked = newValue;
-            }
-        }
-
-        /// <summary>
-        /// The user sets the box to "true" or "false".
-        /// </summary>
-        internal override bool PerformChange(string newValue)
-        {
-            bool value;
-            if (!bool.TryParse(newValue, out value) || !CallChangeListener(value))
-            {
-                return false;
-            }
-            Checked = value;
             return true;
         }
     }

@@ -1,6 +1,5 @@
 // Stand-in for Android.Views menus (Mono.Android): the options menu is built from the app's
 // Resources/menu files; the device host lists its items and selects them.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
@@ -9,16 +8,6 @@ using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
-    [Flags]
-    public enum ShowAsAction
-    {
-        Never = 0,
-        IfRoom = 1,
-        Always = 2,
-        WithText = 4,
-        CollapseActionView = 8
-    }
-
     public interface IMenuItem
     {
         int ItemId { get; }
@@ -39,13 +28,6 @@ namespace Android.Views
         IMenuItem SetCheckable(bool checkable);
         IMenuItem SetActionView(View view);
         IMenuItem SetActionView(int resId);
-        IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener listener);
-        void SetShowAsAction(ShowAsAction actionEnum);
-    }
-
-    public interface IMenuItemOnMenuItemClickListener
-    {
-        bool OnMenuItemClick(IMenuItem item);
     }
 
     public interface IMenu
@@ -64,8 +46,6 @@ namespace Android.Views
 
     public class MenuItem : Java.Lang.Object, IMenuItem
     {
-        private IMenuItemOnMenuItemClickListener listener;
-
         internal MenuItem(int groupId, int itemId, int order, string title)
         {
             GroupId = groupId;
@@ -97,13 +77,6 @@ namespace Android.Views
         public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
         public IMenuItem SetActionView(int resId) { return this; }
-        public IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener listener) { this.listener = listener; return this; }
-        public void SetShowAsAction(ShowAsAction actionEnum) { }
-
-        internal bool PerformClick()
-        {
-            return listener != null && listener.OnMenuItemClick(this);
-        }
     }
 
     public class Menu : Java.Lang.Object, IMenu

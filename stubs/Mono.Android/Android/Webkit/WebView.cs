@@ -1,5 +1,6 @@
 // Stand-in for Android.Webkit.WebView (Mono.Android): a browser view without rendering or
-// JavaScript. LoadUrl fetches http(s) pages with HttpClient on a background task (redirects are
+// JavaScript. LoadUrl fetches http(s) pages of this machine (127.0.0.1, localhost; any other host
+// fails as a host lookup, with no lookup made) with HttpClient on a background task (redirects are
 // not followed automatically: each goes through the WebViewClient's ShouldOverrideUrlLoading and
 // is loaded only if that returns false); file:///android_asset/ reads the app's Assets folder;
 // javascript: URLs are recorded. The client hears OnPageFinished or OnReceivedError on the UI
@@ -38,7 +39,6 @@ namespace Android.Webkit
         };
 
         private readonly List<string> history = new List<string>();
-        private readonly List<string> javaScriptUrls = new List<string>();
         private readonly WebSettings settings = new WebSettings();
         private WebViewClient client;
         private int loadNumber;
@@ -75,20 +75,6 @@ namespace Android.Webkit
         /// </summary>
         public static readonly List<string> JavaScriptCalls = new List<string>();
 
-        /// <summary>
-        /// For the device host: the javascript: URLs the app loaded, in order.
-        /// </summary>
-        public IList<string> JavaScriptUrls
-        {
-            get
-            {
-                lock (javaScriptUrls)
-                {
-                    return javaScriptUrls.ToArray();
-                }
-            }
-        }
-
         public override string ScreenText
         {
             get { return Url; }
@@ -107,10 +93,6 @@ namespace Android.Webkit
         {
             if (url != null && url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
             {
-                lock (javaScriptUrls)
-                {
-                    javaScriptUrls.Add(url);
-                }
                 lock (JavaScriptCalls)
                 {
                     JavaScriptCalls.Add(url);
@@ -258,6 +240,10 @@ namespace Android.Webkit
                 if (uri.Scheme != "http" && uri.Scheme != "https")
                 {
                     return LoadResult.Failed(ClientError.UnsupportedScheme, "net::ERR_UNKNOWN_URL_SCHEME");
+                }
+                if (uri.Host != "127.0.0.1" && uri.Host != "localhost")
+                {
+                    return LoadResult.Failed(ClientError.HostLookup, "net::ERR_NAME_NOT_RESOLVED");
                 }
                 using (var response = Http.GetAsync(uri).GetAwaiter().GetResult())
                 {

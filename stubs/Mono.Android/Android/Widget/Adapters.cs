@@ -237,9 +237,7 @@ namespace Android.Widget
         protected AdapterView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
-        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
         public abstract IAdapter RawAdapter { get; }
 
@@ -267,18 +265,6 @@ namespace Android.Widget
             }
             handler(this, new ItemClickEventArgs(this, view, position, id));
             return true;
-        }
-
-        public bool PerformItemLongClick(View view, int position, long id)
-        {
-            var handler = ItemLongClick;
-            if (handler == null)
-            {
-                return false;
-            }
-            var args = new ItemLongClickEventArgs(true, this, view, position, id);
-            handler(this, args);
-            return args.Handled;
         }
 
         /// <summary>
@@ -324,11 +310,6 @@ namespace Android.Widget
                 var handler = ItemSelected;
                 if (handler != null) handler(this, new ItemSelectedEventArgs(this, ItemView(SelectedItemPosition), SelectedItemPosition, RawAdapter.GetItemId(SelectedItemPosition)));
             }
-            else
-            {
-                var handler = NothingSelected;
-                if (handler != null) handler(this, new NothingSelectedEventArgs(this));
-            }
         }
 
         /// <summary>
@@ -359,24 +340,6 @@ namespace Android.Widget
             public long Id { get; private set; }
         }
 
-        public class ItemLongClickEventArgs : EventArgs
-        {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
-            {
-                Handled = handled;
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public bool Handled { get; set; }
-            public AdapterView Parent { get; private set; }
-            public View View { get; private set; }
-            public int Position { get; private set; }
-            public long Id { get; private set; }
-        }
-
         public class ItemSelectedEventArgs : EventArgs
         {
             public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
@@ -391,16 +354,6 @@ namespace Android.Widget
             public View View { get; private set; }
             public int Position { get; private set; }
             public long Id { get; private set; }
-        }
-
-        public class NothingSelectedEventArgs : EventArgs
-        {
-            public NothingSelectedEventArgs(AdapterView parent)
-            {
-                Parent = parent;
-            }
-
-            public AdapterView Parent { get; private set; }
         }
     }
 

@@ -61,25 +61,7 @@ namespace Android.Widget
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-
-            public void AddRule(LayoutRules verb) { }
-            public void AddRule(LayoutRules verb, int anchor) { }
         }
-    }
-
-    public enum LayoutRules
-    {
-        LeftOf = 0,
-        RightOf = 1,
-        Above = 2,
-        Below = 3,
-        AlignParentLeft = 9,
-        AlignParentTop = 10,
-        AlignParentRight = 11,
-        AlignParentBottom = 12,
-        CenterInParent = 13,
-        CenterHorizontal = 14,
-        CenterVertical = 15
     }
 
     public class ScrollView : FrameLayout
@@ -156,9 +138,7 @@ namespace Android.Widget
         public float TextSize { get; set; }
         public GravityFlags Gravity { get; set; }
 
-        public void SetText(string value, BufferType type) { Text = value; }
         public void SetText(int resid) { Text = Resources.GetString(resid); }
-        public void SetText(Java.Lang.ICharSequence value, BufferType type) { TextFormatted = value; }
         public void SetTextColor(Color color) { }
         public void SetTextColor(Android.Content.Res.ColorStateList colors) { }
         public void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; }
@@ -284,12 +264,5 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
 
         public void SetImageResource(int resId) { Drawable = new Drawable(Resources.GetResourceEntryName(resId)); }
-    }
-
-    public enum BufferType
-    {
-        Normal = 0,
-        Spannable = 1,
-        Editable = 2
     }
 }

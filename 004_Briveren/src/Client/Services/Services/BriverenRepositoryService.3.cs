@@ -786,8 +786,8 @@ namespace Briveren.Client.Services.Services
                 }
                 else
                 {
-                    // Only points with coordinates are considered. They are ordered by insertion
-                    // time, so the earliest placed point wins regardless of list order.
+                    // Only points with coordinates are considered. They are ordered by recording
+                    // time, so the earliest recorded point wins regardless of list order.
                     trackPoint = dataSet.TrackPointsList
                                     .Where(tp => tp.HasData && tp.PositionState != PositionStateFlags.ProbablyFake && tp.HasLatLon())
                                     .OrderBy(tp => tp.RecordedOnUtc)
@@ -863,7 +863,7 @@ namespace Briveren.Client.Services.Services
                 }
                 else
                 {
-                    // Descending order picks the most recently inserted point that has
+                    // Descending order picks the most recently recorded point that has
                     // coordinates.
                     trackPoint = dataSet.TrackPointsList
                                     .Where(tp => tp.HasData && tp.PositionState != PositionStateFlags.ProbablyFake && tp.HasLatLon())

@@ -2519,7 +2519,6 @@ namespace Briveren.Client.Services.Communication.Modules
             dbItem.XTo = m.XTo;
             dbItem.YTo = m.YTo;
             dbItem.LongAddressTo = m.LongAddressTo;
-            // ShortAddressTo is assigned from m.LongAddressTo.
             dbItem.ShortAddressTo = m.ShortAddressTo;
             dbItem.SerializedReverseGeocodingTo = m.SerializedReverseGeocodingTo;
             dbItem.Duration = m.Duration;
