@@ -99,7 +99,7 @@ namespace play.billing.v3
         {
             var details = request.Skus
                 .Where(sku => !string.IsNullOrEmpty(sku))
-                .Select(sku => new SkuDetails(sku, ListedPrice))
+                .Select(sku => new SkuDetails(ListedPrice))
                 .ToList();
             return new SkuDetailsResponse(details);
         }

@@ -6,13 +6,6 @@ namespace play.billing.v3
     {
         public string Sku { get; private set; }
 
-        public string OrderId { get; private set; }
-
-        /// <summary>
-        /// The store's id of this purchase, used to consume it.
-        /// </summary>
-        public string PurchaseToken { get; private set; }
-
         /// <summary>
         /// The purchase data as JSON: orderId, packageName, productId, purchaseTime, purchaseState,
         /// purchaseToken.

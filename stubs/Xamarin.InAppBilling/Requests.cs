@@ -29,15 +29,9 @@ namespace play.billing.v3
             : base(requestId)
         {
             Sku = sku;
-            ItemType = itemType;
-            DeveloperPayload = developerPayload;
         }
 
         public string Sku { get; private set; }
-
-        public string ItemType { get; private set; }
-
-        public string DeveloperPayload { get; private set; }
 
         internal override Response Execute(BillingService service)
         {
@@ -53,10 +47,7 @@ namespace play.billing.v3
         public ConsumePurchase(Purchase purchase, int requestId)
             : base(requestId)
         {
-            Purchase = purchase;
         }
-
-        public Purchase Purchase { get; private set; }
 
         internal override Response Execute(BillingService service)
         {
@@ -72,10 +63,7 @@ namespace play.billing.v3
         public GetPurchases(string itemType, int requestId)
             : base(requestId)
         {
-            ItemType = itemType;
         }
-
-        public string ItemType { get; private set; }
 
         internal override PurchasesResponse Execute(BillingService service)
         {
@@ -91,11 +79,8 @@ namespace play.billing.v3
         public GetSkuDetails(string itemType, int requestId, IList<string> skus)
             : base(requestId)
         {
-            ItemType = itemType;
             Skus = skus;
         }
-
-        public string ItemType { get; private set; }
 
         public IList<string> Skus { get; private set; }
 

@@ -4,13 +4,10 @@ namespace play.billing.v3
 {
     public class SkuDetails
     {
-        internal SkuDetails(string productId, string price)
+        internal SkuDetails(string price)
         {
-            ProductId = productId;
             Price = price;
         }
-
-        public string ProductId { get; private set; }
 
         /// <summary>
         /// The formatted price with its currency, e.g. "€9.99".

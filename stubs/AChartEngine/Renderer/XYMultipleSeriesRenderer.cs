@@ -7,7 +7,6 @@ namespace Org.Achartengine.Renderer
 {
     public class XYMultipleSeriesRenderer : Java.Lang.Object
     {
-        private readonly List<XYSeriesRenderer> seriesRenderers = new List<XYSeriesRenderer>();
         private readonly Dictionary<int, double> yAxisMin = new Dictionary<int, double>();
         private readonly Dictionary<int, double> yAxisMax = new Dictionary<int, double>();
 
@@ -40,14 +39,8 @@ namespace Org.Achartengine.Renderer
 
         public float YLabelsPadding { get; set; }
 
-        public int SeriesRendererCount
-        {
-            get { return seriesRenderers.Count; }
-        }
-
         public void AddSeriesRenderer(XYSeriesRenderer renderer)
         {
-            seriesRenderers.Add(renderer);
         }
 
         public void SetYAxisMin(double min, int scale)

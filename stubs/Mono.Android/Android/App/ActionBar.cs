@@ -61,11 +61,7 @@ namespace Android.App
         public void SelectTab(Tab tab)
         {
             var transaction = activity.FragmentManager.BeginTransaction();
-            if (SelectedTab == tab)
-            {
-                tab.RaiseReselected(transaction);
-            }
-            else
+            if (SelectedTab != tab)
             {
                 if (SelectedTab != null)
                 {
@@ -133,8 +129,6 @@ namespace Android.App
 
             public event EventHandler<TabEventArgs> TabUnselected;
 
-            public event EventHandler<TabEventArgs> TabReselected;
-
             public Tab SetText(string text)
             {
                 Text = text;
@@ -171,12 +165,6 @@ namespace Android.App
             internal void RaiseUnselected(FragmentTransaction transaction)
             {
                 var handler = TabUnselected;
-                if (handler != null) handler(this, new TabEventArgs(transaction));
-            }
-
-            internal void RaiseReselected(FragmentTransaction transaction)
-            {
-                var handler = TabReselected;
                 if (handler != null) handler(this, new TabEventArgs(transaction));
             }
         }

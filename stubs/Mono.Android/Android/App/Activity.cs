@@ -85,8 +85,6 @@ namespace Android.App
 
         public virtual Window Window { get { return window ?? (window = new Window(this)); } }
 
-        public virtual IWindowManager WindowManager { get { return Window.WindowManager; } }
-
         public virtual ActionBar ActionBar { get { return actionBar ?? (actionBar = new ActionBar(this)); } }
 
         public virtual FragmentManager FragmentManager { get { return fragmentManager ?? (fragmentManager = new FragmentManager(this)); } }
@@ -101,23 +99,11 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnPostCreate(Bundle savedInstanceState)
-        {
-        }
-
         protected virtual void OnStart()
         {
         }
 
-        protected virtual void OnRestart()
-        {
-        }
-
         protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPostResume()
         {
         }
 
@@ -158,7 +144,6 @@ namespace Android.App
         {
             LifecycleState = State.Created;
             OnCreate(savedInstanceState);
-            OnPostCreate(savedInstanceState);
         }
 
         internal void PerformStart()
@@ -168,17 +153,11 @@ namespace Android.App
             FragmentManager.MoveToState(Fragment.StateStarted);
         }
 
-        internal void PerformRestart()
-        {
-            OnRestart();
-        }
-
         internal void PerformResume()
         {
             LifecycleState = State.Resumed;
             OnResume();
             FragmentManager.MoveToState(Fragment.StateResumed);
-            OnPostResume();
         }
 
         internal void PerformPause()
@@ -403,10 +382,6 @@ namespace Android.App
             return OnCreateDialog(id);
         }
 
-        protected virtual void OnPrepareDialog(int id, Dialog dialog)
-        {
-        }
-
         public void ShowDialog(int id)
         {
             Dialog dialog;
@@ -419,7 +394,6 @@ namespace Android.App
                 }
                 managedDialogs[id] = dialog;
             }
-            OnPrepareDialog(id, dialog);
             dialog.Show();
         }
 

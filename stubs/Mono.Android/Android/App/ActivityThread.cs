@@ -296,7 +296,6 @@ namespace Android.App
                 }
                 if (existing != top && existing.LifecycleState == Activity.State.Stopped)
                 {
-                    Run(existing.PerformRestart);
                     Run(existing.PerformStart);
                 }
                 Run(() => existing.PerformNewIntent(intent));
@@ -431,7 +430,6 @@ namespace Android.App
             }
             if (top.LifecycleState == Activity.State.Stopped)
             {
-                Run(top.PerformRestart);
                 Run(top.PerformStart);
             }
             if (top.IsFinishing)

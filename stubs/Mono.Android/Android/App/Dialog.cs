@@ -70,8 +70,6 @@ namespace Android.App
 
         public event EventHandler CancelEvent;
 
-        public event EventHandler ShowEvent;
-
         /// <summary>
         /// A key reaches the dialog (the back key, as the host presses it).
         /// </summary>
@@ -133,14 +131,7 @@ namespace Android.App
             {
                 IsShowing = true;
                 ActivityThread.DialogShown(this);
-                OnShow();
-                var handler = ShowEvent;
-                if (handler != null) handler(this, EventArgs.Empty);
             }
-        }
-
-        protected virtual void OnShow()
-        {
         }
 
         /// <summary>
@@ -307,8 +298,6 @@ namespace Android.App
             public Builder SetIcon(int iconId) { return this; }
             public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) { return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-            public Builder SetView(View view) { dialog.SetContentView(view); return this; }
-            public Builder SetView(int layoutResId) { dialog.SetContentView(layoutResId); return this; }
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
             {

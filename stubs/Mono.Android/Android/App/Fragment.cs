@@ -89,10 +89,6 @@ namespace Android.App
 
         #region Lifecycle
 
-        public virtual void OnAttach(Activity activity)
-        {
-        }
-
         public virtual void OnCreate(Bundle savedInstanceState)
         {
         }
@@ -130,15 +126,7 @@ namespace Android.App
         {
         }
 
-        public virtual void OnDestroyView()
-        {
-        }
-
         public virtual void OnDestroy()
-        {
-        }
-
-        public virtual void OnDetach()
         {
         }
 
@@ -151,10 +139,6 @@ namespace Android.App
         }
 
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
-        {
-        }
-
-        public virtual void OnHiddenChanged(bool hidden)
         {
         }
 
@@ -183,7 +167,6 @@ namespace Android.App
                 switch (state)
                 {
                     case StateNone:
-                        OnAttach(Activity);
                         OnCreate(null);
                         var inflater = new LayoutInflater(Activity);
                         View = OnCreateView(inflater, container, null);
@@ -227,7 +210,6 @@ namespace Android.App
                     case StateCreated:
                         if (View != null)
                         {
-                            OnDestroyView();
                             var parent = View.Parent as ViewGroup;
                             if (parent != null)
                             {
@@ -235,7 +217,6 @@ namespace Android.App
                             }
                         }
                         OnDestroy();
-                        OnDetach();
                         state = StateNone;
                         View = null;
                         break;
@@ -299,14 +280,6 @@ namespace Android.App
             }
         }
 
-        public virtual void OnDismiss(IDialogInterface dialog)
-        {
-        }
-
-        public virtual void OnCancel(IDialogInterface dialog)
-        {
-        }
-
         internal override void Showing()
         {
             dialog = OnCreateDialog(null);
@@ -318,7 +291,6 @@ namespace Android.App
             {
                 var shown = dialog;
                 shown.SetCancelable(Cancelable);
-                shown.CancelEvent += (s, e) => OnCancel(shown);
                 shown.DismissEvent += (s, e) => DialogDismissed(shown);
                 shown.Show();
             }
@@ -334,7 +306,6 @@ namespace Android.App
             {
                 return;
             }
-            OnDismiss(shown);
             FragmentManager.BeginTransaction().Remove(this).Commit();
         }
 
@@ -458,7 +429,6 @@ namespace Android.App
             {
                 fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
             }
-            fragment.OnHiddenChanged(hidden);
         }
 
         /// <summary>

@@ -26,13 +26,10 @@ namespace Android.App
 
         public string ContentText { get; set; }
 
-        public PendingIntent ContentIntent { get; set; }
-
         public void SetLatestEventInfo(Context context, string contentTitle, string contentText, PendingIntent contentIntent)
         {
             ContentTitle = contentTitle;
             ContentText = contentText;
-            ContentIntent = contentIntent;
         }
 
         public override string ToString()

@@ -20,7 +20,6 @@ namespace Android.Content
         long GetLong(string key, long defValue);
         bool GetBoolean(string key, bool defValue);
         float GetFloat(string key, float defValue);
-        ICollection<string> GetStringSet(string key, ICollection<string> defValues);
         ISharedPreferencesEditor Edit();
         void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
         void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
@@ -33,7 +32,6 @@ namespace Android.Content
         ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutFloat(string key, float value);
-        ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
         ISharedPreferencesEditor Remove(string key);
         ISharedPreferencesEditor Clear();
         bool Commit();
@@ -117,7 +115,6 @@ namespace Android.Content
         public long GetLong(string key, long defValue) { return Get(key, defValue); }
         public bool GetBoolean(string key, bool defValue) { return Get(key, defValue); }
         public float GetFloat(string key, float defValue) { return Get(key, defValue); }
-        public ICollection<string> GetStringSet(string key, ICollection<string> defValues) { return Get(key, defValues); }
 
         public ISharedPreferencesEditor Edit()
         {
@@ -168,7 +165,6 @@ namespace Android.Content
             public ISharedPreferencesEditor PutLong(string key, long value) { changes[key] = value; return this; }
             public ISharedPreferencesEditor PutBoolean(string key, bool value) { changes[key] = value; return this; }
             public ISharedPreferencesEditor PutFloat(string key, float value) { changes[key] = value; return this; }
-            public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) { changes[key] = values.ToList(); return this; }
             public ISharedPreferencesEditor Remove(string key) { changes[key] = null; return this; }
             public ISharedPreferencesEditor Clear() { clear = true; return this; }
 

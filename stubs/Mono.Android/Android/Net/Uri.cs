@@ -64,11 +64,6 @@ namespace Android.Net
             }
         }
 
-        public string LastPathSegment
-        {
-            get { return Path.Split('/').LastOrDefault(s => s.Length > 0); }
-        }
-
         public string Query
         {
             get
@@ -82,11 +77,6 @@ namespace Android.Net
                 int hash = query.IndexOf('#');
                 return hash < 0 ? query : query.Substring(0, hash);
             }
-        }
-
-        public ICollection<string> QueryParameterNames
-        {
-            get { return QueryPairs().Select(p => p.Key).Distinct().ToList(); }
         }
 
         public string GetQueryParameter(string key)

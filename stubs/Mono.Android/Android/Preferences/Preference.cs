@@ -33,7 +33,6 @@ namespace Android.Preferences
         {
             Handled = handled;
             Preference = preference;
-            NewValue = newValue;
         }
 
         /// <summary>
@@ -42,8 +41,6 @@ namespace Android.Preferences
         public bool Handled { get; set; }
 
         public Preference Preference { get; private set; }
-
-        public Java.Lang.Object NewValue { get; private set; }
     }
 
     public class Preference : Java.Lang.Object

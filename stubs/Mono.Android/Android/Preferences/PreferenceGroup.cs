@@ -20,11 +20,6 @@ namespace Android.Preferences
         {
         }
 
-        public int PreferenceCount
-        {
-            get { return preferences.Count; }
-        }
-
         /// <summary>
         /// Adds the entry at the end; on a screen it takes its stored (or default) value.
         /// </summary>

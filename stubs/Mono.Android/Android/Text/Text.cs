@@ -33,8 +33,6 @@ namespace Android.Text
         {
             Text = text;
             Start = start;
-            BeforeCount = beforeCount;
-            AfterCount = afterCount;
         }
 
         /// <summary>
@@ -42,8 +40,6 @@ namespace Android.Text
         /// </summary>
         public string Text { get; private set; }
         public int Start { get; private set; }
-        public int BeforeCount { get; private set; }
-        public int AfterCount { get; private set; }
     }
 
     public class AfterTextChangedEventArgs : EventArgs

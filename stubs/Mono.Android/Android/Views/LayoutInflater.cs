@@ -108,7 +108,6 @@ namespace Android.Views
                 AddChildren(element, group);
             }
             view.LayoutParameters = new ViewGroup.LayoutParams(Dimension(attributes.GetAttributeValue(null, "layout_width")), Dimension(attributes.GetAttributeValue(null, "layout_height")));
-            view.FinishInflate();
             return view;
         }
 

@@ -16,7 +16,6 @@ namespace Android.Views
         string TitleFormatted { get; }
         bool IsVisible { get; }
         bool IsEnabled { get; }
-        bool IsChecked { get; }
         View ActionView { get; }
         IMenuItem SetTitle(string title);
         IMenuItem SetTitle(int titleRes);
@@ -24,8 +23,6 @@ namespace Android.Views
         IMenuItem SetIcon(Drawable icon);
         IMenuItem SetVisible(bool visible);
         IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetChecked(bool isChecked);
-        IMenuItem SetCheckable(bool checkable);
         IMenuItem SetActionView(View view);
         IMenuItem SetActionView(int resId);
     }
@@ -39,9 +36,7 @@ namespace Android.Views
         IMenuItem Add(int titleRes);
         IMenuItem Add(int groupId, int itemId, int order, string title);
         IMenuItem Add(int groupId, int itemId, int order, int titleRes);
-        void RemoveItem(int id);
         void Clear();
-        bool HasVisibleItems { get; }
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -62,8 +57,6 @@ namespace Android.Views
         public string TitleFormatted { get; private set; }
         public bool IsVisible { get; private set; }
         public bool IsEnabled { get; private set; }
-        public bool IsChecked { get; private set; }
-        public bool IsCheckable { get; private set; }
         public View ActionView { get; private set; }
         public Drawable Icon { get; private set; }
 
@@ -73,8 +66,6 @@ namespace Android.Views
         public IMenuItem SetIcon(Drawable icon) { Icon = icon; return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-        public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
         public IMenuItem SetActionView(int resId) { return this; }
     }
@@ -109,11 +100,9 @@ namespace Android.Views
             return Add(groupId, itemId, order, Resources.System.GetString(titleRes));
         }
 
-        public void RemoveItem(int id) { items.RemoveAll(i => i.ItemId == id); }
 
         public void Clear() { items.Clear(); }
 
-        public bool HasVisibleItems { get { return items.Any(i => i.IsVisible); } }
     }
 
     /// <summary>

@@ -44,50 +44,17 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        private readonly Context context;
-
         internal Window(Context context)
         {
-            this.context = context;
         }
-
-        public IWindowManager WindowManager { get { return new WindowManagerImpl(); } }
 
         public void AddFlags(WindowManagerFlags flags) { }
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
         public void SetTitle(string title) { }
-
-        private class WindowManagerImpl : Java.Lang.Object, IWindowManager
-        {
-            public Display DefaultDisplay { get { return new Display(); } }
-        }
-    }
-
-    public interface IWindowManager
-    {
-        Display DefaultDisplay { get; }
-    }
-
-    public class Display : Java.Lang.Object
-    {
-        public int Width { get { return 720; } }
-        public int Height { get { return 1280; } }
-
-        public void GetSize(Android.Graphics.Point outSize) { outSize.X = Width; outSize.Y = Height; }
-    }
-
-    public enum MotionEventActions
-    {
-        Down = 0,
-        Up = 1,
-        Move = 2,
-        Cancel = 3
     }
 
     public class MotionEvent : Java.Lang.Object
     {
-        public MotionEventActions Action { get; set; }
-        public float GetY() { return 0; }
     }
 
     public enum Keycode

@@ -17,8 +17,6 @@ namespace Android.Widget
         Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
-        void RegisterDataSetObserver(Android.Database.DataSetObserver observer);
-        void UnregisterDataSetObserver(Android.Database.DataSetObserver observer);
     }
 
     public interface IListAdapter : IAdapter
@@ -32,7 +30,6 @@ namespace Android.Widget
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
-        private readonly List<Android.Database.DataSetObserver> observers = new List<Android.Database.DataSetObserver>();
 
         protected BaseAdapter()
         {
@@ -62,22 +59,12 @@ namespace Android.Widget
             return true;
         }
 
+        /// <summary>
+        /// The host reads the adapter anew each time it prints the screen, so there is nobody to
+        /// tell.
+        /// </summary>
         public void NotifyDataSetChanged()
         {
-            foreach (var observer in observers.ToList())
-            {
-                observer.OnChanged();
-            }
-        }
-
-        public void RegisterDataSetObserver(Android.Database.DataSetObserver observer)
-        {
-            observers.Add(observer);
-        }
-
-        public void UnregisterDataSetObserver(Android.Database.DataSetObserver observer)
-        {
-            observers.Remove(observer);
         }
     }
 
@@ -406,13 +393,6 @@ namespace Android.Widget
         public void AddFooterView(View v, Java.Lang.Object data, bool isSelectable) { footers.Add(v); }
     }
 
-    public enum ScrollState
-    {
-        Idle = 0,
-        TouchScroll = 1,
-        Fling = 2
-    }
-
     public enum ChoiceMode
     {
         None = 0,
@@ -435,16 +415,6 @@ namespace Android.Widget
             {
                 SetSelection(0);
             }
-        }
-    }
-}
-
-namespace Android.Database
-{
-    public abstract class DataSetObserver : Java.Lang.Object
-    {
-        public virtual void OnChanged()
-        {
         }
     }
 }

@@ -115,19 +115,7 @@ namespace Android.Widget
             }
         }
 
-        public Java.Lang.ICharSequence TextFormatted
-        {
-            get { return new Java.Lang.String(Text); }
-            set { Text = value == null ? null : value.ToString(); }
-        }
-
         public string Hint { get; set; }
-
-        public Java.Lang.ICharSequence HintFormatted
-        {
-            get { return Hint == null ? null : new Java.Lang.String(Hint); }
-            set { Hint = value == null ? null : value.ToString(); }
-        }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
@@ -142,10 +130,6 @@ namespace Android.Widget
         public void SetTextColor(Color color) { }
         public void SetTextColor(Android.Content.Res.ColorStateList colors) { }
         public void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; }
-        public void SetSingleLine(bool singleLine) { }
-        public void SetSingleLine() { }
-        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
-        public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
         public string Error { get; set; }
         public void Append(string text) { Text = Text + text; }
 

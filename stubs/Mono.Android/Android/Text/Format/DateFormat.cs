@@ -6,13 +6,11 @@ namespace Android.Text.Format
     public class DateFormat : Java.Lang.Object
     {
         /// <summary>
-        /// Whether the device shows times in 24-hour format (the host may change it; default on).
+        /// The device shows times in 24-hour format.
         /// </summary>
-        public static bool Use24HourFormat { get; set; } = true;
-
         public static bool Is24HourFormat(Context context)
         {
-            return Use24HourFormat;
+            return true;
         }
     }
 }
