@@ -54,26 +54,26 @@ namespace Briveren.Client.Data.General
                     // Only Year and Month of the shifted dates are read, so day clamping in
                     // AddMonths has no effect here.
                     var dt4 = DateTime.Now.AddMonths(-1);
-                    var dt3 = DateTime.Now.AddMonths(-4);
+                    var dt3 = DateTime.Now.AddMonths(-3);
                     var day4 = DateTime.DaysInMonth(dt4.Year, dt4.Month);
-                    // This is local midnight at the start of the last day of the previous month.
+                    // This is local midnight at the end of the last day of the previous month.
                     // ToUniversalTime gives Kind Utc, which ToCyradexTime requires.
-                    var lastOfLast4M = new DateTime(dt4.Year, dt4.Month, day4, 0, 0, 0).ToUniversalTime();
+                    var lastOfLast4M = new DateTime(dt4.Year, dt4.Month, day4, 0, 0, 0).AddDays(1).ToUniversalTime();
                     fromSutc = lastOfLast4M.ToCyradexTime();
                      
                     //Beginning of 3M before
                     var dt3b = new DateTime(dt3.Year, dt3.Month, 1, 0, 0, 0);
-                    // Example: in May the upper bound is 30 April 00:00 local time and the lower
-                    // bound is 1 January 00:00 local time.
+                    // Example: in May the upper bound is 1 May 00:00 local time and the lower
+                    // bound is 1 February 00:00 local time.
                     toSutc = dt3b.ToUniversalTime().ToCyradexTime();
                     break;
                 case TimePeriod.Last6Months:
                     var dt61 = DateTime.Now.AddMonths(-1);
-                    var dt62 = DateTime.Now.AddMonths(-7);
+                    var dt62 = DateTime.Now.AddMonths(-6);
                     var day51 = DateTime.DaysInMonth(dt61.Year, dt61.Month);
-                    // Same upper bound as Last3Months. The lower bound goes back seven months, so
-                    // May gives 1 October of the previous year.
-                    var lastOfLast6M = new DateTime(dt61.Year, dt61.Month, day51, 0, 0, 0).ToUniversalTime();
+                    // Same upper bound as Last3Months. The lower bound goes back six months, so
+                    // May gives 1 November of the previous year.
+                    var lastOfLast6M = new DateTime(dt61.Year, dt61.Month, day51, 0, 0, 0).AddDays(1).ToUniversalTime();
                     fromSutc = lastOfLast6M.ToCyradexTime();
                     
                     var dt6c = new DateTime(dt62.Year, dt62.Month, 1, 0, 0, 0); 
@@ -82,9 +82,9 @@ namespace Briveren.Client.Data.General
                 case TimePeriod.LastMonth:
                     var dt2 = DateTime.Now.AddMonths(-1);
                     var day = DateTime.DaysInMonth(dt2.Year, dt2.Month);
-                    // Example: in March of a leap year, DaysInMonth gives 29, so the bound is 29
-                    // February 00:00 local time.
-                    var lastOfLastMonth = new DateTime(dt2.Year, dt2.Month, day, 0, 0, 0).ToUniversalTime();
+                    // Example: in March of a leap year, DaysInMonth gives 29, so the bound is the
+                    // day after 29 February, 1 March 00:00 local time.
+                    var lastOfLastMonth = new DateTime(dt2.Year, dt2.Month, day, 0, 0, 0).AddDays(1).ToUniversalTime();
                     fromSutc = lastOfLastMonth.ToCyradexTime();
 
                     var lastMonth = new DateTime(dt2.Year, dt2.Month, 1, 0, 0, 0);
