@@ -122,8 +122,8 @@ namespace Briveren.Data.General
     public static Distance FromCyradexDistance(long cyradexDistanceValueInMeters, int dbUnitTypeToSetTo)
     {
       // The int comes from stored data and a cast to the enum accepts any int, so values outside
-      // 0..6 are rejected before the cast rather than becoming an undefined unit.
-      if (dbUnitTypeToSetTo < 0 || dbUnitTypeToSetTo > 6)
+      // None..NauticalMiles are rejected before the cast rather than becoming an undefined unit.
+      if (dbUnitTypeToSetTo < (int)DistanceUnit.None || dbUnitTypeToSetTo > (int)DistanceUnit.NauticalMiles)
       {
         throw new ArgumentOutOfRangeException("dbUnitTypeToSetTo");
       }
