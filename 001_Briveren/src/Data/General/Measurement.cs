@@ -385,17 +385,23 @@ namespace Briveren.Data.General
         case FuelVolumeUnit.UsGallons:
           return toUnit == FuelVolumeUnit.UsGallons
             ? fromFuelItemPrice
-            : fromFuelItemPrice / 3.785411784;
+            : toUnit == FuelVolumeUnit.UkGallons
+              ? fromFuelItemPrice / 3.785411784 * 4.54609188
+              : fromFuelItemPrice / 3.785411784;
 
         case FuelVolumeUnit.UkGallons:
           return toUnit == FuelVolumeUnit.UkGallons
             ? fromFuelItemPrice
-            : fromFuelItemPrice / 4.54609188;
+            : toUnit == FuelVolumeUnit.UsGallons
+              ? fromFuelItemPrice / 4.54609188 * 3.785411784
+              : fromFuelItemPrice / 4.54609188;
 
         case FuelVolumeUnit.Litres:
           return toUnit == FuelVolumeUnit.Litres
             ? fromFuelItemPrice
-            : fromFuelItemPrice * 3.785411784;
+            : toUnit == FuelVolumeUnit.UkGallons
+              ? fromFuelItemPrice * 4.54609188
+              : fromFuelItemPrice * 3.785411784;
       }
 
       throw new ArgumentOutOfRangeException("fromUnit");
