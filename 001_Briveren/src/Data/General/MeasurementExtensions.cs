@@ -386,16 +386,16 @@ namespace Briveren.Data.General
       switch (measurementSystem)
       {
         case MeasurementUnitsEnum.Imperial:
-          return costPerKm * Measurement.ConvertDistance(1.0d, DistanceUnit.Kilometers, DistanceUnit.Miles);
+          return costPerKm * Measurement.ConvertDistance(1.0d, DistanceUnit.Miles, DistanceUnit.Kilometers);
 
         case MeasurementUnitsEnum.Metric:
           return costPerKm;
 
         case MeasurementUnitsEnum.ImperialYards:
-          return costPerKm * Measurement.ConvertDistance(1.0d, DistanceUnit.Kilometers, DistanceUnit.Miles);
+          return costPerKm * Measurement.ConvertDistance(1.0d, DistanceUnit.Miles, DistanceUnit.Kilometers);
 
         case MeasurementUnitsEnum.NauticalMiles:
-          return costPerKm * Measurement.ConvertDistance(1.0d, DistanceUnit.Kilometers, DistanceUnit.NauticalMiles);
+          return costPerKm * Measurement.ConvertDistance(1.0d, DistanceUnit.NauticalMiles, DistanceUnit.Kilometers);
       }
 
       throw new InvalidOperationException("Unknown measurement system.");
