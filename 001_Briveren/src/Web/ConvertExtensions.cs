@@ -61,7 +61,14 @@ namespace Briveren.Web
                 return null; //Error: Value is not valid
             }
             // Reverses ToBase64UrlString: it restores the standard alphabet and the "==" padding.
-            return new Guid(Convert.FromBase64String(value.Replace("_", "/").Replace("-", "+") + "=="));
+            try
+            {
+                return new Guid(Convert.FromBase64String(value.Replace("_", "/").Replace("-", "+") + "=="));
+            }
+            catch (FormatException)
+            {
+                return null; //Error: Value is not valid
+            }
         }
 
         /// <summary>
