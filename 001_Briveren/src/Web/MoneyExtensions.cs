@@ -13,8 +13,8 @@ namespace Briveren.Web
 
         public static long ToBriverenMoney(this double doubleMoneyValue)
         {
-            // The cast truncates toward zero, so fractions below 1/10000 are dropped.
-            return (long)(doubleMoneyValue * BZINGMONEYMULTIPLIER); //$CodeCoverage$
+            // The product is rounded to the nearest unit of 1/10000 before the cast.
+            return (long)System.Math.Round(doubleMoneyValue * BZINGMONEYMULTIPLIER, System.MidpointRounding.AwayFromZero); //$CodeCoverage$
         }
     }
 }
