@@ -14,7 +14,7 @@ namespace Briveren.Client.Droid.Activities
 	/// Handling orientation and keyboard changes in-process keeps the WebView and progress dialog
 	/// from being rebuilt, so the changelog is not reloaded on rotation.
 	/// </summary>
-	[Activity(Theme = "@android:style/Theme.NoTitleBar", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.KeyboardHidden)]
+	[Activity(Theme = "@android:style/Theme.NoTitleBar", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.KeyboardHidden | Android.Content.PM.ConfigChanges.ScreenSize)]
 	public class InfoActivity : AuthorizedActivityBase, IWebViewEventListener
 	{
 		private WebView webView;
