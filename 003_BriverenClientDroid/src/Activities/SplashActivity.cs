@@ -11,7 +11,7 @@ using Briveren.Data.General;
 
 namespace Briveren.Client.Droid.Activities
 {
-    [Activity(MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Keyboard | ConfigChanges.Orientation, Theme = "@style/Theme.Splash", NoHistory = true)]
+    [Activity(MainLauncher = true, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Keyboard | ConfigChanges.Orientation, Theme = "@style/Theme.Splash", NoHistory = false)]
     public class SplashActivity : Activity
     {
         const int GpsDialog = 1;
@@ -41,7 +41,7 @@ namespace Briveren.Client.Droid.Activities
             bool hasGps = this.PackageManager.HasSystemFeature(PackageManager.FeatureLocationGps);
             // The allowed-providers setting is a list of provider names, so a substring match on
             // "gps" is used.
-            this.isGpsEnabled = Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.LocationProvidersAllowed).Contains("gps");
+            this.isGpsEnabled = Android.Provider.Settings.Secure.GetString(ContentResolver, Android.Provider.Settings.Secure.LocationProvidersAllowed)?.Contains("gps") == true;
             // Devices without GPS hardware and the SyvenexTachographDriver store build skip the
             // prompt. The flag limits the prompt to once per instance, so the next resume goes on
             // even if GPS is still off.
