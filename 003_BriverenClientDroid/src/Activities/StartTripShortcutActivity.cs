@@ -25,19 +25,22 @@ namespace Briveren.Client.Droid.Activities
                 return;
             }
 
+            // The waits below block, so they run off the UI thread.
+            ThreadPool.QueueUserWorkItem(state =>
+            {
             // Any start or stop already in progress must finish first, so the status read below is
             // settled.
             WaitForStartStopCompletition();
 
             if (AppEnvironmentService.Instance.AppTrackingAndCommunicationStatus == AppTrackingAndCommunicationStatus.Stopped)
             {
-                Toast.MakeText(this, Resources.GetString(Resource.String.NavigatingToTrip), ToastLength.Short).Show();
+                RunOnUiThread(() => Toast.MakeText(this, Resources.GetString(Resource.String.NavigatingToTrip), ToastLength.Short).Show());
             }
             else
             {
                 // A trip is already being tracked. It is stopped, and the stop is awaited before a
                 // fresh trip is started.
-                Toast.MakeText(this, Resources.GetString(Resource.String.AlreadyTracking), ToastLength.Long).Show();
+                RunOnUiThread(() => Toast.MakeText(this, Resources.GetString(Resource.String.AlreadyTracking), ToastLength.Long).Show());
                 PrinerenServiceProxy.Stop(StartStopReason.UserNavigatingToNewTrip);
                 WaitForStartStopCompletition();
             }
@@ -56,7 +59,8 @@ namespace Briveren.Client.Droid.Activities
             activity.PutExtra("navigateTo", (int)NavigateFromMainTo.TripInProgress);
             this.StartActivity(activity);
 
-            Finish();
+            RunOnUiThread(() => Finish());
+            });
         }
         
         /// <summary>
