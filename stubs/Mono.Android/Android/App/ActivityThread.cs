@@ -196,6 +196,7 @@ namespace Android.App
                 case Context.PowerService: return new PowerManager();
                 case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
                 case Context.WifiService: return new Android.Net.Wifi.WifiManager();
+                case Context.ConnectivityService: return new Android.Net.ConnectivityManager();
                 default: return null;
             }
         }

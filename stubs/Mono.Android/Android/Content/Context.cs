@@ -25,6 +25,7 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string PowerService = "power";
         public const string WifiService = "wifi";
+        public const string ConnectivityService = "connectivity";
         public const string InputMethodService = "input_method";
 
         protected Context()

@@ -1,6 +1,5 @@
-// Stand-in for Android.Net.Wifi.WifiManager, WifiInfo and ScanResult (Mono.Android): the device is
-// connected to a Wi-Fi network and sees that one access point.
-using System.Collections.Generic;
+// Stand-in for Android.Net.Wifi.WifiManager and WifiInfo (Mono.Android): the device is connected
+// to a Wi-Fi network.
 
 namespace Android.Net.Wifi
 {
@@ -17,14 +16,6 @@ namespace Android.Net.Wifi
         {
             get { return new WifiInfo(1); }
         }
-
-        /// <summary>
-        /// The access points of the last scan: the one the device is on.
-        /// </summary>
-        public IList<ScanResult> ScanResults
-        {
-            get { return new List<ScanResult> { new ScanResult() }; }
-        }
     }
 
     public class WifiInfo : Java.Lang.Object
@@ -38,12 +29,5 @@ namespace Android.Net.Wifi
         /// The configured network's id, -1 when not connected.
         /// </summary>
         public int NetworkId { get; private set; }
-    }
-
-    public class ScanResult : Java.Lang.Object
-    {
-        internal ScanResult()
-        {
-        }
     }
 }

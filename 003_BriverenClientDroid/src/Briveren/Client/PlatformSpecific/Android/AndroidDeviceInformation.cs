@@ -2,6 +2,7 @@ using System;
 using Android.Content;
 using Briveren.Client.PlatformSpecific.Abstract;
 using Android.Telephony;
+using Android.Net;
 using Android.Net.Wifi;
 using Android.OS;
 
@@ -48,8 +49,9 @@ namespace Briveren.Client.PlatformSpecific.Android
 		{
 			get
 			{
-				var connInfo = (WifiManager) context.GetSystemService(Context.WifiService);
-				if (connInfo.ScanResults != null && connInfo.ScanResults.Count > 0)
+				var connManager = (ConnectivityManager) context.GetSystemService(Context.ConnectivityService);
+				var activeNetwork = connManager.ActiveNetworkInfo;
+				if (activeNetwork != null && activeNetwork.IsConnected)
 					return true;
 				return false;
 			}
