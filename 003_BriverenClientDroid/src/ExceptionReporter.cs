@@ -24,7 +24,7 @@ namespace Briveren.Client.Droid
             var exception = exceptionObject as Exception;
 
             var message = isFromTask ? "(T):" + exception.Message : exception.Message;
-            var stackTrace = exception.StackTrace;
+            var stackTrace = exception.StackTrace ?? string.Empty;
 
             // Frequent words are replaced by short tokens to shrink the trace; the replacements
             // run in order, so "SQLite" has already lost nothing to the earlier ones but could be
