@@ -247,8 +247,9 @@ namespace Briveren.Client.Droid.Fragments
             costPerUnitLabelTextView.Text = string.Format("{0} {1} ({2})", GetString(Resource.String.addFuelUp_pricePerUnit), Measurement.ToFuelVolumeUnit(appSettings.RegionalSettings.FuelingUnit).GetText(), currencySymbol);
             volumeLabelTextView.Text = string.Format("{0} ({1})", GetString(Resource.String.addFuelUp_unitsCount), Measurement.ToFuelVolumeUnit(appSettings.RegionalSettings.FuelingUnit).GetText());
             // The price handlers are attached here and detached in OnStop, so they are live only
-            // while the screen is shown. OnResume and OnStop do not pair exactly, so a handler
-            // could be added twice.
+            // while the screen is shown. OnResume and OnStop do not pair exactly, so any handlers
+            // still attached are detached first and none is added twice.
+            UnhookPriceChange();
             HookPriceChange();
         }
 
