@@ -135,8 +135,13 @@ namespace Briveren.Client.Droid.Fragments
      vehiclesTask.ContinueWith((t) =>
      {
             // Adapter and list view may only be touched on the UI thread.
-            Activity.RunOnUiThread(() =>
+            var activity = Activity;
+            if (activity == null)
+                return;
+            activity.RunOnUiThread(() =>
             {
+                if (!IsAdded)
+                    return;
                 List<Services.StartParameter> parameterList = new List<Services.StartParameter>();
                 // The first entry means no vehicle is set for a device.
                 parameterList.Add(new Services.StartParameter(StartParameterType.Undefined, $"- {GetString(Resource.String.Vehicle)} -", null, null));
