@@ -35,6 +35,10 @@ namespace Briveren.Client.Droid.Fragments
 
         private DateTime? fuelUpDateTime = null;
 
+        private bool expenseLoaded = false;
+
+        private bool fuelUpDateTimeRestored = false;
+
         private VehicleSelectorSimpleControl vehicleSelectorControl = null;
 
         private TextView totalCostLabelTextView = null;
@@ -289,38 +293,46 @@ namespace Briveren.Client.Droid.Fragments
             DistanceUnit preferedMeasurementSystemUnit = Measurement.GetDistanceUnit(settings.RegionalSettings.MeasurementUnit);
             FuelVolumeUnit preferedFuelVolumeUnit = Measurement.GetFuelVolumeUnit(settings.RegionalSettings.FuelingUnit);
 
-            Expense fuelUp = BriverenRepositoryService.GetExpense(ExpenseId, true);
-
-            ExpenseViewModel fuelUpViewModel = new ExpenseViewModel(Activity, fuelUp);
-
-            fuelUpDateTime = fuelUpViewModel.SpentOn;
-            fuelUpDateEditText.Text = fuelUpViewModel.DateString;
-            fuelUpTimeEditText.Text = fuelUpViewModel.TimeString;
-            vehicleSelectorControl.SelectedVehicleId = fuelUpViewModel.VehicleId;
-            if (fuelUpViewModel.VehicleId != null)
+            if (!expenseLoaded)
             {
-                // Unlike the expense screen, Odometer.Value is read without a HasValue check
-                // whenever a vehicle is set.
-                vehicleSelectorControl.OdometerValue = fuelUpViewModel.Odometer.Value;
+                expenseLoaded = true;
+
+                Expense fuelUp = BriverenRepositoryService.GetExpense(ExpenseId, true);
+
+                ExpenseViewModel fuelUpViewModel = new ExpenseViewModel(Activity, fuelUp);
+
+                if (!fuelUpDateTimeRestored)
+                {
+                    fuelUpDateTime = fuelUpViewModel.SpentOn;
+                    fuelUpDateEditText.Text = fuelUpViewModel.DateString;
+                    fuelUpTimeEditText.Text = fuelUpViewModel.TimeString;
+                }
+                vehicleSelectorControl.SelectedVehicleId = fuelUpViewModel.VehicleId;
+                if (fuelUpViewModel.VehicleId != null)
+                {
+                    // Unlike the expense screen, Odometer.Value is read without a HasValue check
+                    // whenever a vehicle is set.
+                    vehicleSelectorControl.OdometerValue = fuelUpViewModel.Odometer.Value;
+                }
+
+                // All three values are written while the recalculation handlers are unhooked, so the
+                // stored numbers are shown as they are.
+                costPerUnitEditText.Text = fuelUpViewModel.PricePerUnitStringWithoutUnit;
+                volumeEditText.Text = fuelUpViewModel.VolumeStringWithoutUnit;
+                totalCostEditText.Text = fuelUpViewModel.TotalCostStringWithoutUnit;
+
+                fullTankCheckedTextView.Checked = fuelUpViewModel.IsFullTank;
+                missedPreviousFuelUpCheckedTextView.Checked = fuelUpViewModel.MissedPrevious;
+
+                tagsControl.AttributeValueIds = fuelUpViewModel.Tags;
+
+                noteEditText.Text = fuelUpViewModel.Note;
+
+                // Seeds the history as price first, total second, so a first edit of volume recomputes
+                // price from total, and a first edit of total recomputes volume from price.
+                updatePriceEntry(totalCostEditText);
+                updatePriceEntry(costPerUnitEditText);
             }
-
-            // All three values are written while the recalculation handlers are unhooked, so the
-            // stored numbers are shown as they are.
-            costPerUnitEditText.Text = fuelUpViewModel.PricePerUnitStringWithoutUnit;
-            volumeEditText.Text = fuelUpViewModel.VolumeStringWithoutUnit;
-            totalCostEditText.Text = fuelUpViewModel.TotalCostStringWithoutUnit;
-
-            fullTankCheckedTextView.Checked = fuelUpViewModel.IsFullTank;
-            missedPreviousFuelUpCheckedTextView.Checked = fuelUpViewModel.MissedPrevious;
-
-            tagsControl.AttributeValueIds = fuelUpViewModel.Tags;                       
-
-            noteEditText.Text = fuelUpViewModel.Note;
-
-            // Seeds the history as price first, total second, so a first edit of volume recomputes
-            // price from total, and a first edit of total recomputes volume from price.
-            updatePriceEntry(totalCostEditText);
-            updatePriceEntry(costPerUnitEditText);
 
             // Hooked only after the fields are filled; OnStop unhooks again so the next resume
             // does not attach the handlers twice.
@@ -495,6 +507,7 @@ namespace Briveren.Client.Droid.Fragments
             if (savedInstanceState != null)
             {
                 fuelUpDateTime = Time.FromCyradexTime(savedInstanceState.GetInt("FuelUpDateTime")).ToLocalTime();
+                fuelUpDateTimeRestored = true;
             }
         }
     }
