@@ -208,6 +208,11 @@ namespace Briveren.Client.Droid.Fragments
 
                 CustomAddressFromEditText.Text = TrackGroup.AddressFrom;
                 CustomAddressToEditText.Text = TrackGroup.AddressTo;
+
+                LocationFromControl.ReverseGeocoding = trackGroup.FirstTrack.ReverseGeocodingFrom;
+                LocationFromControl.Position = BriverenRepositoryService.GetTrackGroupFirstTrackPoint(trackGroup)?.Position;
+                LocationToControl.ReverseGeocoding = trackGroup.LastTrack.ReverseGeocodingTo;
+                LocationToControl.Position = BriverenRepositoryService.GetTrackGroupLastTrackPoint(trackGroup)?.Position;
             }
             else
             {
