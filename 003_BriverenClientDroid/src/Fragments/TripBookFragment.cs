@@ -295,19 +295,20 @@ namespace Briveren.Client.Droid.Fragments
 				group.Remove(item.TrackGroupId);
 				if (group.Count == 0)
 				{
+					View headerView = dateHeaderViews[itemDate];
 					this.Activity.RunOnUiThread(() =>
 					{
-						layout.RemoveView(dateHeaderViews[itemDate]);
+						layout.RemoveView(headerView);
 					});
 					dateHeaderViews.Remove(itemDate);
 					groupedItems.Remove(itemDate);
 				}
 
 				// Remove view:
+				View itemView = null;
+				itemViews.TryGetValue(item.TrackGroupId, out itemView);
 				this.Activity.RunOnUiThread(() =>
 				{
-					View itemView = null;
-					itemViews.TryGetValue(item.TrackGroupId, out itemView);
 					if (itemView != null)
 					{
 						layout.RemoveView(itemView);
@@ -535,7 +536,7 @@ namespace Briveren.Client.Droid.Fragments
 
 		/// <summary>
 		/// Inserts a row so the list stays newest first, grouped under one header per day. If a row
-		/// already exists, it is only redrawn. All of this runs on the UI thread under itemsLock.
+		/// already exists, its stored model is replaced and the row redrawn. All of this runs on the UI thread under itemsLock.
 		/// </summary>
 		private void AddOrUpdateItem(TripPreviewModel item)
 		{
@@ -554,6 +555,12 @@ namespace Briveren.Client.Droid.Fragments
 						{
 							RefreshTripItemView(existingView, item);
 						}
+						items[item.TrackGroupId] = item;
+						Dictionary<Guid, TripPreviewModel> dayGroup;
+						if (groupedItems.TryGetValue(item.StartedOn.Date, out dayGroup) && dayGroup.ContainsKey(item.TrackGroupId))
+						{
+							dayGroup[item.TrackGroupId] = item;
+						}
 						RemoveFromDirtyTrackGroups(item.TrackGroupId);
 						return;
 					}
@@ -570,7 +577,7 @@ namespace Briveren.Client.Droid.Fragments
 						return;
 					}
 					// Find dialog view to refer to:
-					LinearLayout view = View.FindViewById<LinearLayout>(Resource.Id.tripsLayout);
+					LinearLayout view = View != null ? View.FindViewById<LinearLayout>(Resource.Id.tripsLayout) : null;
 					if (view == null)
 					{
 						return;
