@@ -418,7 +418,10 @@ namespace Briveren.Client.Droid.Fragments
             List<ExpenseViewModel> expenses = null;
 
             expenses = new List<ExpenseViewModel>();
-            var repositoryExpenses = BriverenRepositoryService.GetExpensesForTrackGroup(TrackGroup.TrackGroupId);
+            var currentTrackGroup = TrackGroup;
+            if (currentTrackGroup == null)
+                return;
+            var repositoryExpenses = BriverenRepositoryService.GetExpensesForTrackGroup(currentTrackGroup.TrackGroupId);
             if(activity != null)
                 foreach (Expense expense in repositoryExpenses.OrderBy(e => e.SpentOnSutc))
                     expenses.Add(new ExpenseViewModel(activity, expense));
