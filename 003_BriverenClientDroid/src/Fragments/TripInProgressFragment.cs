@@ -506,12 +506,12 @@ namespace Briveren.Client.Droid.Fragments
                         this.Activity.Title = tripParams.Name;
 
                         // When the trip parameters have no vehicle, the non-GPS distance row is
-                        // shown only when GPS tracking is enabled.
+                        // shown only when GPS tracking is disabled.
                         if (tripParams.AssetId == null)
                         {
                             this.odometerUserControl.Visibility = ViewStates.Gone;
 
-                            if (tripParams.GpsTrackingEnabled)
+                            if (!tripParams.GpsTrackingEnabled)
                             {
                                 this.nonGpsDistanceLinearLayout.Visibility = ViewStates.Visible;
                             }
@@ -661,11 +661,15 @@ namespace Briveren.Client.Droid.Fragments
                         }
                     }
                     
-                    // The tags control is hidden when there are no tags, but it is never made
-                    // visible again here. It starts hidden in OnCreateView.
+                    // The tags control is hidden when there are no tags and shown otherwise.
+                    // It starts hidden in OnCreateView.
                     if (this.trackGroup.TagValueIds.Count() <= 0)
                     {
                         this.TagsUserControl.Visibility = ViewStates.Gone;
+                    }
+                    else
+                    {
+                        this.TagsUserControl.Visibility = ViewStates.Visible;
                     }
 
                     if (this.trackGroup.TrackOrigin == TrackOrigin.Planned)
