@@ -61,9 +61,13 @@ namespace Briveren.Client.Droid.Fragments
                 BriverenRepositoryService.OnTrackClosed += BriverenRepositoryService_OnTrackClosed;
                 BriverenRepositoryService.OnNonGpsTrackGroupStartPositionSet += BriverenRepositoryService_OnNonGpsTrackGroupStartEndPositionSet;
                 BriverenRepositoryService.OnNonGpsTrackGroupEndPositionSet += BriverenRepositoryService_OnNonGpsTrackGroupStartEndPositionSet;
-                // Reassigning the property runs its setter again, so the map is initialised for a
-                // group that was already set.
-                TrackGroup = TrackGroup;
+                // An initialised live map is redrawn so points recorded while paused are shown;
+                // otherwise reassigning the property runs its setter again, so the map is
+                // initialised for a group that was already set.
+                if (IsTripInProgress && isMapInitialized && isLoaded && TrackGroup != null)
+                    InitMap();
+                else
+                    TrackGroup = TrackGroup;
             }
         }
 
