@@ -39,6 +39,8 @@ namespace Briveren.Client.Droid.Fragments
         /// .Value, so it must be set before any of them run.
         /// </summary>
         DateTime? expenseDateTime;
+        bool expenseLoaded;
+        bool expenseDateTimeRestored;
 		VehicleSelectorSimpleControl vehicleSelectorControl;
         TextView costLabelTextView;
         EditText totalCostEditText;
@@ -102,7 +104,7 @@ namespace Briveren.Client.Droid.Fragments
 			base.OnResume();
 
             // Sets a fallback of the current time, but the stored expense's values below overwrite
-            // it on every resume.
+            // it on the first load.
             if (!expenseDateTime.HasValue)
             {
                 expenseDateTime = DateTime.Now;
@@ -117,15 +119,25 @@ namespace Briveren.Client.Droid.Fragments
 
 			var expense = BriverenRepositoryService.GetExpense(ExpenseId, true);
 			var currencySymbol = appSettings.CompanySettings.CurrencySettings.CurrencySymbol;
+            costLabelTextView.Text = string.Format("{0} ({1})", GetString(Resource.String.vehicleServiceAdd_Cost), currencySymbol);
+
+			// The stored values are loaded only once, so unsaved edits survive a later resume.
+			if (expenseLoaded)
+			{
+				return;
+			}
+			expenseLoaded = true;
 
 			var expenseViewModel = new ExpenseViewModel(Activity, expense);
 
 			vehicleServicesControl.AttributeValueIds = expenseViewModel.VehicleServicesIds;
-			// Resuming reloads from storage, so unsaved edits to any field are replaced by the
-			// stored values whenever the fragment resumes.
-			expenseDateTime = expenseViewModel.SpentOn;
-            dateEditText.Text = expenseViewModel.DateString;
-            timeEditText.Text = expenseViewModel.TimeString;
+			// A date and time restored from the saved state are kept.
+			if (!expenseDateTimeRestored)
+			{
+				expenseDateTime = expenseViewModel.SpentOn;
+				dateEditText.Text = expenseViewModel.DateString;
+				timeEditText.Text = expenseViewModel.TimeString;
+			}
 
             vehicleSelectorControl.SelectedVehicleId = expenseViewModel.VehicleId;
 
@@ -139,7 +151,6 @@ namespace Briveren.Client.Droid.Fragments
                 }
             }
 
-            costLabelTextView.Text = string.Format("{0} ({1})", GetString(Resource.String.vehicleServiceAdd_Cost), currencySymbol);
 			totalCostEditText.Text = expenseViewModel.TotalCostStringWithoutUnit;
 			tagsControl.AttributeValueIds = expenseViewModel.Tags;
 			noteEditText.Text = expenseViewModel.Note;
@@ -311,6 +322,7 @@ namespace Briveren.Client.Droid.Fragments
             if (savedInstanceState != null)
             {
                 expenseDateTime = savedInstanceState.GetInt("ExpenseOnSutc").FromCyradexTime().ToLocalTime();
+                expenseDateTimeRestored = true;
             }
         }
     }
