@@ -150,6 +150,7 @@ namespace Briveren.Client.Droid.Fragments
             this.expensesListView.AddHeaderView(footerView, null, false);
 
             this.timePeriod = TimePeriod.ThisMonth;
+            this.expenseCollection = null;
             // If no vehicle is selected, assetId keeps its previous value. On a fresh instance
             // that value is 0.
             if (this.vehicleSelectorControl.SelectedVehicleId != null)
