@@ -689,9 +689,13 @@ namespace Briveren.Client.Droid
                     }
 
                     Toast.MakeText(this, string.Format(i18n.AutoStart_BluetoothDisconnected_Message, name), ToastLength.Long).Show();
-                    // Unlike the command 3 path, this stop does not check what started the current
-                    // trip.
-                    this.Stop(StartStopReason.Bluetooth, address);
+                    // Like the command 3 path, this stop applies only when the current trip was
+                    // started by Bluetooth.
+                    if (AppEnvironmentService?.Tracker?.CurrentTrackGroup?.TrackGroupInfo != null
+                        && AppEnvironmentService.Tracker.CurrentTrackGroup.TrackGroupInfo.StartReason == StartStopReason.Bluetooth)
+                    {
+                        this.Stop(StartStopReason.Bluetooth, address);
+                    }
                 }
             }
         }
