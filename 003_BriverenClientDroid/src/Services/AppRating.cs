@@ -104,9 +104,8 @@ namespace Briveren.Client.Droid.Services
 
                 builder.SetNeutralButton(Application.Context.GetString(Resource.String.ui_apprating_autoprompt_neutralbutton), (s, e) =>
                 {
-                    // "Later" pushes the stored time by 2 days from the previous due time, not
-                    // from now.
-                    launchTime += postponeDays * secondsInOneDay;
+                    // "Later" sets the stored time to 2 days from now.
+                    launchTime = Briveren.Cyradex.Time.Now + postponeDays * secondsInOneDay;
                     editor.PutLong(LaunchTimeName, launchTime);
                     editor.Commit();
                     dialog.Dismiss();
