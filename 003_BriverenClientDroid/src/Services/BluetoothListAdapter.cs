@@ -106,6 +106,14 @@ namespace Briveren.Client.Droid.Services
                             }
                         }
                     }
+                    else
+                    {
+                        var savedParam = startParameters.FirstOrDefault(a => (int)a.Type == deviceParametersTypeId);
+                        if (savedParam != null)
+                        {
+                            startParametersSpinner.SetSelection(startParameters.IndexOf(savedParam));
+                        }
+                    }
                 }
                 // Attached after SetSelection, yet the spinner may still fire an initial
                 // ItemSelected that saves the shown entry.
