@@ -15,6 +15,10 @@ namespace Briveren.Client.Droid.Services
         int? defaultMonth;
         int? defaultDay;
 
+        public DatePickerFragment()
+        {
+        }
+
         /// <summary>
         /// Month follows the Java Calendar convention and counts from 0, so January is 0.
         /// </summary>
@@ -40,7 +44,7 @@ namespace Briveren.Client.Droid.Services
         {
             // The month passed to the callback also counts from 0; callers must add 1 to get a
             // DateTime month.
-            actionOnDateSet(year, month, day);
+            actionOnDateSet?.Invoke(year, month, day);
         }
     }
 }
