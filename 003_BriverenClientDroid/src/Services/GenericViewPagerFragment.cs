@@ -14,9 +14,13 @@ namespace Briveren.Client.Droid.Services
         private Func<LayoutInflater, ViewGroup, Bundle, View> _view;
 
         /// <summary>
-        /// Android recreates fragments through a no-argument constructor, which this class lacks,
+        /// Android recreates fragments through the no-argument constructor,
         /// so the delegate is not available after recreation.
         /// </summary>
+        public GenericViewPagerFragment()
+        {
+        }
+
         public GenericViewPagerFragment(Func<LayoutInflater, ViewGroup, Bundle, View> view)
         {
             _view = view;
@@ -25,7 +29,7 @@ namespace Briveren.Client.Droid.Services
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            return _view(inflater, container, savedInstanceState);
+            return _view != null ? _view(inflater, container, savedInstanceState) : null;
         }
     }
 }
