@@ -43,9 +43,9 @@ namespace Briveren.Client.Droid.Services
 
         public void OnTimeSet(TimePicker view, int hourOfDay, int minute)
         {
-            // Throws if the fragment was built with the no-argument constructor, since the
+            // Does nothing if the fragment was built with the no-argument constructor, since the
             // callback is then null.
-            actionOnTimeSet(hourOfDay, minute);
+            actionOnTimeSet?.Invoke(hourOfDay, minute);
         }
 
     }
