@@ -49,6 +49,7 @@ namespace Briveren.Client.Droid.UserControls
 			int line_height = 0;
 			int xpos = PaddingLeft;
 			int ypos = PaddingTop;
+			int rows = 0;
 			int childHeightMeasureSpec;
 
 			if (MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.AtMost)
@@ -78,12 +79,13 @@ namespace Briveren.Client.Droid.UserControls
 					if (xpos + childw > width)
 					{
 						xpos = PaddingLeft;
-						ypos += line_height;
+						rows++;
 					}
 
 					xpos += childw + lp.horizontal_spacing;
 				}
 			}
+			ypos = PaddingTop + rows * line_height;
 			this.line_height = line_height;
 
 			// Unspecified height grows to fit all rows; AtMost shrinks to the content but never
