@@ -126,6 +126,7 @@ namespace Briveren.Client.Droid.UserControls
             this.odometerView1.Click += this.odometerView1_Click;
             this.odometerValueEditText.FocusChange += this.odometerValueEditText_FocusChange;
             this.OkOdometerButton.Click += this.OkOdometerButton_Click;
+            this.CancelOdometerButton.Click += this.CancelOdometerButton_Click;
         }
 
         protected OdometerControl(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer)
@@ -140,6 +141,16 @@ namespace Briveren.Client.Droid.UserControls
         private void OkOdometerButton_Click(object sender, EventArgs e)
         {
             this.SaveOdometerValue();
+        }
+
+        private void CancelOdometerButton_Click(object sender, EventArgs e)
+        {
+            this.odometerValueEditText.Text = this.odometerValueBeforeTextEditation;
+
+            var imm = (InputMethodManager)this.Context.GetSystemService(Context.InputMethodService);
+            imm.HideSoftInputFromWindow(this.odometerValueEditText.WindowToken, 0);
+
+            this.IsInEditMode = false;
         }
 
         #endregion Event handlers
@@ -201,6 +212,7 @@ namespace Briveren.Client.Droid.UserControls
             // Shows one decimal place; ToString uses the current culture, so the separator may be
             // a comma, which the save path accepts.
             this.odometerValueEditText.Text = Math.Round(this.OdometerValue, 1).ToString();
+            this.odometerValueBeforeTextEditation = this.odometerValueEditText.Text;
 
             this.IsInEditMode = true;
             this.odometerValueEditText.RequestFocus();
