@@ -108,7 +108,7 @@ namespace Briveren.Client.Droid.UserControls
                     this.assetCollection.Where(a => a.AssetId == 0).First();
             }
 
-            this.AssetId = currentAsset.AssetId;
+            this.AssetId = assetId;
             this.vehicleSpinner.SetSelection(this.assetCollection.IndexOf(currentAsset));
             this.RefreshOdometerVisibility();
         }
@@ -278,8 +278,10 @@ namespace Briveren.Client.Droid.UserControls
 
                         isInternalSelectedItemChange = false;
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        isInternalSelectedItemChange = false;
+                        Briveren.Client.Services.Logging.Log.Error(ex);
                     }
                 });
             }
