@@ -246,7 +246,7 @@ namespace Briveren.Client.Data.Model
                         throw new InvalidOperationException("AttributeValueIds have not been retreived yet.");
                     if (value != null && value.Attribute.AttributeType != AttributeType.ExpenseCategory)
                         throw new InvalidOperationException("AttributeValueIds have not been retreived yet.");
-                    var ids = new List<int>(attributeValueIds);
+                    var ids = attributeValueIds == null ? new List<int>() : new List<int>(attributeValueIds);
                     // Read before the array is rebuilt; the nested lock is allowed because C#
                     // monitors are re-entrant.
                     AttributeValue currentCategory = Category;
