@@ -328,7 +328,7 @@ namespace Briveren.Client.Services.Communication
                 }
 
 
-                if (container.Messages[0] is MessageResponseBriverenGeneric)
+                if (container.Messages.Length > 0 && container.Messages[0] is MessageResponseBriverenGeneric)
                 {
                     var response = (MessageResponseBriverenGeneric)container.Messages[0];
                     // process generic responses
