@@ -272,7 +272,9 @@ namespace Briveren.Client.Services.Communication.Modules
             this.ResetSyncContext();
             this.trackCache = null;
             this.trackGroupInfoCache = null;
+            this.trackPointsCache = null;
             this.newTrackGroupsFromServer = null;
+            this.allMyExpensesRequestSent = false;
             this.tripBookSyncInitialRequestSent = false;
             this.tripBookSyncRequestSent = false;
         }
@@ -1954,7 +1956,11 @@ namespace Briveren.Client.Services.Communication.Modules
                 //this is not sufficient 
                 BriverenAppRepository.UpdateSyncParameter(SyncParametersIdentifiers.LastTripBookChangeVersion, SyncParameterType.LastReceivedFromPeer, tripBookVersionServer);
 
-                this.initialTripBookReceived = true;
+                this.initialTripBookReceived = tripBookVersionServer != 0;
+
+                this.trackGroupInfoCache = null;
+                this.trackCache = null;
+                this.trackPointsCache = null;
 
                 this.tripBookSyncRequestSent = false;
                 this.tripBookSyncInitialRequestSent = false;
@@ -2002,6 +2008,10 @@ namespace Briveren.Client.Services.Communication.Modules
                 }
 
                 int version = this.InsertTrackGroupCacheIntoRepository();
+
+                this.trackGroupInfoCache = null;
+                this.trackCache = null;
+                this.trackPointsCache = null;
 
                 this.SynchroniseTracksToServer();
                 
@@ -2794,8 +2804,9 @@ namespace Briveren.Client.Services.Communication.Modules
         /// </summary>
         private void RemoveSyncMessagesFromQueue()
         {
-            // TrackingStatusSyncWithPosition is not in this list.
+            // Both tracking status sync types are in this list.
             List<ushort> messageTypes = new List<ushort>();
+            messageTypes.Add((ushort)MessageType.TrackingStatusSyncWithPosition);
             messageTypes.Add((ushort)MessageType.TrackSync);
             messageTypes.Add((ushort)MessageType.TrackStart);
             messageTypes.Add((ushort)MessageType.TrackEnd);
@@ -2849,7 +2860,7 @@ namespace Briveren.Client.Services.Communication.Modules
             TrackGroupInfo tgInfo = null;
 
             //server does not know about my currently active track yet?
-            if (this.tracker.CurrentTrack != null && this.tracker.CurrentTrack.TrackId == serverTrackId)
+            if (this.tracker != null && this.tracker.CurrentTrack != null && this.tracker.CurrentTrack.TrackId == serverTrackId)
             {
                 var currentTrack = this.tracker.CurrentTrack;
 
