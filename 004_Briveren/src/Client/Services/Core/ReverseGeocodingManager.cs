@@ -105,6 +105,7 @@ namespace Briveren.Client.Services.Core
 
             CyradexCoordinates nextItem = null;
             
+        nextCycle:
             //First get from the queue, new items added while BRIVEREN is open
             nextItem = AppEnvironmentService.Instance.TrackPositionTaskManager.GetNextPositionWithoutReverseGeocoding();
             
@@ -134,9 +135,15 @@ namespace Briveren.Client.Services.Core
             while (nextItem != null)
             {
                 // Checked before every lookup, so a stop takes effect between items but never
-                // during a lookup or sleep; the status stays InProcess.
+                // during a lookup or sleep; the status is reset so a later request can start again.
                 if (scheduleStop)
+                {
+                    lock (reverseGeocodingManagerStatusLock)
+                    {
+                        ReverseGeocodingManagerStatus = ReverseGeocodingManagerStatus.Unknown;
+                    }
                     return;
+                }
 
                 var result = ReverseGeocode(nextItem.X, nextItem.Y);
 
@@ -159,8 +166,8 @@ namespace Briveren.Client.Services.Core
 
             // Runs the whole cycle again after each saved item, so the job keeps going until both
             // the queue and the store are empty; only then is the status set to AllDone and the
-            // completion event fired. Each item adds a stack frame.
-            DoWork();
+            // completion event fired.
+            goto nextCycle;
         }
 
         private static ReverseGeoCodingResult ReverseGeocode(int x, int y)
