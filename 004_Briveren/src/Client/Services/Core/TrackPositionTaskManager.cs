@@ -79,6 +79,7 @@ namespace Briveren.Client.Services.Core
         public static event OnReverseGeocodingUpdatedHandler OnReverseGeocodingUpdated;
 
         private Dictionary<Guid, PositionTaskTrackToken> tokens;
+        private readonly object tokensLock = new object();
 
         private ILocationWatcher locationWatcher
         {
@@ -113,7 +114,9 @@ namespace Briveren.Client.Services.Core
         {
             // Iterates a copy because RemoveTokenIfCompleted can remove entries from the
             // dictionary during the loop.
-            var searchTokens = this.tokens.Values.ToArray();
+            PositionTaskTrackToken[] searchTokens;
+            lock (this.tokensLock)
+                searchTokens = this.tokens.Values.ToArray();
             foreach (var token in searchTokens)
             {
                 if (token.Position == null)
@@ -154,7 +157,8 @@ namespace Briveren.Client.Services.Core
                 TrackGroupId = trackGroupId,
                 RemoveOnReverseGeocodingCompleted = removeOnReverseGeocodingCompleted,
             };
-            this.tokens.Add(token.TokenId, token);
+            lock (this.tokensLock)
+                this.tokens.Add(token.TokenId, token);
 
             return token.TokenId;
         }
@@ -166,7 +170,8 @@ namespace Briveren.Client.Services.Core
                 TokenId = Guid.NewGuid(),
                 PositionTaskType = taskType,
             };
-            this.tokens.Add(token.TokenId, token);
+            lock (this.tokensLock)
+                this.tokens.Add(token.TokenId, token);
 
             return token.TokenId;
         }
@@ -177,7 +182,8 @@ namespace Briveren.Client.Services.Core
             {
                 StopTokenTask(this.tokens[tokenId]);
 
-                this.tokens.Remove(tokenId);
+                lock (this.tokensLock)
+                    this.tokens.Remove(tokenId);
             }
         }
 
@@ -213,12 +219,11 @@ namespace Briveren.Client.Services.Core
                 PositionAcquired(tokenId, position);
             }, TaskContinuationOptions.OnlyOnRanToCompletion);
 
-            // A cancelled request reports a null position; a faulted task matches neither
-            // continuation, so PositionAcquired is never called for it.
+            // A cancelled or faulted request reports a null position.
             positionTask.ContinueWith((pt) =>
             {
                 PositionAcquired(tokenId, null);
-            }, TaskContinuationOptions.OnlyOnCanceled);
+            }, TaskContinuationOptions.NotOnRanToCompletion);
 
             token.LocationTask = positionTask;
             token.CancellationTokenSource = cancellationTokenSource;
@@ -282,11 +287,14 @@ namespace Briveren.Client.Services.Core
         /// </summary>
         public CyradexCoordinates GetNextPositionWithoutReverseGeocoding()
         {
-            foreach (var tkn in this.tokens.Values)
+            lock (this.tokensLock)
             {
-                if (tkn.Position != null && String.IsNullOrWhiteSpace(tkn.LongAddress))
+                foreach (var tkn in this.tokens.Values)
                 {
-                    return new CyradexCoordinates { X = tkn.Position.X, Y = tkn.Position.Y }; 
+                    if (tkn.Position != null && String.IsNullOrWhiteSpace(tkn.LongAddress))
+                    {
+                        return new CyradexCoordinates { X = tkn.Position.X, Y = tkn.Position.Y }; 
+                    }
                 }
             }
             return null;
