@@ -896,6 +896,7 @@ namespace Briveren.Client.Services.Core
         public long GetCurrentAssetOdometer()
         {
             if (CurrentTrack.AssetId != null &&
+                CurrentAsset != null &&
                 CurrentAsset.AssetId == (int)CurrentTrack.AssetId)
             {
                 //odometr = offset + trip + odometerstart
@@ -963,7 +964,7 @@ namespace Briveren.Client.Services.Core
                 CurrentTrack.FinishedOnSutc = currentPoint.RecordedOnSutc;
 
                 //odometr dojel kompletne vcetne toho co je v ui hlasen jako offset
-                if (CurrentTrack.AssetId != null)
+                if (CurrentTrack.AssetId != null && CurrentAsset != null)
                 {
                     // The odometer is folded into the asset and the offset cleared, so the next
                     // track does not count this distance twice.
