@@ -214,14 +214,14 @@ namespace Briveren.Client.Services.Db
 
                 foreach (Expense e in expenses)
                 {
-                    c++;
-                    if (includeAttributeValues)
-                        e.AttributeValueIds = GetExpenseAttributeValues(e.ExpenseId);
-                    yield return e;
                     // previous holds the time of the item before the current one, so the check
                     // compares neighbours.
                     if (count != null && count.Value <= c && (previous == null || previous.Value != e.SpentOnSutc))
                         yield break;
+                    c++;
+                    if (includeAttributeValues)
+                        e.AttributeValueIds = GetExpenseAttributeValues(e.ExpenseId);
+                    yield return e;
                     previous = e.SpentOnSutc;
                 }
              }
@@ -1648,9 +1648,9 @@ ORDER BY SpentOnSutc DESC LIMIT 1", assetId, vehicleServiceAttributeValueId);
 
                 var speedAdjustment = me.Table<Track>().Where(t => t.AssetId != null && t.FinishedOnSutc > timefrom && t.FinishedOnSutc < recordedOnSutc && t.IsInTrash == false).OrderByDescending(s => s.FinishedOnSutc).FirstOrDefault();
 
-                // The tracks are sorted newest first, so the candidate on the right is the latest
-                // start in the window, not the nearest one.
-                var rightSpeedAdjustment = me.Table<Track>().Where(t => t.AssetId != null && t.StartedOnSutc < timeTo && t.StartedOnSutc > recordedOnSutc && t.IsInTrash == false).OrderByDescending(t => t.StartedOnSutc).FirstOrDefault();
+                // The tracks are sorted oldest first, so the candidate on the right is the nearest
+                // start in the window.
+                var rightSpeedAdjustment = me.Table<Track>().Where(t => t.AssetId != null && t.StartedOnSutc < timeTo && t.StartedOnSutc > recordedOnSutc && t.IsInTrash == false).OrderBy(t => t.StartedOnSutc).FirstOrDefault();
 
 
                 long? odometerValue = null;
