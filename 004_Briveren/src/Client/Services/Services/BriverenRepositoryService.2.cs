@@ -165,10 +165,10 @@ namespace Briveren.Client.Services.Services
                 // and schedule passes below read stored rows and must see the edited values.
                 BriverenAppRepository.UpdateExpense(currentExpense);
 
-                // When both asset and odometer changed, the old and the new position are
+                // When the asset changed, the old and the new position are
                 // recalculated here, each only if it has both an asset and an odometer.
                 if (currentExpense.ExpenseType == ExpenseType.FuelUp
-                    && oldAssetId != newAssetId && oldOdometer != newOdometer)
+                    && oldAssetId != newAssetId)
                 {
                     if (oldAssetId.HasValue && oldOdometer.HasValue)
                     {
@@ -201,8 +201,10 @@ namespace Briveren.Client.Services.Services
                     // empty.
                     if (serviceAttributes.Item1 == freshExpense.AssetId.Value)
                     {
-                        serviceAttributes.Item2.AddRange(freshExpense.ServiceAttributeValues);
-                        BriverenRepositoryService.RecalculateLastNextServicesSchedule(freshExpense.AssetId.Value, serviceAttributes.Item2.Distinct());
+                        var mergedAttributes = serviceAttributes.Item2 ?? new List<AttributeValue>();
+                        if (freshExpense.ServiceAttributeValues != null)
+                            mergedAttributes.AddRange(freshExpense.ServiceAttributeValues);
+                        BriverenRepositoryService.RecalculateLastNextServicesSchedule(freshExpense.AssetId.Value, mergedAttributes.Distinct());
                     }
                     else
                     {
