@@ -830,7 +830,7 @@ namespace Briveren.Client.Services.Services
                 {
                     trackPoint = dataSet.TrackPointsList
                                         .Where(tp => tp.HasData && tp.PositionState != PositionStateFlags.ProbablyFake)
-                                        .FirstOrDefault();
+                                        .LastOrDefault();
                 }
 
                 return trackPoint;
