@@ -322,14 +322,15 @@ namespace Briveren.Client.Services.Services
             {
                 var affectedRows = 0;
 
-                // The geocoding values are set only on the loaded object; affectedRows counts a
-                // found track, not a written row.
+                // The geocoding values are set on the loaded object and saved; affectedRows counts a
+                // found track.
                 var track = BriverenAppRepository.GetTrackByServerId(serverTrackId);
                 if (track != null)
                 {
                     track.ShortAddressFrom = shortAddress;
                     track.LongAddressFrom = longAddress;
                     track.SerializedReverseGeocodingFrom = serializedReverseGeocoding;
+                    BriverenAppRepository.UpdateTrack(track);
 
                     affectedRows++;
                 }
@@ -353,6 +354,7 @@ namespace Briveren.Client.Services.Services
                     track.ShortAddressTo = shortAddress;
                     track.LongAddressTo = longAddress;
                     track.SerializedReverseGeocodingTo = serializedReverseGeocoding;
+                    BriverenAppRepository.UpdateTrack(track);
 
                     affectedRows++;
                 }
@@ -498,9 +500,9 @@ namespace Briveren.Client.Services.Services
                 if (trackGroupInfo != null && (trackGroupInfo.AttributesUpdatedOnSutc == 0 || trackGroupInfo.AttributesUpdatedOnSutc < updatedOnSutc))
                 {
                     // The mappings are rebuilt from the in-memory attribute cache, so ids missing
-                    // from that cache are dropped. Note the selection yields AttributeId values,
-                    // not the AttributeValueIds received.
-                    newAttrIds = attributesInMemoryCache.AttributeValues.Values.Where(av => attributeValueIds.Contains(av.AttributeValueId)).Select(av => av.AttributeId).ToList();
+                    // from that cache are dropped. The selection yields the AttributeValueIds
+                    // received.
+                    newAttrIds = attributesInMemoryCache.AttributeValues.Values.Where(av => attributeValueIds.Contains(av.AttributeValueId)).Select(av => av.AttributeValueId).ToList();
                     
                     BriverenAppRepository.DeleteAllTrackGroupAttributeValuesMappings(trackGroupInfo.TrackGroupId);
                     BriverenAppRepository.AddTrackGroupAttributeValuesToDb(trackGroupInfo, newAttrIds.ToArray());
