@@ -263,11 +263,12 @@ namespace Briveren.Client.Services.Services
 					BriverenAppRepository.UpdateExpense(expense);
 				}
 			
-				// The version advances whether or not the update was applied. Listeners are still
-				// notified, with an empty array when nothing was applied.
+				// The version advances whether or not the update was applied. Listeners are
+				// notified only when the update was applied.
 				BriverenAppRepository.UpdateSyncParameter(SyncParametersIdentifiers.LastTripBookChangeVersion, SyncParameterType.LastReceivedFromPeer, version);
 
-				FireOnExpenseAttributesUpdated(expenseId, attrValueIds == null ? new int[0] : attrValueIds.ToArray(), updatedOnSutc);
+				if (attrValueIds != null)
+					FireOnExpenseAttributesUpdated(expenseId, attrValueIds.ToArray(), updatedOnSutc);
 			}
 		}
 
