@@ -210,9 +210,9 @@ namespace Briveren.Client.Services.Services
                 }
                 if (includeDeleted)
                 {
-                    return attributesInMemoryCache.Attributes.Values.Where(att => GetAccountContextInformation().CanSeeAttribute(att.AttributeId));
+                    return attributesInMemoryCache.Attributes.Values.Where(att => GetAccountContextInformation().CanSeeAttribute(att.AttributeId)).ToList();
                 }
-                return attributesInMemoryCache.Attributes.Values.Where(att => !att.IsDeleted && GetAccountContextInformation().CanSeeAttribute(att.AttributeId));
+                return attributesInMemoryCache.Attributes.Values.Where(att => !att.IsDeleted && GetAccountContextInformation().CanSeeAttribute(att.AttributeId)).ToList();
             }
         }
 
