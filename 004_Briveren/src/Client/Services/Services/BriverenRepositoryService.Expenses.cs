@@ -103,8 +103,7 @@ namespace Briveren.Client.Services.Services
             // should be updated
 
             // the previous Track Group loses this expense
-            if (expense.TrackGroupId != null)
-                FireOnTrackGroupExpensesUpdated(expense.TrackGroupId.Value);
+            var previousTrackGroupId = expense.TrackGroupId;
 
             // Cleared before the lookup so an expense that fits no group ends up unassigned rather
             // than keeping a stale link.
@@ -114,9 +113,12 @@ namespace Briveren.Client.Services.Services
             if (trackGroupId.HasValue)
             {
                 expense.TrackGroupId = trackGroupId.Value;
-                FireOnTrackGroupExpensesUpdated(expense.TrackGroupId.Value);
             }
             BriverenAppRepository.UpdateExpense(expense);
+            if (previousTrackGroupId != null)
+                FireOnTrackGroupExpensesUpdated(previousTrackGroupId.Value);
+            if (trackGroupId.HasValue)
+                FireOnTrackGroupExpensesUpdated(trackGroupId.Value);
         }
         /// <summary>
         /// Stream must be opened for write
