@@ -154,7 +154,7 @@ namespace Briveren.Client.Services.Sockets
 			{
 				if (token.Socket != null)
 				{
-					return recEventArgs.RemoteEndPoint;
+					return token.Socket.RemoteEndPoint;
 				}
 				return null;
 			}
@@ -487,7 +487,7 @@ namespace Briveren.Client.Services.Sockets
 
 				if (!willRaiseEvent)
 				{
-					ProcessReceive();
+					TaskHelper.StartNew(() => ProcessReceive());
 				}
 			}
 			else
@@ -515,7 +515,7 @@ namespace Briveren.Client.Services.Sockets
 
 						if (!willRaiseEvent)
 						{
-							ProcessReceive();
+							TaskHelper.StartNew(() => ProcessReceive());
 						}
 					}
 					catch (Exception e)
