@@ -37,7 +37,7 @@ namespace Briveren.Data.Tracking
         {
             if (tracks == null || !tracks.Any()) return null;
             var speeds = tracks.ToArray()
-                .Where(t => t.XFrom.HasValue && t.MinSpeed.HasValue)
+                .Where(t => t.XFrom.HasValue && t.MaxSpeed.HasValue)
                 .Select(t => t.MaxSpeed.Value);
             return speeds.Any() ? speeds.Max() : (ushort?)null;
         }
