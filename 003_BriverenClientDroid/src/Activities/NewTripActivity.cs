@@ -141,9 +141,9 @@ namespace Briveren.Client.Droid.Activities
 			NewTripFragment.SaveTripParameters();
 
 			bool gpsAvailable = this.PackageManager.HasSystemFeature(PackageManager.FeatureLocationGps);
-			// Splits the allowed providers setting by substring search. It assumes the setting is
-			// never null.
-			bool gpsCapabilityEnabled = Settings.Secure.GetString(this.ContentResolver, Settings.Secure.LocationProvidersAllowed).Contains("gps");
+			// Splits the allowed providers setting by substring search; a missing setting counts as
+			// GPS off.
+			bool gpsCapabilityEnabled = Settings.Secure.GetString(this.ContentResolver, Settings.Secure.LocationProvidersAllowed)?.Contains("gps") == true;
 
 			// Builds for the AmazonDE store never show the prompt and go straight to tracking.
 			if (AppEnvironmentService.Instance.GpsTrackingEnabled && gpsAvailable && !gpsCapabilityEnabled && !wasAskedForGpsSettings && BuildInfo.Store != Store.AmazonDE)
