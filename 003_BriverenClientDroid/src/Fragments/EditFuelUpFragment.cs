@@ -334,8 +334,9 @@ namespace Briveren.Client.Droid.Fragments
                 updatePriceEntry(costPerUnitEditText);
             }
 
-            // Hooked only after the fields are filled; OnStop unhooks again so the next resume
-            // does not attach the handlers twice.
+            // Hooked only after the fields are filled. OnResume and OnStop do not pair exactly, so
+            // any handlers still attached are detached first and none is added twice.
+            UnhookPriceChange();
             HookPriceChange();
         }        
 
