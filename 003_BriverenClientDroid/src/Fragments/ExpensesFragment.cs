@@ -110,6 +110,7 @@ namespace Briveren.Client.Droid.Fragments
 
 			this.timePeriod = TimePeriod.ThisMonth;
 			this.expenseType = ExpenseType.None;
+			this.expenseListAdapter.ExpenseCollection = null;
 
 			this.timePeriod.GetTimePeriodValues(out this.fromSutc, out this.toSutc);
 

@@ -126,6 +126,7 @@ namespace Briveren.Client.Droid.Fragments
 			expensesListView.AddHeaderView(expenseHeader, null, false);
 
 			this.timePeriod = TimePeriod.Today;
+			this.expenseCollection = null;
 			// Requires the selector to have a vehicle after Init; Value throws on a null id.
 			this.assetId = this.vehicleSelectorControl.SelectedVehicleId.Value;
 			this.timePeriod.GetTimePeriodValues(out this.fromSutc, out this.toSutc);
