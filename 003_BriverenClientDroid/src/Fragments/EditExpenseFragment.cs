@@ -40,6 +40,10 @@ namespace Briveren.Client.Droid.Fragments
         /// </summary>
         private DateTime? expenseDateTime = null;
 
+        private bool expenseLoaded = false;
+
+        private bool expenseDateTimeRestored = false;
+
         private VehicleSelectorSimpleControl vehicleSelectorControl = null;
 
         private TextView costLabelTextView = null;
@@ -122,9 +126,13 @@ namespace Briveren.Client.Droid.Fragments
             DistanceUnit preferedMeasurementSystemUnit = Measurement.GetDistanceUnit(appSettings.RegionalSettings.MeasurementUnit);
             FuelVolumeUnit preferedFuelVolumeUnit = Measurement.GetFuelVolumeUnit(appSettings.RegionalSettings.FuelingUnit);
                                          
-            // Always reloads from the repository, so unsaved edits in the other fields are
-            // replaced each time the fragment resumes; only the date survives, via the saved
-            // instance state.
+            // The stored expense is loaded only once, so unsaved edits survive a later resume; a
+            // date restored from the saved instance state is kept.
+            if (expenseLoaded)
+            {
+                return;
+            }
+            expenseLoaded = true;
             Expense fuelUp = BriverenRepositoryService.GetExpense(ExpenseId, true);
 
             string currencySymbol = appSettings.CompanySettings.CurrencySettings.CurrencySymbol;
@@ -133,9 +141,12 @@ namespace Briveren.Client.Droid.Fragments
 
             categorySelectorControl.SelectedCategoryId = fuelUpViewModel.CategoryId;
 
-            expenseDateTime = fuelUpViewModel.SpentOn;
-            dateEditText.Text = fuelUpViewModel.DateString;
-            timeEditText.Text = fuelUpViewModel.TimeString;
+            if (!expenseDateTimeRestored)
+            {
+                expenseDateTime = fuelUpViewModel.SpentOn;
+                dateEditText.Text = fuelUpViewModel.DateString;
+                timeEditText.Text = fuelUpViewModel.TimeString;
+            }
             vehicleSelectorControl.SelectedVehicleId = fuelUpViewModel.VehicleId;
             // Odometer is applied only when a vehicle is set and a reading exists, leaving the
             // control's own value otherwise.
@@ -318,6 +329,7 @@ namespace Briveren.Client.Droid.Fragments
             if (savedInstanceState != null)
             {
                 expenseDateTime = Time.FromCyradexTime(savedInstanceState.GetInt("FuelUpDateTime")).ToLocalTime();
+                expenseDateTimeRestored = true;
             }
         }
     }
