@@ -93,6 +93,15 @@ namespace Briveren.Tests
                 Shows("toast \"Bluetooth device Car Kit disconnected, the trip stops.\"", host.Send("broadcast android.bluetooth.device.action.ACL_DISCONNECTED device=" + CarKit));
                 host.Send("wait 1");
                 Assert.Equal("2,2", Trips(device));
+
+                // a trip started in the app goes on when the car kit disconnects
+                host.Send("gps 48.1450 17.1270 0");
+                host.Send("click newTripButton");
+                host.Send("click StartTrackingButton");
+                host.Send("wait 1");
+                host.Send("broadcast android.bluetooth.device.action.ACL_DISCONNECTED device=" + CarKit);
+                host.Send("wait 1");
+                Assert.Equal("2,2;0,-", Trips(device));
             }
         }
 

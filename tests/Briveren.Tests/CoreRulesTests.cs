@@ -66,6 +66,16 @@ namespace Briveren.Tests
         }
 
         [Fact]
+        public void PricesCostsAndDistancesFollowTheChosenUnits()
+        {
+            Assert.Equal(4.54609, Measurement.ConvertFuelItemPrice(1, FuelVolumeUnit.Litres, FuelVolumeUnit.UkGallons), 5);
+            Assert.Equal(1.20095, Measurement.ConvertFuelItemPrice(1, FuelVolumeUnit.UsGallons, FuelVolumeUnit.UkGallons), 5);
+            Assert.Equal(0.83267, Measurement.ConvertFuelItemPrice(1, FuelVolumeUnit.UkGallons, FuelVolumeUnit.UsGallons), 5);
+            Assert.Equal(1.60934, 1d.ToLocalCostPerMileage(MeasurementUnitsEnum.Imperial), 5);
+            Assert.Equal(1, Distance.FromCyradexDistance(1852, (int)DistanceUnit.NauticalMiles).Value, 5);
+        }
+
+        [Fact]
         public void MessageContainerRoundTripsThroughRc4Framing()
         {
             var key = Encoding.ASCII.GetBytes("session-key");

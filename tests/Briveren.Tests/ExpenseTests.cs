@@ -153,6 +153,9 @@ namespace Briveren.Tests
             Assert.Equal(125000, sent.TotalCostBm);
             Assert.Equal(84250000, sent.Odometer);
             Assert.Equal(2, sent.AttributeValues.Length);
+
+            AddExpense("19.99");
+            Assert.Equal(199900, Scalar<long>("SELECT TotalCostBm FROM Expense WHERE TotalCostBm <> 125000"));
         }
 
         [Fact]

@@ -73,6 +73,12 @@ namespace Briveren.Tests
                     Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM Track WHERE TrackGroupId = ? AND IsClosed = 0 AND AssetId = 2", group));
                     Assert.Equal(new[] { 102, 202 }, db.Query<ValueRow>("SELECT AttributeValueId AS Id FROM TrackGroupAttributeValueMapping WHERE TrackGroupId = ? ORDER BY 1", group).Select(r => r.Id));
                 }
+                Assert.Contains("TextView #txtName \"Tags:Delivery\"", host.Send("screen"));
+
+                // without a vehicle, a trip without GPS takes its distance by hand
+                var second = Run(host, "menu tripInProgressStopTripMenuItem", "wait 1", "back", "click newTripButton",
+                    "select VehicleSpinner 0", "menu action_start_stop", "screen");
+                Assert.Contains("LinearLayout #layoutNonGpsDistance\n", second.Replace("\r", string.Empty));
             }
         }
 
