@@ -182,11 +182,11 @@ namespace Briveren.Data.General
           return from;
 
         case DistanceUnit.Kilometers:
-          meters = from * 1000.0d;
+          meters = from * MeasurementConstants.MetersPerKilometer;
           break;
 
         case DistanceUnit.Miles:
-          meters = from * 1609.344d;
+          meters = from * MeasurementConstants.MetersPerMile;
           break;
 
         // Cyradex distances are plain meters, so they share the Meters case in both directions.
@@ -196,23 +196,23 @@ namespace Briveren.Data.General
           break;
 
         case DistanceUnit.Feets:
-          meters = from / 3.28083990d;
+          meters = from / MeasurementConstants.FeetsPerMeter;
           break;
 
         case DistanceUnit.Centimeters:
-          meters = from / 100.0d;
+          meters = from / MeasurementConstants.CentimetersPerMeter;
           break;
 
         case DistanceUnit.Inch:
-          meters = from / 39.37007870;
+          meters = from / MeasurementConstants.InchesPerMeter;
           break;
 
         case DistanceUnit.Yards:
-          meters = from / 1.0936133;
+          meters = from / MeasurementConstants.YardsPerMeter;
           break;
 
         case DistanceUnit.NauticalMiles:
-          meters = from * 1852.0;
+          meters = from * MeasurementConstants.MetersPerNauticalMile;
           break;
 
         default:
@@ -227,11 +227,11 @@ namespace Briveren.Data.General
           return from;
 
         case DistanceUnit.Kilometers:
-          result = meters / 1000.0d;
+          result = meters / MeasurementConstants.MetersPerKilometer;
           break;
 
         case DistanceUnit.Miles:
-          result = meters / 1609.344d;
+          result = meters / MeasurementConstants.MetersPerMile;
           break;
 
         case DistanceUnit.CyradexDistance:
@@ -240,23 +240,23 @@ namespace Briveren.Data.General
           break;
 
         case DistanceUnit.Feets:
-          result = meters * 3.28083990d;
+          result = meters * MeasurementConstants.FeetsPerMeter;
           break;
 
         case DistanceUnit.Centimeters:
-          result = meters * 100.0d;
+          result = meters * MeasurementConstants.CentimetersPerMeter;
           break;
 
         case DistanceUnit.Inch:
-          result = meters * 39.37007870d;
+          result = meters * MeasurementConstants.InchesPerMeter;
           break;
 
         case DistanceUnit.Yards:
-          result = meters * 1.0936133d;
+          result = meters * MeasurementConstants.YardsPerMeter;
           break;
 
         case DistanceUnit.NauticalMiles:
-          result = meters / 1852.0;
+          result = meters / MeasurementConstants.MetersPerNauticalMile;
           break;
 
         default:
@@ -318,12 +318,11 @@ namespace Briveren.Data.General
           }
           else if(toUnit == FuelVolumeUnit.Litres)
           {
-            res = from * 3.785411784;
+            res = from * MeasurementConstants.LitersPerUsGallons;
           }
           else if(toUnit == FuelVolumeUnit.UkGallons)
           {
-            var tmpLit = from * 3.785411784;
-            res = tmpLit / 4.54609188;
+            res = from * MeasurementConstants.LitersPerUsGallons / MeasurementConstants.LitersPerUkGallons;
           }
 
           return res;
@@ -336,12 +335,11 @@ namespace Briveren.Data.General
           }
           else if (toUnit == FuelVolumeUnit.Litres)
           {
-            res1 = from * 4.54609188;
+            res1 = from * MeasurementConstants.LitersPerUkGallons;
           }
           else if (toUnit == FuelVolumeUnit.UsGallons)
           {
-            var tmplit = from * 4.54609188;
-            res1 = tmplit / 3.785411784;
+            res1 = from * MeasurementConstants.LitersPerUkGallons / MeasurementConstants.LitersPerUsGallons;
           }
 
           return res1;
@@ -354,11 +352,11 @@ namespace Briveren.Data.General
           }
           else if (toUnit == FuelVolumeUnit.UsGallons)
           {
-            res2 = from / 3.785411784;
+            res2 = from / MeasurementConstants.LitersPerUsGallons;
           }
           else if (toUnit == FuelVolumeUnit.UkGallons)
           {
-            res2 = from / 4.54609188;
+            res2 = from / MeasurementConstants.LitersPerUkGallons;
           }
 
           return res2;
@@ -386,22 +384,22 @@ namespace Briveren.Data.General
           return toUnit == FuelVolumeUnit.UsGallons
             ? fromFuelItemPrice
             : toUnit == FuelVolumeUnit.UkGallons
-              ? fromFuelItemPrice / 3.785411784 * 4.54609188
-              : fromFuelItemPrice / 3.785411784;
+              ? fromFuelItemPrice / MeasurementConstants.LitersPerUsGallons * MeasurementConstants.LitersPerUkGallons
+              : fromFuelItemPrice / MeasurementConstants.LitersPerUsGallons;
 
         case FuelVolumeUnit.UkGallons:
           return toUnit == FuelVolumeUnit.UkGallons
             ? fromFuelItemPrice
             : toUnit == FuelVolumeUnit.UsGallons
-              ? fromFuelItemPrice / 4.54609188 * 3.785411784
-              : fromFuelItemPrice / 4.54609188;
+              ? fromFuelItemPrice / MeasurementConstants.LitersPerUkGallons * MeasurementConstants.LitersPerUsGallons
+              : fromFuelItemPrice / MeasurementConstants.LitersPerUkGallons;
 
         case FuelVolumeUnit.Litres:
           return toUnit == FuelVolumeUnit.Litres
             ? fromFuelItemPrice
             : toUnit == FuelVolumeUnit.UkGallons
-              ? fromFuelItemPrice * 4.54609188
-              : fromFuelItemPrice * 3.785411784;
+              ? fromFuelItemPrice * MeasurementConstants.LitersPerUkGallons
+              : fromFuelItemPrice * MeasurementConstants.LitersPerUsGallons;
       }
 
       throw new ArgumentOutOfRangeException("fromUnit");
