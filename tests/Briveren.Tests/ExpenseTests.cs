@@ -13,7 +13,7 @@ using Xunit;
 namespace Briveren.Tests
 {
     /// <summary>
-    /// Expenses, fuel-ups and vehicle services (issue 6), run from the device host against the
+    /// Expenses, fuel-ups and vehicle services, run from the device host against the
     /// TripServer hosted here: the Expenses screen is open when a test starts.
     /// </summary>
     [Collection("core")]
