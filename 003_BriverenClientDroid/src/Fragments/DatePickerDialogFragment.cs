@@ -9,17 +9,17 @@ namespace Briveren.Client.Droid.Fragments
     /// Wraps a DatePickerDialog that opens at the given date and reports the choice to the
     /// listener.
     /// </summary>
-    public class TagSelectorDialogFragment : DialogFragment
+    public class DatePickerDialogFragment : DialogFragment
     {
         readonly Context _context;
         private DateTime _date;
         readonly DatePickerDialog.IOnDateSetListener _listener;
 
-        public TagSelectorDialogFragment()
+        public DatePickerDialogFragment()
         {
         }
 
-        public TagSelectorDialogFragment(Context context, DateTime date, DatePickerDialog.IOnDateSetListener listener)
+        public DatePickerDialogFragment(Context context, DateTime date, DatePickerDialog.IOnDateSetListener listener)
         {
             _context = context;
             _date = date;
