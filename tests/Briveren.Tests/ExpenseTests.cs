@@ -13,7 +13,7 @@ using Xunit;
 namespace Briveren.Tests
 {
     /// <summary>
-    /// Expenses, fuel-ups and vehicle services (issue 6), run from the device host against the
+    /// Expenses, fuel-ups and vehicle services, run from the device host against the
     /// TripServer hosted here: the Expenses screen is open when a test starts.
     /// </summary>
     [Collection("core")]
@@ -153,6 +153,9 @@ namespace Briveren.Tests
             Assert.Equal(125000, sent.TotalCostBm);
             Assert.Equal(84250000, sent.Odometer);
             Assert.Equal(2, sent.AttributeValues.Length);
+
+            AddExpense("19.99");
+            Assert.Equal(199900, Scalar<long>("SELECT TotalCostBm FROM Expense WHERE TotalCostBm <> 125000"));
         }
 
         [Fact]
