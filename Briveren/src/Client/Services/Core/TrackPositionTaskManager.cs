@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -78,8 +79,11 @@ namespace Briveren.Client.Services.Core
         public delegate void OnReverseGeocodingUpdatedHandler(Guid tokenId);
         public static event OnReverseGeocodingUpdatedHandler OnReverseGeocodingUpdated;
 
-        private Dictionary<Guid, PositionTaskTrackToken> tokens;
-        private readonly object tokensLock = new object();
+        /// <summary>
+        /// Read and changed from the UI, location and geocoding threads, so every read and change
+        /// is safe without a lock.
+        /// </summary>
+        private ConcurrentDictionary<Guid, PositionTaskTrackToken> tokens;
 
         private ILocationWatcher locationWatcher
         {
@@ -91,7 +95,7 @@ namespace Briveren.Client.Services.Core
 
         public TrackPositionTaskManager()
         {
-            this.tokens = new Dictionary<Guid, PositionTaskTrackToken>();
+            this.tokens = new ConcurrentDictionary<Guid, PositionTaskTrackToken>();
 
             ReverseGeocodingManager.ReverseGeocodingUpdated += this.ReverseGeocodingManager_ReverseGeocodingUpdated;
         }
@@ -114,9 +118,7 @@ namespace Briveren.Client.Services.Core
         {
             // Iterates a copy because RemoveTokenIfCompleted can remove entries from the
             // dictionary during the loop.
-            PositionTaskTrackToken[] searchTokens;
-            lock (this.tokensLock)
-                searchTokens = this.tokens.Values.ToArray();
+            var searchTokens = this.tokens.Values.ToArray();
             foreach (var token in searchTokens)
             {
                 if (token.Position == null)
@@ -157,8 +159,7 @@ namespace Briveren.Client.Services.Core
                 TrackGroupId = trackGroupId,
                 RemoveOnReverseGeocodingCompleted = removeOnReverseGeocodingCompleted,
             };
-            lock (this.tokensLock)
-                this.tokens.Add(token.TokenId, token);
+            this.tokens[token.TokenId] = token;
 
             return token.TokenId;
         }
@@ -170,8 +171,7 @@ namespace Briveren.Client.Services.Core
                 TokenId = Guid.NewGuid(),
                 PositionTaskType = taskType,
             };
-            lock (this.tokensLock)
-                this.tokens.Add(token.TokenId, token);
+            this.tokens[token.TokenId] = token;
 
             return token.TokenId;
         }
@@ -182,8 +182,8 @@ namespace Briveren.Client.Services.Core
             {
                 StopTokenTask(this.tokens[tokenId]);
 
-                lock (this.tokensLock)
-                    this.tokens.Remove(tokenId);
+                PositionTaskTrackToken removed;
+                this.tokens.TryRemove(tokenId, out removed);
             }
         }
 
@@ -287,14 +287,11 @@ namespace Briveren.Client.Services.Core
         /// </summary>
         public CyradexCoordinates GetNextPositionWithoutReverseGeocoding()
         {
-            lock (this.tokensLock)
+            foreach (var tkn in this.tokens.Values)
             {
-                foreach (var tkn in this.tokens.Values)
+                if (tkn.Position != null && String.IsNullOrWhiteSpace(tkn.LongAddress))
                 {
-                    if (tkn.Position != null && String.IsNullOrWhiteSpace(tkn.LongAddress))
-                    {
-                        return new CyradexCoordinates { X = tkn.Position.X, Y = tkn.Position.Y }; 
-                    }
+                    return new CyradexCoordinates { X = tkn.Position.X, Y = tkn.Position.Y }; 
                 }
             }
             return null;
