@@ -19,11 +19,22 @@ namespace Briveren.Client.Droid
 	[IntentFilter(new string[] {"android.intent.action.VIEW"}, Categories=new string[] { "android.intent.category.BROWSABLE", "android.intent.category.DEFAULT" }, DataScheme = "com.galrirex.www", DataHost = "redirect.offline-mode")]
 	public class AuthorizationActivity : Activity
 	{
+		/// <summary>
+		/// The extra that carries SignInToken. Only the app's own sign-in page (AuthenticationWebView)
+		/// adds it to the login.success link, so a link that another app or page opens signs no one in.
+		/// </summary>
+		public const string SignInTokenExtra = "SignInToken";
+
+		/// <summary>
+		/// A random value made once per process and never shown outside it.
+		/// </summary>
+		public static readonly string SignInToken = Guid.NewGuid().ToString("N");
+
 		protected override void OnCreate (Bundle bundle)
 		{
 			base.OnCreate (bundle);
 
-			if (Intent.Data != null && Intent.Data.Host == "login.success")
+			if (Intent.Data != null && Intent.Data.Host == "login.success" && Intent.GetStringExtra(SignInTokenExtra) == SignInToken)
 			{
 				var uri = Intent.Data;
 				var clientId = Int32.Parse(HttpUtility.UrlDecode(uri.GetQueryParameter("clientid")));

@@ -71,6 +71,10 @@ namespace Briveren.Tests
             using (var host = new HostSession(device))
             {
                 Assert.Contains("Button #offline_auth_button_retry \"Retry\"", host.StartOutput);
+                // a sign-in link that another app opens signs no one in
+                Assert.Contains("on LoginActivity", host.Send("view com.galrirex.www://login.success?clientid=4242&email=planted%40example.com&sessiontoken=777"
+                    + "&key=AAECAwQFBgcICQoLDA0ODw==&companyname=Planted&accountid=0f8fad5b-d9cb-469f-a165-70867728950e"));
+                Assert.Null(AccountIdPreference(device));
                 using (StartServer(NewFolder("server")))
                 {
                     Assert.Contains("on DashboardActivity", host.Send("click offline_auth_button_retry"));

@@ -17,7 +17,8 @@ namespace Briveren.Client.Droid.Activities
 
         /// <summary>
         /// The app-scheme success and redirect URLs go to the system as view intents so the
-        /// matching app screen handles them. Every other URL loads inside this WebView, and true is
+        /// matching app screen handles them; they carry the sign-in token that AuthorizationActivity
+        /// asks for. Every other URL loads inside this WebView, and true is
         /// always returned, so the WebView never navigates on its own.
         /// </summary>
         public override bool ShouldOverrideUrlLoading(WebView view, string url)
@@ -30,6 +31,7 @@ namespace Briveren.Client.Droid.Activities
             {
                 var intent = new Intent(Intent.ActionView);
                 intent.SetData(global::Android.Net.Uri.Parse(url));
+                intent.PutExtra(AuthorizationActivity.SignInTokenExtra, AuthorizationActivity.SignInToken);
                 view.Context.StartActivity(intent);
 
                 return true;
