@@ -1,10 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Briveren.BriverenServer.Messages;
 using Briveren.Client.Data.Model;
 using Briveren.Client.Data.Serializers;
+using Briveren.Client.Localization;
 using Briveren.Client.Services.Services;
 using Briveren.Cyradex;
 using Briveren.Data.General;
@@ -46,23 +48,40 @@ namespace Briveren.Tests
         {
             var trackGroupId = Guid.NewGuid();
             int start = Time.Now - 3600;
-            BriverenRepositoryService.InsertManualTrackGroup(trackGroupId, "To the office", 12500, Permission.Private, start, start + 1800,
+            BriverenRepositoryService.InsertManualTrackGroup(trackGroupId, "To the \"new\" office", 12500, Permission.Private, start, start + 1800,
                 null, 1000000, 1012500, null, "Home street 1", "Office road 2", null, null, null, null);
 
             var trackGroup = BriverenRepositoryService.GetTrackGroup(trackGroupId);
-            Assert.Equal("To the office", trackGroup.Name);
+            Assert.Equal("To the \"new\" office", trackGroup.Name);
             var track = Assert.Single(trackGroup.Tracks);
             Assert.True(track.IsClosed);
             Assert.Equal(1800, track.Duration);
             Assert.Equal(12500, track.TrackLength);
 
-            using (var stream = new MemoryStream())
+            Func<MeasurementUnitsEnum, string> export = units =>
             {
-                BriverenRepositoryService.ExportTripBookToCsv(stream, MeasurementUnitsEnum.Metric);
-                string csv = Encoding.UTF8.GetString(stream.ToArray());
-                Assert.Contains("To the office", csv);
-                Assert.Contains("Office road 2", csv);
-            }
+                using (var stream = new MemoryStream())
+                {
+                    BriverenRepositoryService.ExportTripBookToCsv(stream, units);
+                    return Encoding.UTF8.GetString(stream.ToArray());
+                }
+            };
+            string csv = export(MeasurementUnitsEnum.Metric);
+            Assert.Contains("\"To the \"\"new\"\" office\"", csv);
+            Assert.Contains("Office road 2", csv);
+
+            // distances are in the large unit that the unit column names
+            Assert.Contains("\"6.7\",\"0\",\"\",\"540.0\",\"546.7\",\"nmi\"", export(MeasurementUnitsEnum.NauticalMiles));
+            Assert.Contains("\"7.8\",\"0\",\"\",\"621.4\",\"629.1\",\"mi\"", export(MeasurementUnitsEnum.ImperialYards));
+        }
+
+        [Fact]
+        public void TimeLeftIsCountedInDaysHoursOrMinutes()
+        {
+            i18n.Culture = new CultureInfo("en");
+            var now = new DateTime(2025, 3, 10, 8, 0, 0, DateTimeKind.Utc);
+            Assert.Equal("5 hours left", now.AddHours(5).ToTimeLeftFormat(now));
+            Assert.Equal("30 minutes left", now.AddMinutes(30).ToTimeLeftFormat(now));
         }
 
         [Fact]

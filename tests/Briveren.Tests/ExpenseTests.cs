@@ -154,7 +154,13 @@ namespace Briveren.Tests
             Assert.Equal(84250000, sent.Odometer);
             Assert.Equal(2, sent.AttributeValues.Length);
 
+            // added while the fuel-ups or the services of its vehicle are shown, it stays out of them
+            Run("tab 1");
             AddExpense("19.99");
+            Assert.Contains(" | No fuel-ups | 0.00 L | 0,00 EUR\"", Run("screen"));
+            Run("tab 2");
+            AddExpense("19.99");
+            Assert.Contains("[0] \"No expenses | 0,00 EUR\"", Run("screen"));
             Assert.Equal(199900, Scalar<long>("SELECT TotalCostBm FROM Expense WHERE TotalCostBm <> 125000"));
         }
 
@@ -180,6 +186,16 @@ namespace Briveren.Tests
             Assert.Contains(" | 36.0 L | +600.0 km | 6.0 L/100km\"", output);
             Assert.Equal(600000, Scalar<int>("SELECT DistanceSinceLastFullTank FROM Expense WHERE Odometer = 153400000"));
             Assert.Equal(36d, Scalar<double>("SELECT LitersSinceLastFullTank FROM Expense WHERE Odometer = 153400000"));
+
+            // a fuel-up of a vehicle deleted on the server still opens for editing
+            lock (server.State.Lock)
+            {
+                var van = server.State.Vehicles.Single(v => v.Name == "VW Transporter");
+                van.SyncVersion = server.State.AssetsVersion + 1;
+                van.IsDeleted = true;
+            }
+            Run("menu SyncManually", "wait 3", "tab 0", "select ExpensesFragment_ExpenseTypeSpinner 2", "click ExpensesFragment_FuelUpListView 1");
+            Assert.Contains("EditText #totalCostEditText \"57.60\"", Run("menu EditFuelUp", "screen"));
         }
 
         [Fact]

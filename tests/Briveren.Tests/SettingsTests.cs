@@ -83,7 +83,7 @@ namespace Briveren.Tests
                 var settings = host.Send("click settingsButton") + host.Send("wait 2") + host.Send("screen");
                 Shows("pref #TeamRole \"Team role\" \"Administrator at Example Fleet Ltd.\"", settings);
                 Shows("pref #ManageVehicles \"Manage vehicles\"\n", settings.Replace("\r", ""));
-                Shows("pref #ManageSubscription \"Manage subscription\" \"Premium trial: 2 left\"", settings);
+                Shows("pref #ManageSubscription \"Manage subscription\" \"Premium trial: 2 days left\"", settings);
 
                 host.Send("pref MeasurementUnits imperial");
                 host.Send("pref CurrencySymbol USD");

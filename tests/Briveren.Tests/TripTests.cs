@@ -231,7 +231,9 @@ namespace Briveren.Tests
 
                 var saved = Run(host, "dialog positive", "click endTimeEditText", "dialog time 09:30", "select VehicleSpinner 0",
                     "click distanceControl/OdometerView1", "type distanceControl/OdometerValueEditText 42.5", "click btnEditTags",
-                    "dialog 0", "click btnApply", "click SaveButton", "wait 2", "screen");
+                    "dialog 0", "click btnApply", "gps 48.1451 17.1279 20", "click locationFromControl/getPositionButton", "wait 2",
+                    "gps 48.1772 17.1432 20", "click locationToControl/getPositionButton", "wait 2",
+                    "click SaveButton", "wait 2", "screen");
                 Assert.Contains("on TripBookActivity", saved);
                 Assert.Contains("TextView #tripNameTextView \"Business - Client visit\"", saved);
                 Assert.Contains("TextView #distanceTextView \"42.5 km\"", saved);
@@ -241,6 +243,12 @@ namespace Briveren.Tests
                 Assert.NotNull(group);
                 Assert.Equal(TrackOrigin.MobileAppManuallyAdded, group.TrackOrigin);
                 Assert.Contains(201, group.AttributeValues);
+                // it starts at the seed's Office and ends at its Warehouse
+                using (var db = Db(device))
+                {
+                    Assert.Equal(1, db.ExecuteScalar<int>("SELECT PlaceIdFrom FROM Track"));
+                    Assert.Equal(2, db.ExecuteScalar<int>("SELECT PlaceIdTo FROM Track"));
+                }
             }
         }
 

@@ -70,8 +70,8 @@ namespace Briveren.Cyradex
             // More than 1 day uses whole days, more than 2 hours uses hours, and otherwise
             // minutes. Each count is truncated, so 1.9 days gives 1.
             if (ts.TotalDays > 1) { return string.Format(LocalizationExtensions.Pluralize(i18n.Data_DaysLeftPlural, (int)ts.TotalDays)); }
-            else if (ts.TotalHours > 2) { return string.Format(LocalizationExtensions.Pluralize(i18n.Data_DaysLeftPlural, (int)ts.TotalHours)); }
-            return string.Format(LocalizationExtensions.Pluralize(i18n.Data_DaysLeftPlural, (int)ts.TotalMinutes)); //$CodeCoverage$
+            else if (ts.TotalHours > 2) { return string.Format(LocalizationExtensions.Pluralize(i18n.Data_HoursLeftPlural, (int)ts.TotalHours)); }
+            return string.Format(LocalizationExtensions.Pluralize(i18n.Data_MinutesLeftPlural, (int)ts.TotalMinutes)); //$CodeCoverage$
         }
 
     }

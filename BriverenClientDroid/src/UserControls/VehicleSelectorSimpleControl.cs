@@ -69,22 +69,23 @@ namespace Briveren.Client.Droid.UserControls
                 Asset currentAsset = null;
                 if (value != null)
                 {
-                    // First throws when no asset has the id; a null value also needs the
-                    // placeholder with id 0 to exist, which it only does when Init got a non-blank
-                    // defaultValue.
-                    currentAsset = vehicleCollection.Where(a => a.AssetId == value.Value).First();
+                    // A vehicle that is no longer available, or a null value when Init got no
+                    // defaultValue and so added no placeholder with id 0, finds no asset: the
+                    // selection then stays as it was.
+                    currentAsset = vehicleCollection.Where(a => a.AssetId == value.Value).FirstOrDefault();
                 }
                 else
                 {
-                    currentAsset = vehicleCollection.Where(a => a.AssetId == 0).First();
+                    currentAsset = vehicleCollection.Where(a => a.AssetId == 0).FirstOrDefault();
                 }
 
-                var newAsset = vehicleCollection.Where(a => a.AssetId == currentAsset.AssetId).FirstOrDefault();
+                var newAsset = vehicleCollection.Where(a => a == currentAsset).FirstOrDefault();
                 if (newAsset!=null) 
                 {
                     int iIndex = vehicleCollection.IndexOf(newAsset);
                     // The handler is detached while selecting so the programmatic change does not
-                    // raise SelectedVehicleChanged or re-enter this setter.
+                    // raise SelectedVehicleChanged or re-enter this setter; a report that Android
+                    // sends later anyway is ignored by the handler.
                     vehicleSpinner.ItemSelected -= new EventHandler<AdapterView.ItemSelectedEventArgs>(vehicleSpinner_ItemSelected);
                     vehicleSpinner.SetSelection(iIndex, false);
                     // Clears the first-run flag so the next user selection is not swallowed as the
@@ -204,6 +205,13 @@ namespace Briveren.Client.Droid.UserControls
             }
 
             var asset = vehicleCollection[vehicleSpinner.SelectedItemPosition];
+            // Android can report a selection made by the setter after the setter has attached
+            // this handler again; that is the vehicle already selected, not a user's choice.
+            if (asset.AssetId == selectedVehicleId)
+            {
+                return;
+            }
+
             // Going through the property also resets the odometer and briefly detaches this
             // handler.
             this.SelectedVehicleId = asset.AssetId;

@@ -16,7 +16,11 @@ namespace Briveren.Client.Localization
 
         public static string AutoStart_BluetoothDisconnected_Message { get { return "Bluetooth device {0} disconnected, the trip stops."; } }
 
-        public static string Data_DaysLeftPlural { get { return "{count} left|{count} left|{count} left"; } }
+        public static string Data_DaysLeftPlural { get { return "{count} days left|{count} day left|{count} days left"; } }
+
+        public static string Data_HoursLeftPlural { get { return "{count} hours left|{count} hour left|{count} hours left"; } }
+
+        public static string Data_MinutesLeftPlural { get { return "{count} minutes left|{count} minute left|{count} minutes left"; } }
 
         public static string Data_TrackOrigin_MobileAppGpsTracking { get { return "GPS tracking"; } }
 

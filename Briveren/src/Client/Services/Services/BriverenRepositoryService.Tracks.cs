@@ -236,11 +236,10 @@ namespace Briveren.Client.Services.Services
 
 				if (position != null)
 				{
-					int placeid = 0;
 					var place = TryMatchPlace(position.X, position.Y);
 					if (place != null)
 					{
-						track.PlaceIdFrom = placeid;
+						track.PlaceIdFrom = place.PlaceId;
 					}
 				}
 
@@ -349,11 +348,10 @@ namespace Briveren.Client.Services.Services
 
 				if (position != null)
 				{
-					int placeid = 0;
 					var place = TryMatchPlace(position.X, position.Y);
 					if (place != null)
 					{
-						track.PlaceIdTo = placeid;
+						track.PlaceIdTo = place.PlaceId;
 					}
 				}
 

@@ -11,6 +11,8 @@ using Briveren.Data.General;
 using System.Text;
 using System.IO;
 using Briveren.Cyradex;
+using System.Globalization;
+using System.Security;
 
 namespace Briveren.Client.Services.Services
 {
@@ -37,12 +39,10 @@ namespace Briveren.Client.Services.Services
                     sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"no\" ?>" +
                                  "<gpx creator=\"GalriRex app\" version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"http://www.topografix.com/GPX/1/1 http://www.topografix.com/GPX/1/1/gpx.xsd\">" +
                                  "<metadata>");
-                    sw.WriteLine("<name>{0}</name>", trackGroup.Name);
-                    // AddressFromCommentIfNull and AddressToCommentIfNull are written without XML
-                    // escaping, and so are Name and the author name. A value containing "<" or "&"
-                    // produces invalid XML.
-                    sw.WriteLine("<desc>{0} to {1}</desc>", trackGroup.AddressFromCommentIfNull, trackGroup.AddressToCommentIfNull);
-                    sw.WriteLine("<author>{0}</author>", GetAccount(AppEnvironmentService.Instance.CurrentSession.AccounClientId).FirstName);
+                    // Texts are XML-escaped, so a "<" or "&" in a name or address keeps the file valid.
+                    sw.WriteLine("<name>{0}</name>", SecurityElement.Escape(trackGroup.Name));
+                    sw.WriteLine("<desc>{0} to {1}</desc>", SecurityElement.Escape(trackGroup.AddressFromCommentIfNull), SecurityElement.Escape(trackGroup.AddressToCommentIfNull));
+                    sw.WriteLine("<author>{0}</author>", SecurityElement.Escape(GetAccount(AppEnvironmentService.Instance.CurrentSession.AccounClientId).FirstName));
                     // Format "s" gives a sortable ISO 8601 string with no zone. "Z" is appended
                     // because StartedOnUtc is treated as UTC, for example "2014-03-05T08:30:00Z".
                     sw.WriteLine("<time>{0}Z</time>", trackGroup.StartedOnUtc.ToString("s"));
@@ -70,12 +70,12 @@ namespace Briveren.Client.Services.Services
                                 // points still produces an empty trkseg.
                                 if (point.Position != null)
                                 {
-                                    // Numbers are formatted with the current culture, so under a
-                                    // decimal-comma locale the coordinates come out with commas.
-                                    sw.WriteLine("<trkpt lat=\"{0}\" lon=\"{1}\">", point.Position.Latitude, point.Position.Longitude);
+                                    // Numbers are formatted with the invariant culture, so a
+                                    // decimal-comma locale still writes decimal points.
+                                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "<trkpt lat=\"{0}\" lon=\"{1}\">", point.Position.Latitude, point.Position.Longitude));
                                     if (point.Position.Altitude != null)
                                     {
-                                        sw.WriteLine("<ele>{0}</ele>", point.Position.Altitude.Value);
+                                        sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "<ele>{0}</ele>", point.Position.Altitude.Value));
                                     }
 
                                     // Track point times are stored in the Cyradex time base and have
@@ -110,10 +110,10 @@ namespace Briveren.Client.Services.Services
                     sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\" ?> " +
                                  "<kml xmlns=\"http://www.opengis.net/kml/2.2\" xmlns:gx=\"http://www.google.com/kml/ext/2.2\" xmlns:kml=\"http://www.opengis.net/kml/2.2\" xmlns:atom=\"http://www.w3.org/2005/Atom\">" +
                                  "<Document>");
-                    sw.WriteLine("<name>{0}</name>", trackGroup.Name);
+                    sw.WriteLine("<name>{0}</name>", SecurityElement.Escape(trackGroup.Name));
                     // The atom prefix is declared on the kml root element, which is what makes the
                     // atom:author element valid.
-                    sw.WriteLine("<atom:author>\n<atom:name>{0}</atom:name>\n</atom:author> ", GetAccount(AppEnvironmentService.Instance.CurrentSession.AccounClientId).FirstName);
+                    sw.WriteLine("<atom:author>\n<atom:name>{0}</atom:name>\n</atom:author> ", SecurityElement.Escape(GetAccount(AppEnvironmentService.Instance.CurrentSession.AccounClientId).FirstName));
                     sw.WriteLine("<TimeStamp>\n<when>{0}Z</when>\n</TimeStamp>", trackGroup.StartedOnUtc.ToString("s"));
                     // The description is wrapped in CDATA so that its HTML markup does not need
                     // escaping. The address values inside it are written as they are.
@@ -151,8 +151,9 @@ namespace Briveren.Client.Services.Services
                                     // KML coordinates are longitude first, then latitude, then
                                     // altitude, which is the reverse of GPX. A missing altitude is
                                     // written as 0 because each tuple needs all three values in
-                                    // the same order.
-                                    sw.WriteLine("{0},{1},{2} ", point.Position.Longitude, point.Position.Latitude, point.Position.Altitude ?? (short)0);
+                                    // the same order. The invariant culture keeps decimal points
+                                    // apart from the commas between the values.
+                                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2} ", point.Position.Longitude, point.Position.Latitude, point.Position.Altitude ?? (short)0));
                                 }
                             }
                         }
@@ -318,16 +319,16 @@ namespace Briveren.Client.Services.Services
             string formatString = "{0:0.0}";
             switch (measurementUnits)
             {
-                // AUS/UK distances are exported in kilometres, the same as metric.
+                // Each distance is in the large unit that the "Distance unit" column names: AUS/UK
+                // distances are in miles.
                 case MeasurementUnitsEnum.AUK: // AUS/UK
-                    return string.Format(formatString, Briveren.Data.General.Measurement.ConvertDistance(distanceInMeters, Briveren.Data.General.DistanceUnit.Meters, Briveren.Data.General.DistanceUnit.Kilometers));
+                    return string.Format(formatString, Briveren.Data.General.Measurement.ConvertDistance(distanceInMeters, Briveren.Data.General.DistanceUnit.Meters, Briveren.Data.General.DistanceUnit.Miles));
                 case MeasurementUnitsEnum.USImperial:
                     return string.Format(formatString, Briveren.Data.General.Measurement.ConvertDistance(distanceInMeters, Briveren.Data.General.DistanceUnit.Meters, Briveren.Data.General.DistanceUnit.Miles));
                 case MeasurementUnitsEnum.Metric:
                     return string.Format(formatString, Briveren.Data.General.Measurement.ConvertDistance(distanceInMeters, Briveren.Data.General.DistanceUnit.Meters, Briveren.Data.General.DistanceUnit.Kilometers));
                 case MeasurementUnitsEnum.NauticalMilesYards:
-                    // The nautical setting converts to yards, not nautical miles.
-                    return string.Format(formatString, Briveren.Data.General.Measurement.ConvertDistance(distanceInMeters, Briveren.Data.General.DistanceUnit.Meters, Briveren.Data.General.DistanceUnit.Yards));
+                    return string.Format(formatString, Briveren.Data.General.Measurement.ConvertDistance(distanceInMeters, Briveren.Data.General.DistanceUnit.Meters, Briveren.Data.General.DistanceUnit.NauticalMiles));
                 default:
                     // Any other unit value throws, and because it is not caught, the whole CSV
                     // export stops.
@@ -337,9 +338,9 @@ namespace Briveren.Client.Services.Services
 
         private static void WriteCsvField(StreamWriter sw, string value, bool isLast = false)
         {
-            // Values are wrapped in double quotes but embedded quotes are written as they are, so
-            // a value containing a quote character ends its field early in CSV readers.
-            sw.Write("\"{0}\"", value);
+            // Values are wrapped in double quotes, and an embedded quote is doubled, so it stays
+            // inside its field in CSV readers.
+            sw.Write("\"{0}\"", (value ?? string.Empty).Replace("\"", "\"\""));
             if (isLast)
                 sw.WriteLine();
             else
