@@ -614,10 +614,10 @@ namespace Briveren.Client.Droid.Fragments
 			}
 			
 			var expense = BriverenRepositoryService.GetExpense(expenseId, false);		
-			// After a date change an expense is removed and then re-added only if it is a fuel-up that
-			// still matches this vehicle and the current period test. This also re-places it at its new position
+			// After a date change an expense is removed and then re-added only if it still matches
+			// this vehicle and the current period test. This also re-places it at its new position
 			// in the list.
-			if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.Fueling && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
+			if (this.assetId == expense.AssetId && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
 			{
 				AddToList(expense);
 			}
@@ -635,8 +635,8 @@ namespace Briveren.Client.Droid.Fragments
 
 			var expense = BriverenRepositoryService.GetExpense(expenseId, false);		
 			// The list keeps only expenses spent by the current account. Reassigning one to
-			// another account removes it, and assigning one back adds it if it is a fuel-up that
-			// matches the vehicle and period.
+			// another account removes it, and assigning one back adds it if it matches the vehicle
+			// and period.
 			if (expense.SpentByAccountId != session.AccountId)
 			{
 				if (ListContainsExpense(expenseId))
@@ -651,7 +651,7 @@ namespace Briveren.Client.Droid.Fragments
 					return;
 				}
 
-				if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.Fueling && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
+				if (this.assetId == expense.AssetId && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
 				{
 					AddToList(expense);
 				}
@@ -673,7 +673,7 @@ namespace Briveren.Client.Droid.Fragments
 		void BriverenRepositoryService_OnExpenseAssetUpdated (Guid expenseId)
 		{
 			var expense = BriverenRepositoryService.GetExpense(expenseId, false);
-			// Moving an expense to another vehicle drops it from this list. Moving a fuel-up onto this
+			// Moving an expense to another vehicle drops it from this list. Moving one onto this
 			// vehicle adds it.
 			if (expense.AssetId != this.assetId)
 			{
@@ -689,7 +689,7 @@ namespace Briveren.Client.Droid.Fragments
 					return;
 				}
 
-				if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.Fueling && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
+				if (this.assetId == expense.AssetId && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
 				{
 					AddToList(expense);
 				}
@@ -705,7 +705,7 @@ namespace Briveren.Client.Droid.Fragments
 				return;
 			}
 
-			if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.Fueling && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
+			if (this.assetId == expense.AssetId && (this.timePeriod == TimePeriod.All || (this.timePeriod != TimePeriod.All && this.fromSutc >= expense.SpentOnSutc && this.toSutc <= expense.SpentOnSutc)))
 			{
 				AddToList(expense);
 			}
@@ -737,7 +737,8 @@ namespace Briveren.Client.Droid.Fragments
 		private void AddToList(Expense expense)
 		{
 			var activity = this.Activity;
-			if (activity != null)
+			// The expense events report every type, and this list shows only fuel-ups.
+			if (activity != null && expense.ExpenseType == ExpenseType.Fueling)
 			{
 				this.Activity.RunOnUiThread(()=>
 					{

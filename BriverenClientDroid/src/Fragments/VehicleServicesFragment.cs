@@ -487,7 +487,7 @@ namespace Briveren.Client.Droid.Fragments
             }
 
             var expense = BriverenRepositoryService.GetExpense(expenseId, false);
-            if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.VehicleService)
+            if (this.assetId == expense.AssetId)
             {
                 if (this.timePeriod == TimePeriod.AllTime ||
                 (this.timePeriod != TimePeriod.AllTime &&
@@ -510,7 +510,7 @@ namespace Briveren.Client.Droid.Fragments
             }
 
             var expense = BriverenRepositoryService.GetExpense(expenseId, false);
-            // Expenses spent by another account are dropped from the list. Services spent by this
+            // Expenses spent by another account are dropped from the list. Ones spent by this
             // session's account are added if the vehicle and period match.
             if (expense.SpentByAccountId != session.AccountId)
             {
@@ -526,7 +526,7 @@ namespace Briveren.Client.Droid.Fragments
                     return;
                 }
 
-                if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.VehicleService)
+                if (this.assetId == expense.AssetId)
                 {
                     if (this.timePeriod == TimePeriod.AllTime ||
                         (this.timePeriod != TimePeriod.AllTime &&
@@ -553,8 +553,8 @@ namespace Briveren.Client.Droid.Fragments
         private void BriverenRepositoryService_OnExpenseAssetUpdated(Guid expenseId)
         {
             var expense = BriverenRepositoryService.GetExpense(expenseId, false);
-            // An expense moved to a different vehicle leaves this list. A service moved onto the
-            // shown vehicle is added if its date passes the period check.
+            // An expense moved to a different vehicle leaves this list. One moved onto the shown
+            // vehicle is added if its date passes the period check.
             if (expense.AssetId != this.assetId)
             {
                 if (this.ListContainsExpense(expenseId))
@@ -569,7 +569,7 @@ namespace Briveren.Client.Droid.Fragments
                     return;
                 }
 
-                if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.VehicleService)
+                if (this.assetId == expense.AssetId)
                 {
                     if (this.timePeriod == TimePeriod.AllTime ||
                         (this.timePeriod != TimePeriod.AllTime &&
@@ -592,7 +592,7 @@ namespace Briveren.Client.Droid.Fragments
                 return;
             }
 
-            if (this.assetId == expense.AssetId && expense.ExpenseType == ExpenseType.VehicleService)
+            if (this.assetId == expense.AssetId)
             {
                 if (this.timePeriod == TimePeriod.AllTime ||
                     (this.timePeriod != TimePeriod.AllTime &&
@@ -626,7 +626,8 @@ namespace Briveren.Client.Droid.Fragments
         {
             var activity = this.Activity;
 
-            if (activity != null)
+            // The expense events report every type, and this list shows only services.
+            if (activity != null && expense.ExpenseType == ExpenseType.VehicleService)
             {
                 this.Activity.RunOnUiThread(() =>
                 {

@@ -79,7 +79,7 @@ namespace Briveren.Client.Droid.UserControls
                     currentAsset = vehicleCollection.Where(a => a.AssetId == 0).FirstOrDefault();
                 }
 
-                var newAsset = vehicleCollection.Where(a => a == currentAsset).FirstOrDefault();
+                var newAsset = currentAsset;
                 if (newAsset!=null) 
                 {
                     int iIndex = vehicleCollection.IndexOf(newAsset);
